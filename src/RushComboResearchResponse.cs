@@ -1,0 +1,12 @@
+using UnityEngine;
+using SynCore.Data;
+
+/// <summary>
+/// Carries only the fields the base response parses.
+/// </summary>
+public class RushComboResearchResponse : GameServiceResponse
+{
+    public RushComboResearchResponse(JSONObject json) : base(json)
+    {
+    }
+}
