@@ -1,6 +1,6 @@
 using System;
 
-[AttributeUsage(AttributeTargets.Class)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property)]
 public class ManagerAttribute : Attribute
 {
 	public int? InitStage;
