@@ -27,7 +27,7 @@ public class ArenaManager : GameManager
 	/// <summary>
 	/// Each field is applied only when present, so a response without it keeps the earlier value.
 	/// </summary>
-	public override void OnAPIResponse(SynCore.Data.JSONObject json)
+	public override void OnAPIResponse(DorvaDex.Data.JSONObject json)
 	{
 		if (json.HasField("hunting_targets"))
 		{

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Synapse;
 using SynCore.AbstractManagers;
-using SynCore.Data;
+using DorvaDex.Data;
 
 [AddComponentMenu("Synapse/Managers/Data Manager")]
 public class DataManager : AbstractManager

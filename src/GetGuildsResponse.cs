@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses a guild list reply. Guilds stays null when neither list key is present.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using LanviMex.Data;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Holds the token from a new-character request.

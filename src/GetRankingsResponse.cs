@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using LanviMex.Data;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses one leaderboard page and the index the client asked for.

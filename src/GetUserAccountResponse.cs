@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses account data from login or account-change replies. The parameterless constructor leaves

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SynCore.Data;
+using DorvaDex.Data;
 
 public class GetUserCardsReponse : GameServiceResponse
 {

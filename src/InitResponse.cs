@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Startup payload. It derives from APIResponse rather than GameServiceResponse.

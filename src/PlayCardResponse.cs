@@ -1,5 +1,5 @@
 using UnityEngine;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses a card play. BattleData stays null when "battle_data" is absent.

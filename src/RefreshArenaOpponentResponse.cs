@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses an arena refresh. Nothing is set unless "hunting_targets" is present.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Carries only the fields the base response parses.

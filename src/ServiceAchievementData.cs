@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LanviMex.Data;
 using LanviMex.Utils;
 using UnityEngine;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// One quest or achievement. It also knows how to send the player to the screen where the quest is

@@ -1,4 +1,4 @@
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Prefab, animation and sound to play for an animated asset.

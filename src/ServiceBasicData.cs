@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using LanviMex.Data;
 using LanviMex.Utils;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Base class for the deserialization of GameService data

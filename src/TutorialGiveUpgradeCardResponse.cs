@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// cards holds the granted card ids. It stays null when "new_cards" is absent.

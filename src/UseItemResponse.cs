@@ -1,5 +1,5 @@
 using UnityEngine;
-using SynCore.Data;
+using DorvaDex.Data;
 
 /// <summary>
 /// Parses the reply to using an item.

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Utils;
 using UnityEngine;
-using SynCore.Data;
+using DorvaDex.Data;
 using I2.Loc;
 using TMPro;
 
