@@ -20,16 +20,38 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
+        static readonly Dictionary<string, byte[]> cache = new Dictionary<string, byte[]>();
         volatile bool done;
         byte[] data;
         string failure;
+        string cacheKey;
+        AssetBundle bundle;
 
         public WWW(string url) : this(url, (WWWForm)null) { }
 
-        public WWW(string url, WWWForm form)
+        public WWW(string url, WWWForm form) : this(url, form, null) { }
+
+        WWW(string url, WWWForm form, string cacheKey)
         {
             this.url = url;
+            this.cacheKey = cacheKey;
             Task.Run(() => Fetch(form));
+        }
+
+        /// <summary>Keeps what it fetched per url and version for this process; a version kept is not fetched again.</summary>
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            string key = url + "#" + version;
+            lock (cache)
+                if (cache.TryGetValue(key, out byte[] kept)) return new WWW { url = url, data = kept, done = true };
+            return new WWW(url, null, key);
+        }
+
+        WWW() { }
+
+        internal static bool IsCached(string url, int version)
+        {
+            lock (cache) return cache.ContainsKey(url + "#" + version);
         }
 
         async Task Fetch(WWWForm form)
@@ -46,6 +68,8 @@ namespace UnityEngine
             {
                 failure = e.InnerException?.Message ?? e.Message;
             }
+            if (cacheKey != null && failure == null)
+                lock (cache) cache[cacheKey] = data;
             done = true;
         }
 
@@ -56,6 +80,26 @@ namespace UnityEngine
         public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public int bytesDownloaded { get { return bytes.Length; } }
+
+        /// <summary>A bundle of the downloaded bytes, when the URL names a bundle.</summary>
+        public AssetBundle assetBundle
+        {
+            get
+            {
+                string file = url.Substring(url.LastIndexOf('/') + 1);
+                if (bundle == null && error == null && done && (file.IndexOf("bundle", StringComparison.OrdinalIgnoreCase) >= 0 || file.EndsWith(".unity3d")))
+                    bundle = new AssetBundle(data) { name = file };
+                return bundle;
+            }
+        }
+
+        /// <summary>Gives the texture the size a downloaded PNG states; other data leaves it as it is.</summary>
+        public void LoadImageIntoTexture(Texture2D texture)
+        {
+            byte[] b = bytes;
+            if (b.Length >= 24 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
+                texture.Resize(b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19], b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23]);
+        }
 
         public void Dispose() { }
     }
