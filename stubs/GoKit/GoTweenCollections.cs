@@ -16,7 +16,7 @@ public abstract class AbstractGoTweenCollection : AbstractGoTween
 
 	protected override void setTime(float time)
 	{
-		foreach (KeyValuePair<float, AbstractGoTween> item in items) item.Value.goTo(time - item.Key);
+		foreach (KeyValuePair<float, AbstractGoTween> item in items) item.Value.goTo(time >= duration ? float.MaxValue : time - item.Key);
 	}
 }
 

@@ -29,16 +29,16 @@ namespace Spine
 		internal void Update()
 		{
 			foreach (TrackEntry entry in tracks.Values)
-				if (!entry.Loop) entry.IsComplete = true;
+				if (!entry.loop) entry.complete = true;
 		}
 	}
 
 	public class TrackEntry
 	{
-		public bool Loop { get; }
-		public bool IsComplete { get; internal set; }
+		internal readonly bool loop;
+		internal bool complete;
 
-		internal TrackEntry(bool loop) { Loop = loop; }
+		internal TrackEntry(bool loop) { this.loop = loop; }
 	}
 
 	public class Event

@@ -24,6 +24,6 @@ namespace Spine
 
 		public WaitForSpineAnimationComplete(TrackEntry trackEntry) { entry = trackEntry; }
 
-		public override bool keepWaiting { get { return entry != null && !entry.IsComplete; } }
+		public override bool keepWaiting { get { return entry != null && !entry.complete; } }
 	}
 }
