@@ -9,7 +9,7 @@ namespace I2.Loc
 
 		public static string CurrentLanguage { get; set; }
 
-		public static bool HasLanguage(string language, bool allowDiscartingRegion = true, bool initialize = true)
+		public static bool HasLanguage(string language, bool allowDiscardingRegion = true, bool initialize = true)
 		{
 			return Sources.Exists(s => s.languages.Contains(language));
 		}
