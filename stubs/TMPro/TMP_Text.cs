@@ -21,6 +21,17 @@ namespace TMPro
 
 		public void ForceMeshUpdate() { }
 
+		public Bounds bounds
+		{
+			get
+			{
+				TMP_TextInfo info = textInfo;
+				float width = 0f, height = info.lineCount * LineHeight;
+				foreach (TMP_LineInfo line in info.lineInfo) width = Mathf.Max(width, line.length);
+				return new Bounds(new Vector3(width / 2, -height / 2, 0f), new Vector3(width, height, 0f));
+			}
+		}
+
 		public TMP_TextInfo textInfo
 		{
 			get

@@ -1,4 +1,4 @@
-// Stand-in for 2D Toolkit's sprites (tk2dBaseSprite, tk2dSprite, tk2dSlicedSprite, tk2dTiledSprite): nothing is drawn; keeps the sprite, colour, scale and size callers read back.
+// Stand-in for 2D Toolkit's sprites (tk2dBaseSprite, tk2dSprite, tk2dSlicedSprite, tk2dTiledSprite): nothing is drawn; keeps the sprite, colour, scale and size callers read back (local bounds at 100 pixels a unit).
 using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
@@ -20,6 +20,10 @@ public class tk2dBaseSprite : MonoBehaviour
 	public bool FlipX { get; set; }
 
 	public tk2dSpriteDefinition GetCurrentSpriteDef() { return current; }
+
+	protected virtual Vector3 Size { get { return Vector3.zero; } }
+
+	public Bounds GetBounds() { return new Bounds(Vector3.zero, Vector3.Scale(Size, scale)); }
 
 	public void SetSprite(int newSpriteId)
 	{
@@ -55,6 +59,8 @@ public class tk2dSlicedSprite : tk2dBaseSprite
 {
 	public Vector2 dimensions { get; set; }
 	public Anchor anchor { get; set; }
+
+	protected override Vector3 Size { get { return dimensions * 0.01f; } }
 }
 
 public class tk2dTiledSprite : tk2dBaseSprite
