@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using KongregateAPI;
 using DorvaDex.Data;
 using DorvaDex.AbstractManagers;
 
