@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Synodex;
-using SynCore;
-using SynCore.SynDebug;
+using DorvaDex;
 
 /// <summary>
 /// Settings asset read through static members. They all go through the instance set in OnEnable, so

@@ -38,7 +38,7 @@ public class AppManager : GameManager
 	{
 		Messenger.AddListener("MANAGERS_BECAME_READY", new Callback(OnManagersBecameReady));
 		// Registered here so that every later service request carries these fields.
-		PelnoBex.RegisterCommonAPIFields(APIFields);
+		SynapseServer.RegisterCommonAPIFields(APIFields);
 		_status = TManagerStatus.Started;
 		int num = 1920;
 		// vSync must be off, or targetFrameRate is ignored.

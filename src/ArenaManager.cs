@@ -87,7 +87,7 @@ public class ArenaManager : GameManager
 	{
 		// The cached list is served until the server's NextUpdateTime passes; otherwise it is
 		// fetched again.
-		if (GlobalRankings != null && GlobalRankings.NextUpdateTime > SynCore.AbstractManagers.GameTime.seconds)
+		if (GlobalRankings != null && GlobalRankings.NextUpdateTime > DorvaDex.AbstractManagers.GameTime.seconds)
 		{
 			if (callback != null) callback(GlobalRankings);
 		}

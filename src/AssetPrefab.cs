@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Synodex.AssetBundleWrapper;
+using static Synodex.AssetBundleWrapper;
 using LanviMex.Utils;
 
 /// <summary>

@@ -75,12 +75,12 @@ public class AudioManager : GameManager
 
     void OnEnable()
     {
-        Messenger.AddListener(EventName.PLAYER_SETTING_UPDATED, OnPlayerSettingUpdated);
+        Messenger.AddListener(GameEvent.PLAYER_SETTING_UPDATED, OnPlayerSettingUpdated);
     }
 
     void OnDisable()
     {
-        Messenger.RemoveListener(EventName.PLAYER_SETTING_UPDATED, OnPlayerSettingUpdated);
+        Messenger.RemoveListener(GameEvent.PLAYER_SETTING_UPDATED, OnPlayerSettingUpdated);
     }
 
     public override void Shutdown() { _status = TManagerStatus.Shutdown; }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using DorvaDex;
 
 [AddComponentMenu("Tyrant/Managers/Authentication Manager")]
 public class AuthenticationManager : GameManager
@@ -73,12 +74,12 @@ public class AuthenticationManager : GameManager
         if (HasCredentials)
         {
             Debug.Log("authentication has credentials: " + UserID);
-            Messenger.Broadcast(EventName.CREDENTIALS_UPDATED);
+            Messenger.Broadcast(AuthenticationEvent.CREDENTIALS_UPDATED);
         }
 
         SynapseServer.RegisterCommonAPIFields(APIFields);
 
-        Messenger<string>.Broadcast(EventName.LOADING_EVENT, "Authenticating user...");
+        Messenger<string>.Broadcast(GameEvent.LOADING_EVENT, "Authenticating user...");
 
         StartCoroutine(StartRoutine());
     }
@@ -110,7 +111,7 @@ public class AuthenticationManager : GameManager
         Password = string.Empty;
         // Deletes every stored preference, including the no_sync flag, not only the credentials.
         PlayerPrefs.DeleteAll();
-        Messenger.Broadcast(EventName.CREDENTIALS_UPDATED);
+        Messenger.Broadcast(AuthenticationEvent.CREDENTIALS_UPDATED);
     }
 
     // MARK: - API calls: -
@@ -185,7 +186,7 @@ public class AuthenticationManager : GameManager
             AppInfo.EnableStagingMode(true);
         }
 
-		Messenger.Broadcast(EventName.CREDENTIALS_UPDATED);		
+		Messenger.Broadcast(AuthenticationEvent.CREDENTIALS_UPDATED);		
 		// Status becomes Started only here, after credentials are settled.
 		_status = TManagerStatus.Started;
 

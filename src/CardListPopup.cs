@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Shows a list of card IDs two per column, reusing a fixed pool of card views, and tags cards

@@ -1,6 +1,6 @@
 using LanviMex.Data;
 using LanviMex.Utils;
-using Managers;
+using static Managers;
 using UnityEngine;
 
 // Cardpool list item

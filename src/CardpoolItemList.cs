@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
-using Managers;
+using static Managers;
 using UnityEngine;
 
 public class CardpoolItemList : MonoBehaviour

@@ -4,7 +4,7 @@ using UnityEngine;
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Offers a card box: pool progress, chase card, countdown, buying, discount and analytics for each

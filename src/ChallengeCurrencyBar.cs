@@ -1,4 +1,4 @@
-using Managers;
+using static Managers;
 using TMPro;
 using UnityEngine;
 

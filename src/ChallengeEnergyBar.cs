@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Managers;
+using static Managers;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using DorvaDex.Data;
 using TMPro;
 using UnityEngine;

@@ -1,8 +1,8 @@
 using System;
 using LanviMex.Utils;
-using Managers;
+using static Managers;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

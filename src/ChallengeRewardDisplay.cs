@@ -1,5 +1,5 @@
 using LanviMex.Utils;
-using Managers;
+using static Managers;
 using DorvaDex;
 using DorvaDex.Data;
 using TMPro;

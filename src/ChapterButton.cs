@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using LanviMex.Data;
-using Managers;
+using static Managers;
 
 public class ChapterButton : MonoBehaviour
 {

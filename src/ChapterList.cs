@@ -2,7 +2,7 @@ using System;
 using LanviMex.Data;
 using UnityEngine;
 using System.Collections.Generic;
-using Managers;
+using static Managers;
 
 public class ChapterList : MonoBehaviour
 {

@@ -53,7 +53,7 @@ public class ConnectionLostSceneController : MonoBehaviour
     {
         // The wording depends on whether the managers had become ready: if so, a working
         // connection was lost; if not, none was ever made.
-        if (SynCore.AbstractManagers.IsReady)
+        if (DorvaDex.AbstractManagers.IsReady)
         {
             MessageText.text = LocalizationUtil.LocalizeMessage("Oops... Server Connection Lost", "Server Connection Lost");
             RetryText.text = LocalizationUtil.LocalizeUI("Reconnecting...", "Reconnecting");
@@ -97,7 +97,7 @@ public class ConnectionLostSceneController : MonoBehaviour
         yield return null;
         
         // Retry Connection
-        WWW www = new WWW(AppInfo.ZaldatraServerUrl);
+        WWW www = new WWW(AppInfo.SynapseServerUrl);
         yield return www;
 
         // All three checks must pass: the device has network, the request reported no error, and

@@ -1,7 +1,7 @@
 using LanviMex.Utils;
 using ArabicSupport;
 
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using UnityEngine;
 using TMPro;
 

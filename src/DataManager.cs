@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
-using Synapse;
-using SynCore.AbstractManagers;
+using DorvaDex;
 using DorvaDex.Data;
 
 [AddComponentMenu("Synapse/Managers/Data Manager")]
@@ -113,18 +112,18 @@ public class DataManager : AbstractManager
 		_itemsLoaded = 0;
 		if(!string.IsNullOrEmpty(tutorialFile)){
 			for(int i = 0; i < dataFiles.Length; i++){
-				if(dataFiles[i].key == "tutorialdata"){
+				if(dataFiles[i].key == "tutorial"){
 					// Overwrites the serialized entry in place, e.g. "tutorial2.xml" becomes
 					// "assets/tutorial2.xml", and the change persists for later refreshes.
-					dataFiles[i] = new Pair(){key = "tutorialdata", xmlUrl = "assets/"+tutorialFile};
+					dataFiles[i] = new Pair(){key = "tutorial", xmlUrl = "assets/"+tutorialFile};
 					break;
 				}
 			}
 		}
 		if(!string.IsNullOrEmpty(missionFile)){
 			for(int i = 0; i < dataFiles.Length; i++){
-				if(dataFiles[i].key == "missionsdata"){
-					dataFiles[i] = new Pair(){key = "missionsdata", xmlUrl = "assets/"+missionFile};
+				if(dataFiles[i].key == "missions"){
+					dataFiles[i] = new Pair(){key = "missions", xmlUrl = "assets/"+missionFile};
 					break;
 				}
 			}
@@ -151,7 +150,7 @@ public class DataManager : AbstractManager
 			dataMap[key] = localFile.text;
 		}else{
 			// The tick count makes each URL unique so an HTTP cache cannot return an earlier copy.
-			var www = SynCore.AbstractManagers.WWW.Begin(string.Format("{0}{1}?p={2}", AppInfo.SynapseServerUrl, resourceURL, System.DateTime.Now.Ticks));
+			var www = DorvaDex.AbstractManagers.WWW.Begin(string.Format("{0}{1}?p={2}", AppInfo.SynapseServerUrl, resourceURL, System.DateTime.Now.Ticks));
 			yield return www;
 			
 			Debug.Log("Loading XML " + key + " took " + (Time.time - startTime) + " seconds");

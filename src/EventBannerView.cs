@@ -1,7 +1,7 @@
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using System.Collections;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LanviMex.Utils;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

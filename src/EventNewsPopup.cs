@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using DorvaDex.AbstractManagers;
+using GameTime = DorvaDex.AbstractManagers.GameTime;
 
 public class EventNewsPopup : Popup {
   public tk2dUIScrollableArea Scroller;

@@ -100,7 +100,7 @@ public class FPSCounter : MonoBehaviour
                     textureList += "</size>";
 
                     // The bundle count is read only once the managers are ready.
-                    Text.text += "\n\n Asset Bundles: " + (SynCore.AbstractManagers.IsReady ? Managers.Assets.loadedBundlesCount : 0);
+                    Text.text += "\n\n Asset Bundles: " + (DorvaDex.AbstractManagers.IsReady ? Managers.Assets.loadedBundlesCount : 0);
                     Text.text += "\n Textures: " + textureCount + " / " + (totalSize / 1024 / 1024) + "MB" + (Profiler.enabled ? string.Empty : "*");
                     Text.text += "\n Memory: " + UnityEngine.SystemInfo.graphicsMemorySize + "MB / " + UnityEngine.SystemInfo.systemMemorySize + "MB";
                     Text.text += textureList;

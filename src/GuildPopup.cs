@@ -1,6 +1,6 @@
 using LanviMex.Helpers;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using System;
 using System.Linq;
 using TMPro;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using LanviMex.Utils;
 using LanviMex.Data;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using TMPro;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class HeroSquadButton: MonoBehaviour
 {

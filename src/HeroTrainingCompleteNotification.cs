@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class HeroTrainingCompleteNotification : MonoBehaviour
 {

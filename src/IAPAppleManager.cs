@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TyrantService.Data;
 using TyrantService.Responses;
 using UnityEngine;

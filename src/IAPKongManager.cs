@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DorvaDex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class ServiceKongProductData : DorvaDex.Data.ServiceData
 {

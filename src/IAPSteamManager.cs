@@ -2,7 +2,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DorvaDex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class ServiceSteamProductData : DorvaDex.Data.ServiceData
 {

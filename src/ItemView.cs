@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using TMPro;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Panel for one inventory item: icon, title, description, quantity or consume progress, level

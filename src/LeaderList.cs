@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorvaDex.Utility;
 using LanviMex.Data;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using LanviMex.Utils;
 using Com.VelteVel.SynLib.Global;
-using SynCore;
-using SynCore.Abstract;
+using DorvaDex;
 using TMPro;
 using UnityEngine;
 
@@ -303,7 +302,7 @@ public class LeaderTrainingPopup : Popup
 
     // A positive remaining time shows progress. Otherwise the task has ended and goes straight to
     // collection.
-    if (_currentTraining[0].EndTime - SynCore.AbstractManagers.GameTime.seconds > 0)
+    if (_currentTraining[0].EndTime - DorvaDex.AbstractManagers.GameTime.seconds > 0)
     {
       _leaderTrainingProgressPopup.Init(commander, _currentTraining[0], Hero.Leader);
       _leaderTrainingProgressPopup.setOnFinishNow((taskIndex) =>

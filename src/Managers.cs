@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FullInspector;
 using DorvaDex.Data;
-using DorvaDex.AbstractManagers;
+using DorvaDex;
 using LanviMex.Data;
 using LanviMex.Utils;
 using Synodex;
@@ -131,9 +131,8 @@ public class Managers : AbstractManagers
 	{
 		get
 		{
-			// Reports that logins are pending once the Kong object has logged, not while it is
-			// still waiting.
-			return KongGameObject.HasLogged;
+			// Logins are pending until the Kong object has logged.
+			return !KongGameObject.HasLogged;
 		}
 	}
 

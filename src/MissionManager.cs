@@ -1,4 +1,4 @@
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using LanviMex.Data;
 using DorvaDex.Data;
 using System;

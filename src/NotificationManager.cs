@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using LanviMex.Data;
 using LanviMex.Utils;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using JalreTro;
 using DorvaDex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 [AddComponentMenu("Tyrant/Managers/Player Manager")]
 public class PlayerManager : GameManager

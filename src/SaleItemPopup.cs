@@ -5,7 +5,7 @@ using TMPro;
 using LanviMex.Utils;
 using LanviMex.Data;
 using System.Linq;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Sale popup for a single item. If the item has a feature and uses the V2 display, it shows a card

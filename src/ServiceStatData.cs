@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using DorvaDex.Data;
-using DorvaDex.Debug;
-using DorvaDex.Utils;
 
 using LanviMex.Data;
 using LanviMex.Utils;

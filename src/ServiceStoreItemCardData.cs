@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 
 using DorvaDex.Data;
-using DorvaDex.Debug;
-using DorvaDex.Utils;
 
 using LanviMex.Data;
 using LanviMex.Utils;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using Synodex;
-using Synodex.AssetBundleWrapper;
+using static Synodex.AssetBundleWrapper;
 public class SpriteManager : GameManager
 {
 	//Dictionary matching all Sprite names

@@ -5,7 +5,7 @@ using UnityEngine;
 using DorvaDex.Data;
 using Tyrant.Metrics;
 using Tyrant.Logging;
-using Synodex.AssetBundleWrapper;
+using static Synodex.AssetBundleWrapper;
 using LanviMex.Utils;
 using Tyrant.UI;
 

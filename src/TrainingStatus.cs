@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 
 public class TrainingStatus : MonoBehaviour {

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Utils;
 using UnityEngine;
+using DorvaDex;
 using DorvaDex.Data;
 using I2.Loc;
 using TMPro;
@@ -334,7 +335,7 @@ public class AssetBundleManager : AbstractManager {
 	{
 		if(!bundleMap.ContainsKey(bundleID))
 		{
-			SynCore._Log<SynCore.SLog.Assets>.Error(SynCore.SLog.Assets.AssetBundleIsNotPresentInDownloadQueue, bundleID);
+			DorvaDex._Log<DorvaDex.SLog.Assets>.Error(DorvaDex.SLog.Assets.AssetBundleIsNotPresentInDownloadQueue, bundleID);
 			return null;
 		}
 		return bundleMap[bundleID];

@@ -105,7 +105,7 @@ namespace Synodex
 
 			string error = null;
 
-			WWW www = SynCore.AbstractManagers.WWW.LoadFromCacheOrDownload(_bundleUrl, data.version);
+			WWW www = DorvaDex.AbstractManagers.WWW.LoadFromCacheOrDownload(_bundleUrl, data.version);
 			yield return www;
 
 			if (www.error != null)
