@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using LanviMex.Utils;
-using ServiceProxy;
 using Supersonic;
 using Data = LanviMex.Data;
 

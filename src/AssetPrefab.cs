@@ -65,7 +65,7 @@ public class AssetPrefab : MonoBehaviour {
 		LoadAsset();
 	}
 	
-	public void LoadAsset( string assetName, int bundleID, string localPrefix = "Prefabs/", string loadingPrefab = "Prefabs/LoadWheel") {
+	public void LoadAsset( string assetName, int bundleID = 0, string localPrefix = "Prefabs/", string loadingPrefab = "Prefabs/LoadWheel") {
 		Reset();
 		_assetName = assetName;
 		_bundleID = bundleID;

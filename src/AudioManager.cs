@@ -385,6 +385,17 @@ public class AudioManager : GameManager
         return soundAudioClip;
     }
 
+    public bool isPreLoaded(string clipName)
+    {
+        return SoundBank != null && SoundBank.ContainsKey(clipName);
+    }
+
+    public IEnumerator PreLoadSFX(string clipName)
+    {
+        GetSound(clipName);
+        yield break;
+    }
+
     public void PlaySoundDefault()
     {
         if (DefaultSound == null) { return; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using LanviMex.Utils;
 
 public class BoardSceneController : MonoBehaviour 
 {
@@ -736,19 +737,19 @@ public class BoardSceneController : MonoBehaviour
 			ServiceCombatCardMapData entity = PlayerHand.Find(x => x.CardUID == draw.CardUID);
 			
 			//preload audio
-			foreach (ServiceCardSkillData skill in entity.Skills)
+			foreach (ServiceSkillData skill in entity.Stats.Skills)
 			{
 				//get skill from its ID:
-				LanviMex.Data.Skill cb_skill = Managers.Skill.GetSkillById(skill.Id);
+				LanviMex.Data.SkillType cb_skill = Managers.Card.GetSkillTypeByID(skill.SkillID);
 				
 				//double-check a valid skill is returned:
-				if (cb_skill != null && cb_skill.SfxEffectName != LanviMex.Data.Skill.NONE_STRING && cb_skill.SfxEffectName != "-")
+				if (cb_skill != null && cb_skill.Sound != LanviMex.Data.SkillType.NONE_STRING && cb_skill.Sound != "-")
 				{
 					//preload audio file if not already:
-					if (!Managers.Audio.isPreLoaded(cb_skill.SfxEffectName))
+					if (!Managers.Audio.isPreLoaded(cb_skill.Sound))
 					{
-						P31Debug.Log("	Preloading SFX " + cb_skill.SfxEffectName);
-						yield return StartCoroutine(Managers.Audio.PreLoadSFX(cb_skill.SfxEffectName));
+						P31Debug.Log("	Preloading SFX " + cb_skill.Sound);
+						yield return StartCoroutine(Managers.Audio.PreLoadSFX(cb_skill.Sound));
 					}
 				}
 			}
@@ -771,19 +772,19 @@ public class BoardSceneController : MonoBehaviour
 			}
 			
 			//preload audio
-			foreach (ServiceCardSkillData skill in entity.Skills)
+			foreach (ServiceSkillData skill in entity.Stats.Skills)
 			{
 				//get skill from its ID:
-				LanviMex.Data.Skill cb_skill = Managers.Skill.GetSkillById(skill.Id);
+				LanviMex.Data.SkillType cb_skill = Managers.Card.GetSkillTypeByID(skill.SkillID);
 				
 				//double-check a valid skill is returned:
-				if (cb_skill != null && cb_skill.SfxEffectName != LanviMex.Data.Skill.NONE_STRING && cb_skill.SfxEffectName != "-")
+				if (cb_skill != null && cb_skill.Sound != LanviMex.Data.SkillType.NONE_STRING && cb_skill.Sound != "-")
 				{
 					//preload audio file if not already:
-					if (!Managers.Audio.isPreLoaded(cb_skill.SfxEffectName))
+					if (!Managers.Audio.isPreLoaded(cb_skill.Sound))
 					{
-						P31Debug.Log("	Preloading SFX " + cb_skill.SfxEffectName);
-						yield return StartCoroutine(Managers.Audio.PreLoadSFX(cb_skill.SfxEffectName));
+						P31Debug.Log("	Preloading SFX " + cb_skill.Sound);
+						yield return StartCoroutine(Managers.Audio.PreLoadSFX(cb_skill.Sound));
 					}
 				}
 			}

@@ -5,9 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using ServiceProxy;
 using Data = LanviMex.Data;
-using Utilities;
 
 public class BossSelectPopup : Popup {
 

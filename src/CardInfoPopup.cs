@@ -684,7 +684,7 @@ public class CardInfoPopup : Popup
         }
         
         ServiceSkillData skill;
-        CardSkillType skillType;
+        SkillType skillType;
 
         CardView.CardField cardField;
         string skillName;
@@ -865,13 +865,13 @@ public class CardInfoPopup : Popup
                         var skillicon = Managers.Card.getSkillIcon(status.OriginatingSkill);
                         Effects[numEffects].transform.FindChild("Icon").GetComponent<tk2dSprite>().SetSprite(skillicon, "placeholderSkillIcon");
 
-                        var skillName = Managers.Card.getSkillName(status.OriginatingSkill) + " " + status.StatusValue.ToString();
+                        var statusSkillName = Managers.Card.getSkillName(status.OriginatingSkill) + " " + status.StatusValue.ToString();
 
                         // This requires OriginatingSkill to be at least one character long, or
                         // Substring throws.
-                        var cardSkillName = status.OriginatingSkill.Substring(0, 1).ToUpper() + status.OriginatingSkill.Substring(1, status.OriginatingSkill.Count() - 1) + " " + status.StatusValue.ToString();
+                        var statusCardSkillName = status.OriginatingSkill.Substring(0, 1).ToUpper() + status.OriginatingSkill.Substring(1, status.OriginatingSkill.Count() - 1) + " " + status.StatusValue.ToString();
                         Effects[numEffects].SetOnTap(() => {
-                            Managers.Popup.Message(skillName);
+                            Managers.Popup.Message(statusSkillName);
                         });
                         numEffects++;
                     }

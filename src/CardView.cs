@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using DG.Tweening;
-using UI.Util;
 using UnityEngine.UI;
 using LanviMex.Data;
 
@@ -404,7 +403,7 @@ public abstract class CardView : MonoBehaviour
     /// <summary>
     /// Initializes the CardView with the given level/stats and a fake UID.  Useful in shops.
     /// </summary>
-    public void initialize(LanviMex.Data.Card model, int cardLevel)
+    public void initialize(LanviMex.Data.Card model, int cardLevel = 1)
     {
         var levelStats 	= model.getLevel(cardLevel);
         // Shop cards get uid 0, index 0, status offScreen, crafted and zero fragments. Health,
@@ -500,7 +499,7 @@ public abstract class CardView : MonoBehaviour
     /// <summary>
     /// Displays the indicated card effect via an animation.
     /// </summary>
-    public abstract void showEffect(string prefabPath, string animationName, string effectId, bool loop);
+    public abstract void showEffect(string prefabPath, string animationName, string effectId, bool loop = true);
 
     /// <summary>
     /// Hides the indicated effect.

@@ -628,7 +628,7 @@ public class CardViewFull : CardView, ICombatEntity
         rarityGlow.SetActive(false);
     }
 
-    public override void showEffect(string prefabPath, string animationName, string effectId, bool loop)
+    public override void showEffect(string prefabPath, string animationName, string effectId, bool loop = true)
     {
         GameObject effect = Instantiate(Resources.Load(prefabPath)) as GameObject;
         effect.SetActive(true);

@@ -187,7 +187,7 @@ public class CardpoolPopup : Popup {
 	private void showTimeRemaining() {
 		// An end time of zero or less means no time limit, so the countdown is hidden.
 		TimeRemainingText.gameObject.SetActive( model.EndTime > 0 );
-		ScreenUtil.ShowCountdown( TimeRemainingText, (float) this.timeRemaining, LocalizationUtil.LocalizeUI("Ended"), string.Empty, true );
+		ScreenUtil.ShowCountdown( TimeRemainingText, (long) this.timeRemaining, LocalizationUtil.LocalizeUI("Ended"), string.Empty, true );
 	}
 	
 	public void OnTabChange() {

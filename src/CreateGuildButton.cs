@@ -1,5 +1,4 @@
 using LanviMex;
-using LanviMex.Messages;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using LanviMex.Data;
 using LanviMex.Utils;
-using LanviMex.ViewModels;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using LanviMex.Resources;
-using LanviMex.Def;
 using LanviMex.Utils;
 using System.Collections;
 using System.Collections.Generic;

@@ -38,8 +38,8 @@ public class EventMapSceneController : MonoBehaviour
 
 	private void Start() 
 	{
-		Messenger.AddListener(Messages.SCREEN_LOADED, OnScreenLoaded);
-		Messenger.AddListener(Messages.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.AddListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.AddListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
 
 		CurrentEvent = Managers.Events.CurrentPVEEvent;
 
@@ -136,8 +136,8 @@ public class EventMapSceneController : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		Messenger.RemoveListener(Messages.BACK_BUTTON_PRESSED, GoBack);
-		Messenger.RemoveListener(Messages.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.RemoveListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.RemoveListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
 	}
 
 	private void OnScreenLoaded()
@@ -279,7 +279,7 @@ public class EventMapSceneController : MonoBehaviour
 		}
 		
 		touchEnabled = true;
-		Messenger.Broadcast(Messages.SCENE_READY);
+		Messenger.Broadcast(GameEvent.SCENE_READY);
 	}
 
 	private void ShowMissionPopup(int missionID)

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Spine.Unity;
 using LanviMex.Utils;
-using LanviMex.Enum;
 using DG.Tweening;
 using Prime31;
 

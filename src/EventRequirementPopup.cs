@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using LanviMex;
 using LanviMex.Utils;
-using LanviMex.Enum;
 
 public class EventRequirementPopup : Popup {
   public GameObject EditDeckButton;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DorvaDex.Data;
-using TyrantService.Data;
-using TyrantService.Responses;
 using UnityEngine;
 
 /// <summary>

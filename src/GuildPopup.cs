@@ -1,4 +1,3 @@
-using LanviMex.Helpers;
 using LanviMex.Utils;
 using static DorvaDex.AbstractManagers;
 using System;

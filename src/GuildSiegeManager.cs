@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static DorvaDex.AbstractManagers;
 using DorvaDex.Data;
-using TyrantService.Data;
-using TyrantService.Responses;
 using UnityEngine;
 
 /// <summary>
@@ -112,7 +110,7 @@ public class GuildSiegeManager : GameManager
     #endregion
 
     #region Queries
-    public Coroutine GetGuildSiegeStatus(Action<GameServiceResponse> callback)
+    public Coroutine GetGuildSiegeStatus(Action<GameServiceResponse> callback = null)
     {
         return StartCoroutine(Service.GetGuildSiegeStatus(callback));
     }
@@ -136,7 +134,7 @@ public class GuildSiegeManager : GameManager
     {
         StartCoroutine(Service.FightGuildSiege(slotID, callback));
     }
-    public Coroutine GetGuildSiegeHistory(Action<GameServiceResponse> callback)
+    public Coroutine GetGuildSiegeHistory(Action<GameServiceResponse> callback = null)
     {
         return StartCoroutine(Service.GetGuildSiegeHistory(callback));
     }

@@ -53,23 +53,23 @@ public class GuildSiegeSceneController : MonoBehaviour
 
 	private void Awake()
 	{
-		Messenger.AddListener(Messages.SCREEN_TRANSITION_IN, ScreenTransitionIn);
-		Messenger.AddListener(Messages.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
-		Messenger.AddListener(Messages.SCREEN_LOADED, OnScreenLoaded);
-		Messenger.AddListener(Messages.GUILD_SIEGE_STATUS_UPDATED, OnGuildSiegeStatusUpdated);
+		Messenger.AddListener(GameEvent.SCREEN_TRANSITION_IN, ScreenTransitionIn);
+		Messenger.AddListener(GameEvent.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
+		Messenger.AddListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.AddListener(GameEvent.GUILD_SIEGE_STATUS_UPDATED, OnGuildSiegeStatusUpdated);
 		// A history update triggers the same full redraw as a status update.
-		Messenger.AddListener(Messages.GUILD_SIEGE_HISTORY_UPDATED, OnGuildSiegeStatusUpdated);
-		Messenger.AddListener(Messages.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.AddListener(GameEvent.GUILD_SIEGE_HISTORY_UPDATED, OnGuildSiegeStatusUpdated);
+		Messenger.AddListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
 	}
 
 	private void OnDestroy()
 	{
-		Messenger.RemoveListener(Messages.SCREEN_TRANSITION_IN, ScreenTransitionIn);
-		Messenger.RemoveListener(Messages.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
-		Messenger.RemoveListener(Messages.SCREEN_LOADED, OnScreenLoaded);
-		Messenger.RemoveListener(Messages.GUILD_SIEGE_STATUS_UPDATED, OnGuildSiegeStatusUpdated);
-		Messenger.RemoveListener(Messages.GUILD_SIEGE_HISTORY_UPDATED, OnGuildSiegeStatusUpdated);
-		Messenger.RemoveListener(Messages.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.RemoveListener(GameEvent.SCREEN_TRANSITION_IN, ScreenTransitionIn);
+		Messenger.RemoveListener(GameEvent.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
+		Messenger.RemoveListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.RemoveListener(GameEvent.GUILD_SIEGE_STATUS_UPDATED, OnGuildSiegeStatusUpdated);
+		Messenger.RemoveListener(GameEvent.GUILD_SIEGE_HISTORY_UPDATED, OnGuildSiegeStatusUpdated);
+		Messenger.RemoveListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
 	}
 
 	private void Start()
@@ -113,7 +113,7 @@ public class GuildSiegeSceneController : MonoBehaviour
 	private IEnumerator StartRoutine()
 	{		
 		touchEnabled = true;
-		Messenger.Broadcast(Messages.SCENE_READY);
+		Messenger.Broadcast(GameEvent.SCENE_READY);
 		yield break;
 	}
 

@@ -1,7 +1,5 @@
 using System;
 using DorvaDex.Data;
-using TyrantService.Data;
-using TyrantService.Responses;
 using UnityEngine;
 
 [AddComponentMenu("Tyrant/Managers/Guild War Manager")]
@@ -123,7 +121,7 @@ public class GuildWarManager : GameManager
 
     #region service requests
 
-    public void GetGuildWarStatus(Action<GetGuildWarStatusResponse> callback)
+    public void GetGuildWarStatus(Action<GetGuildWarStatusResponse> callback = null)
     {
         StartCoroutine(Service.GetGuildWarStatus(callback));
     }

@@ -74,12 +74,12 @@ public class GuildWarSceneController : MonoBehaviour
 
 		_particleSystems = new List<ParticleSystem>();
 		
-		Messenger.AddListener(Constants.EventNames.SCREEN_TRANSITION_IN, ScreenTransitionIn);
-		Messenger.AddListener(Constants.EventNames.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
-		Messenger.AddListener(Constants.EventNames.SCREEN_LOADED, OnScreenLoaded);
-		Messenger.AddListener(Constants.EventNames.UPDATE_GUILD_WAR_STATUS, OnUpdateGuildWarStatus);
-		Messenger.AddListener(Constants.EventNames.TUTORIAL_DEACTIVATED, EndTutorial);
-		Messenger.AddListener(Constants.EventNames.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.AddListener(GameEvent.SCREEN_TRANSITION_IN, ScreenTransitionIn);
+		Messenger.AddListener(GameEvent.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
+		Messenger.AddListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.AddListener(GameEvent.UPDATE_GUILD_WAR_STATUS, OnUpdateGuildWarStatus);
+		Messenger.AddListener(GameEvent.TUTORIAL_DEACTIVATED, EndTutorial);
+		Messenger.AddListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
 	}
 
 	void Start()
@@ -142,12 +142,12 @@ public class GuildWarSceneController : MonoBehaviour
 	{
 		// These calls mirror the listeners added in Awake. Each handler must be removed here or it
 		// stays registered after the screen is destroyed.
-		Messenger.RemoveListener(Constants.EventNames.SCREEN_TRANSITION_IN, ScreenTransitionIn);
-		Messenger.RemoveListener(Constants.EventNames.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
-		Messenger.RemoveListener(Constants.EventNames.SCREEN_LOADED, OnScreenLoaded);
-		Messenger.RemoveListener(Constants.EventNames.UPDATE_GUILD_WAR_STATUS, OnUpdateGuildWarStatus);
-		Messenger.RemoveListener(Constants.EventNames.TUTORIAL_DEACTIVATED, EndTutorial);
-		Messenger.RemoveListener(Constants.EventNames.BACK_BUTTON_PRESSED, GoBack);
+		Messenger.RemoveListener(GameEvent.SCREEN_TRANSITION_IN, ScreenTransitionIn);
+		Messenger.RemoveListener(GameEvent.SCREEN_TRANSITION_OUT, ScreenTransitionOut);
+		Messenger.RemoveListener(GameEvent.SCREEN_LOADED, OnScreenLoaded);
+		Messenger.RemoveListener(GameEvent.UPDATE_GUILD_WAR_STATUS, OnUpdateGuildWarStatus);
+		Messenger.RemoveListener(GameEvent.TUTORIAL_DEACTIVATED, EndTutorial);
+		Messenger.RemoveListener(GameEvent.BACK_BUTTON_PRESSED, GoBack);
 	}
 	
 	#endregion
@@ -225,7 +225,7 @@ public class GuildWarSceneController : MonoBehaviour
 
 		touchEnabled = true;
 
-		Messenger.Broadcast(Constants.EventNames.SCENE_READY);
+		Messenger.Broadcast(GameEvent.SCENE_READY);
 	}
 
 	void ScreenTransitionIn()
@@ -309,13 +309,13 @@ public class GuildWarSceneController : MonoBehaviour
 		{
 			// Defer the update. Re-broadcasting when the popup hides runs this handler again once
 			// the screen is unobstructed.
-			_rankingsPopup.setOnHide((a) => { Messenger.Broadcast(Constants.EventNames.UPDATE_GUILD_WAR_STATUS); } );
+			_rankingsPopup.setOnHide((a) => { Messenger.Broadcast(GameEvent.UPDATE_GUILD_WAR_STATUS); } );
 			return;
 		}
 
 		if(_infoPopup != null && _infoPopup.IsVisible)
 		{
-			_infoPopup.setOnHide((a) => { Messenger.Broadcast(Constants.EventNames.UPDATE_GUILD_WAR_STATUS); } );
+			_infoPopup.setOnHide((a) => { Messenger.Broadcast(GameEvent.UPDATE_GUILD_WAR_STATUS); } );
 			return;
 		}
 		//have to exclude the rewards popup inside the info popup as they do not fire the same hide event
@@ -328,7 +328,7 @@ public class GuildWarSceneController : MonoBehaviour
 
 		if(_rewardsPopup != null && _rewardsPopup.IsVisible)
 		{
-			_rewardsPopup.setOnHide((a) => { Messenger.Broadcast(Constants.EventNames.UPDATE_GUILD_WAR_STATUS); } );
+			_rewardsPopup.setOnHide((a) => { Messenger.Broadcast(GameEvent.UPDATE_GUILD_WAR_STATUS); } );
 			return;
 		}
 

@@ -1,4 +1,3 @@
-using LanviMex.Analytics;
 using System;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DorvaDex.Data;
-using TyrantService.Data;
-using TyrantService.Responses;
 
 /// <summary>
 /// Caches hero training settings, the player's hero squad and boost levels, and falls back to the

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using static DorvaDex.AbstractManagers;
-using TyrantService.Data;
-using TyrantService.Responses;
 using UnityEngine;
 
 /// <summary>

@@ -446,7 +446,7 @@ public class LTEManager : GameManager
 	bool _isUpdating;
 
 	// update cycle challenges
-	public Coroutine UpdateCyclingChallenges(System.Action callback) {
+	public Coroutine UpdateCyclingChallenges(System.Action callback = null) {
 		// Prevents overlapping updates. While one is running, this returns null and the callback
 		// is never invoked.
 		if (!_isUpdating) {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LanviMex.Utils;
-using Com.VelteVel.SynLib.Global;
 using DorvaDex;
 using TMPro;
 using UnityEngine;

@@ -94,7 +94,7 @@ public class MailboxManager : GameManager
 		return _mails.Find(x => x.MailID == mailID && x.Type == mailType);
 	}
 
-	public void MarkMessageRead(int mailID, int mailType, Action<MailboxResponse> callback)
+	public void MarkMessageRead(int mailID, int mailType, Action<MailboxResponse> callback = null)
 	{
 		StartCoroutine(Service.MarkMessageRead(mailID, mailType, callback));
 	}
@@ -109,7 +109,7 @@ public class MailboxManager : GameManager
 		StartCoroutine(Service.ClaimMessageRewards(mailID, mailType, callback));
 	}
 
-	public void GetMailMessages(Action<MailboxResponse> callback)
+	public void GetMailMessages(Action<MailboxResponse> callback = null)
 	{
 		StartCoroutine(Service.GetMailMessages(callback));
 	}

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using LanviMex.Core;
 using LanviMex.Data;
 using LanviMex.Utils;
 

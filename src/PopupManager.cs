@@ -498,7 +498,7 @@ public class PopupManager : GameManager {
         return popup;
     }
 
-    public LoadingPopup Loading(string Message, System.Action<Popup> OnShow = null, System.Action<Popup> OnHide = null, bool isStackable = false) {
+    public LoadingPopup Loading(string Message = "", System.Action<Popup> OnShow = null, System.Action<Popup> OnHide = null, bool isStackable = false) {
         // create popup, send message, show 
         LoadingPopup popup = Load<LoadingPopup>(LoadingPopupPrefab);
         popup.Init(Message);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using LanviMex.Data;
-using LanviMex.Managers;
 using LanviMex.Utils;
 using Spine.Unity;
 using UnityEngine;
@@ -91,7 +90,7 @@ public class QuestCompletePopup : Popup
     }
 
 
-    private void OnCompleteAchievement(LanviMex.Data.CompleteAchievementResponse response)
+    private void OnCompleteAchievement(CompleteAchievementResponse response)
     {
         IsTouchEnabled = true;
 

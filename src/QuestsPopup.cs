@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LanviMex.Data;
-using LanviMex.Managers;
 using LanviMex.Utils;
 using UnityEngine;
 

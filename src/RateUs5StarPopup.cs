@@ -1,4 +1,3 @@
-using LanviMex.Managers;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using LanviMex.Managers;
 using LanviMex.Utils;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using LanviMex.Data;
-using LanviMex.Managers;
 using LanviMex.Utils;
 using TMPro;
 using UnityEngine;
@@ -93,7 +92,7 @@ public class ResearchAdBoostPopup : Popup
                         // thank-you message.
                         LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.LocalizeUI("Processing...", "Processing"));
 
-                        Managers.Combo.AdRushResearch(researchSlot.Index, delegate (LanviMex.Data.AdRushResearchResponse b) {
+                        Managers.Combo.AdRushResearch(researchSlot.Index, delegate (AdRushResearchResponse b) {
                             loading.Hide();
                             researchSlot.Refresh();
                         });

@@ -1,6 +1,5 @@
 using System.Collections;
 using LanviMex.Data;
-using LanviMex.Managers;
 using Spine.Unity;
 using UnityEngine;
 

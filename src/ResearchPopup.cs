@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using LanviMex.Data;
-using LanviMex.Service;
 
 public class ResearchPopup : Popup {
     public tk2dCameraAnchor CloseButtonAnchor;

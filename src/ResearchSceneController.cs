@@ -4,9 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using LanviMex.Data;
-using LanviMex.Defs;
-using LanviMex.Events;
-using LanviMex.Combat;
 using LanviMex.Utils;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using LanviMex.Data;
-using LanviMex.Social;
 using LanviMex.Utils;
 using TMPro;
 using UnityEngine;

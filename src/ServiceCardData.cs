@@ -21,7 +21,7 @@ public class ServiceCardData : DorvaDex.Data.ServiceData
         CopyData(data);
     }
 
-    public ServiceCardData(int CardID, int Level)
+    public ServiceCardData(int CardID, int Level = 1)
     {
         this.CardID = CardID;
         this.Level = Level;

@@ -1,4 +1,3 @@
-using LanviMex.Managers;
 using LanviMex.Utils;
 using System.Collections.Generic;
 using System.Linq;

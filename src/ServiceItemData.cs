@@ -1,5 +1,4 @@
 using LanviMex;
-using LanviMex.Core.Utils;
 using LanviMex.Utils;
 using DorvaDex.Data;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
-using LanviMex.Events;
 
 /// <summary>
 /// Shop screen that holds a permanent shop popup and, on entry, shows quests finished since the

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using DorvaDex.Data;
-using Tyrant.Metrics;
-using Tyrant.Logging;
 using static Synodex.AssetBundleWrapper;
 using LanviMex.Utils;
-using Tyrant.UI;
 
 [AddComponentMenu("Tyrant/Managers/Store Manager")]
 public class StoreManager : GameManager
@@ -98,7 +95,7 @@ public class StoreManager : GameManager
 		return result && Managers.Player.HardCurrency >= item.PremiumCost && Managers.Player.SoftCurrency >= item.RegularCost;
 	}
 
-	public void Refresh (Action<GetStoreDataResponse> callback)
+	public void Refresh (Action<GetStoreDataResponse> callback = null)
 	{
 		StartCoroutine(Service.GetStoreData(callback));
 	}

@@ -149,7 +149,7 @@ public class TyrantMobileService : IGameService
 		return this.callAPI<SetUserFlagResponse>("setUserFlag", args, callback);
 	}
 
-	public IEnumerator SetUserName(string name, System.Action<SetUserNameResponse> callback)
+	public IEnumerator SetUserName(string name, System.Action<SetUserNameResponse> callback = null)
 	{
 		Hashtable args = new Hashtable();
 		args.Add("name", name);
@@ -217,7 +217,7 @@ public class TyrantMobileService : IGameService
 		return this.callAPI<GetVersionResponse>("getVersionNumber", null, callback);
 	}
 	
-	public IEnumerator GetUserData(System.Action<APIResponse> callback)
+	public IEnumerator GetUserData(System.Action<APIResponse> callback = null)
 	{
 		return this.callAPI<APIResponse>("getUserData", null, callback);
 	}

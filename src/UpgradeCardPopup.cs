@@ -632,7 +632,7 @@ public class UpgradeCardPopup : Popup
 				string cardCode = cardData.Stats.DisplayLevel.ToString() + new string ('*', cardData.Stats.FusionLevel);
 				string message = LocalizationUtil.getLocalizedString(@"Messages/Need Card Fusion Message", string.Empty);
 				message = message.Replace(@"{0}", cardCode);
-				Managers.Popup.Message(message, delay:4f);
+				Managers.Popup.Message(message, duration:4f);
 			}
 			else if (Managers.Deck.getNumDeckCards(Managers.Deck.CurrentDeckID) <= Managers.Deck.MinDeckCards && Managers.Deck.IsCardInDeck(cardData) && Managers.Deck.IsCardInDeck(fusionCardPairData))
 			{
@@ -676,7 +676,7 @@ public class UpgradeCardPopup : Popup
 			// currency check applies.
 			if (!hasEnoughToUpgrade(instantUpgrade) || !hasEnoughFragmentsToUpgrade())
 			{
-				Managers.Popup.Message(notEnoughToUpgradeMessage(), delay:4f);
+				Managers.Popup.Message(notEnoughToUpgradeMessage(), duration:4f);
 			}
 			else if (instantUpgrade && !_gemsConfirmed)
 			{
@@ -735,7 +735,7 @@ public class UpgradeCardPopup : Popup
 		// finishes.
 		if (waitForServerResponse)
 		{
-			LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.getLocalizedString(@"UI Text/Processing", @"Processing..."), ignoreStandardAnimation:true);
+			LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.getLocalizedString(@"UI Text/Processing", @"Processing..."));
 			
 			// Increment Server Data too
 			if (instantUpgrade)
@@ -976,7 +976,7 @@ public class UpgradeCardPopup : Popup
 		int fusionResultUnitIndex = 0;
 		if (waitForServerResponse)
 		{
-			LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.getLocalizedString(@"UI Text/Processing", @"Processing..."), ignoreStandardAnimation:true);
+			LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.getLocalizedString(@"UI Text/Processing", @"Processing..."));
 
 			bool finished = false;
 		

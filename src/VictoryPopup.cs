@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
-using LanviMex.Network;
 using LanviMex.Utils;
 
 /// <summary>

@@ -18,6 +18,7 @@ namespace TMPro
 		public Material fontSharedMaterial { get; set; }
 
 		public void SetText(string value) { text = value; }
+		public void SetText(string format, float arg0) { text = format.Replace("{0}", arg0.ToString()); }
 
 		public void ForceMeshUpdate() { }
 

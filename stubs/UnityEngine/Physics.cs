@@ -12,6 +12,7 @@ namespace UnityEngine
             this.size = size;
         }
 
+        public Vector3 extents { get { return size / 2; } }
         public Vector3 min { get { return center - size / 2; } }
         public Vector3 max { get { return center + size / 2; } }
 

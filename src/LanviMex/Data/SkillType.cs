@@ -62,6 +62,7 @@ namespace LanviMex.Data
 		/// </summary>
 		public const string SKILL_BOOST = "skill_value";
 		public const string NIMBUS = "nimbus";
+		public const string NONE_STRING = "none";
 
 		public SkillType()
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Synodex;
-using LanviMex.UI;
 using TMPro;
 using Spine;
 using DarkTonic.MasterAudio;
