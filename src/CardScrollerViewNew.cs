@@ -547,7 +547,7 @@ public class CardScrollerViewNew : MonoBehaviour
 							}
 							else
 							{
-								cardViewFull.banner = ((!Managers.Combo.IsComboInInventory(comboResult) && !Managers.Combo.IsResearchingCombo(comboResult)) ? CardView.Banner.newCombo : CardView.Banner.knownCombo);
+								cardViewFull.banner = ((!Managers.Combo.IsComboInInventory(comboResult) && !Managers.Combo.IsResearchingCombo(comboResult)) ? CardView.Banner.needsResearch : CardView.Banner.learnedCombo);
 							}
 						}
 						else

@@ -80,17 +80,17 @@ public class CreateGuildPopup : Popup
 			yield break;
 		}
 
-		GuildRecruitmentStatus guildRecruitmentStatus = GuildRecruitmentStatus.RecruitingAuto;
+		int guildRecruitmentStatus = ServiceGuildData.RECRUITMENT_OPEN;
 
 		// Toggle order is 0 automatic join, 1 join by request, 2 not recruiting.
 		if (GuildType.SelectedIndex == 1)
 		{
-			guildRecruitmentStatus = GuildRecruitmentStatus.RecruitingRequired;
+			guildRecruitmentStatus = ServiceGuildData.RECRUITMENT_INVITE;
 		}
 
 		if (GuildType.SelectedIndex == 2)
 		{
-			guildRecruitmentStatus = GuildRecruitmentStatus.NotRecruiting;
+			guildRecruitmentStatus = ServiceGuildData.RECRUITMENT_CLOSED;
 		}
 
 		string message = GreetingInputField.Text;
@@ -107,7 +107,7 @@ public class CreateGuildPopup : Popup
 
 		if (Managers.Guild.Guild != null)
 		{
-			yield return StartCoroutine(Managers.Guild.SetGuildSettings(Managers.Guild.Guild.Name, (int)guildRecruitmentStatus, minRank, message, iconID));
+			yield return StartCoroutine(Managers.Guild.SetGuildSettings(Managers.Guild.Guild.Name, guildRecruitmentStatus, minRank, message, iconID));
 
 			Hide();
 		}

@@ -67,11 +67,11 @@ public class EventRewardTiersPopup : Popup
     // Guild wars use the guild's rank with personal points, and sieges take rank from the siege
     // manager, so "rank" is not always the player's own.
     switch(_event.Type){
-      case EventType.GuildWar:
+      case ServiceEventData.EventType.GuildWar:
         _rank = _event.GuildWarData.GuildRank;
         _points = _event.GuildWarData.PersonalPoints;
         break;
-      case EventType.Siege:
+      case ServiceEventData.EventType.GuildSiege:
         _rank = Managers.GuildSiege.GetSiegeRank();
         _points = _event.Points;
         break;
@@ -126,7 +126,7 @@ public class EventRewardTiersPopup : Popup
 		PointsDisplay.initialize(_event);
 		RankDisplay.initialize(_event);
 
-    if(_event.Type == EventType.GuildWar || _event.Type == EventType.Siege)
+    if(_event.Type == ServiceEventData.EventType.GuildWar || _event.Type == ServiceEventData.EventType.GuildSiege)
 		{
 			RankRequirementBadge.gameObject.SetActive(true);
 			RankRequirementBadge.SetSprite(Managers.Guild.GetIcon(Managers.Guild.Guild.Icon).Name);
@@ -546,7 +546,7 @@ public class EventRewardTiersPopup : Popup
 
 			RewardsContainer.AddLayout( reward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem() );
 
-			if(order.Type == ServiceEventRewardData.BundleType.CARD)
+			if(order.Type == EventReward.RewardType.Card)
 			{
 				reward.SetOnTap( (a)=>
 				{
@@ -583,7 +583,7 @@ public class EventRewardTiersPopup : Popup
 	{
 		string message = string.Empty;
 
-		if(_event.Type == EventType.GuildWar)
+		if(_event.Type == ServiceEventData.EventType.GuildWar)
 		{
 			switch((RewardTab)Tabs.SelectedIndex)
 			{
@@ -591,7 +591,7 @@ public class EventRewardTiersPopup : Popup
 				case RewardTab.Milestones: message = LocalizationUtil.LocalizeMessage("Earn extra rewards along the way just for competing in the Rumble. For each tier you unlock, you’ll be rewarded with a new set of prizes.", "Guild Milestone Info Message"); break;
 			}
 		}
-    else if(_event.Type == EventType.Siege)
+    else if(_event.Type == ServiceEventData.EventType.GuildSiege)
     {
       message = LocalizationUtil.LocalizeMessage("Earn the highest ranking with your guild to unlock the best rewards! Once your rankings turn white, it means you’re eligible for that reward tier if you win!", "Guild Siege Info Message");
     }

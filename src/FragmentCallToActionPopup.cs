@@ -51,7 +51,7 @@ public class FragmentCallToActionPopup : Popup
 						ServiceEventData eventData = Managers.Events.GetEvent(action.ActionId);
 						string eventName = eventData.Name;
 						string spriteName = "Challenges";
-						if(eventData.Type == EventType.GuildWar)
+						if(eventData.Type == ServiceEventData.EventType.GuildWar)
 						{
 							spriteName = "mm_guildWar";
 						}
@@ -92,19 +92,19 @@ public class FragmentCallToActionPopup : Popup
 		{
 			case "event":
 				ServiceEventData eventData = Managers.Events.GetEvent(action.ActionId);
-				if(eventData.Type == EventType.Challenge)
+				if(eventData.Type == ServiceEventData.EventType.Challenge)
 				{
 					Managers.Screen.NavigateTo(TScreen.Home);
 					// Home screen reads this parameter to open the given challenge after
 					// navigation.
 					Managers.Screen.ScreenParams.Add("SHOW_CHALLENGES", action.ActionId.ToString());
 				}
-				else if(eventData.Type == EventType.GuildWar)
+				else if(eventData.Type == ServiceEventData.EventType.GuildWar)
 				{
 					Managers.Screen.NavigateTo(TScreen.Home);
 					Managers.Screen.ScreenParams.Add("GO_TO_GUILD_WAR", string.Empty);
 				}
-				else if(eventData.Type == EventType.PvP)
+				else if(eventData.Type == ServiceEventData.EventType.Brawl)
 				{
 					Managers.Screen.NavigateTo(TScreen.PvP);
 				}

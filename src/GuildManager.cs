@@ -217,7 +217,7 @@ public class GuildManager : GameManager
         }));
     }
 
-    public IEnumerator SetGuildSettings(string Name, int RecruitmentStatus, int MinRating, string Message, int IconID, Action<SetGuildSettingsResponse> callback)
+    public IEnumerator SetGuildSettings(string Name, int RecruitmentStatus, int MinRating, string Message, int IconID, Action<SetGuildSettingsResponse> callback = null)
     {
         yield return StartCoroutine(Service.SetGuildSettings(Name, RecruitmentStatus, MinRating, Message, IconID, callback));
     }

@@ -60,7 +60,7 @@ public class GuildEntry : MonoBehaviour
 
 		switch (model.RecruitmentStatus)
         {
-			case (int)TGuildRecruitmentStatus.Public:
+			case ServiceGuildData.RECRUITMENT_OPEN:
 				if (GuildTypeText != null)
                 {
 					GuildTypeText.text = " <color=green>" + LocalizationUtil.LocalizeUI("Public") + "</color>";
@@ -71,7 +71,7 @@ public class GuildEntry : MonoBehaviour
 					JoinButton.SetActive(true);
                 }
 				break;
-			case (int)TGuildRecruitmentStatus.InviteOnly:
+			case ServiceGuildData.RECRUITMENT_INVITE:
 				if (GuildTypeText != null)
                 {
 					GuildTypeText.text = " <color=yellow>" + LocalizationUtil.LocalizeUI("Invite Only") + "</color>";
@@ -83,7 +83,7 @@ public class GuildEntry : MonoBehaviour
 					JoinButton.SetActive(Managers.Guild.Invites.Any(x => x.GuildID == model.GuildID));
 				}
 				break;
-			case (int)TGuildRecruitmentStatus.Closed:
+			case ServiceGuildData.RECRUITMENT_CLOSED:
 				if (GuildTypeText != null)
                 {
 					GuildTypeText.text = " <color=red>" + LocalizationUtil.LocalizeUI("Closed") + "</color>";
@@ -288,10 +288,10 @@ public class GuildMemberEntry : MonoBehaviour
 
 		switch (model.Role)
 		{
-			case (int)TGuildRole.Leader:
+			case ServiceGuildMemberData.ROLE_LEADER:
 				RoleText.text = LocalizationUtil.LocalizeUI("Leader");
 				break;
-			case (int)TGuildRole.Officer:
+			case ServiceGuildMemberData.ROLE_OFFICER:
 				RoleText.text = LocalizationUtil.LocalizeUI("Officer");
 				break;
 			default:
@@ -309,11 +309,11 @@ public class GuildMemberEntry : MonoBehaviour
 		{
 			switch (model.Role)
 			{
-				case (int)TGuildRole.Leader:
+				case ServiceGuildMemberData.ROLE_LEADER:
 					//I can't be my own boss
 					AdminPanel.SetActive(false);
 					break;
-				case (int)TGuildRole.Officer:
+				case ServiceGuildMemberData.ROLE_OFFICER:
 					//If I'm the leader, I can edit the officers
 					AdminPanel.SetActive(Managers.Guild.PlayerIsLeader);
 					// The panel shows for officers only when the viewer is the leader. Officers

@@ -218,7 +218,7 @@ public class GuildWarSceneController : MonoBehaviour
 		if (Managers.Tutorial.IsActive == false)
 		{
 			yield return StartCoroutine(Managers.Achievement.ShowCompletedAchievements());
-			yield return StartCoroutine(Managers.Events.ShowCompleteMilestoneRewards((int)PurchaseSourceType.GuildRumble));
+			yield return StartCoroutine(Managers.Events.ShowCompleteMilestoneRewards(ServiceEventData.EventType.GuildWar));
 		}
 		
 		yield return StartCoroutine(AnimateGuildWarUpdate(guildWarStatusResponse));

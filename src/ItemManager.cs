@@ -7,6 +7,8 @@ using LanviMex.Utils;
 
 	public class ItemManager : GameManager
 	{
+		private const int ACTIVATE_FRIEND_HELP_TUTORIAL_ID = 704;
+
 		public int VIP_PASS_ID {
 			get { return 212; }
 		}
@@ -223,7 +225,7 @@ using LanviMex.Utils;
 					// The first fragment notice returns true until the friend-help tutorial step
 					// is done. After that it is marked as seen and reports false on that call.
 					if (PlayerPrefs.GetInt("fragmentReceived", 0) == 0) {
-						if (Managers.Tutorial.IsTutorialComplete(TutorialManager.TutorialStep.ACTIVATE_FRIEND_HELP)) {
+						if (Managers.Tutorial.IsTutorialComplete(ACTIVATE_FRIEND_HELP_TUTORIAL_ID)) {
 							PlayerPrefs.SetInt("fragmentReceived", 1);
 							return false;
 						} else {

@@ -155,10 +155,10 @@ public class MailboxPopup : Popup
 		}
 
 		// check if mail is new
-		if( _selectedMail.Status == ServiceMailData.MailStatus.New )
+		if( _selectedMail.Status == ServiceMailData.STATUS_UNREAD )
 		{
 			Managers.Mailbox.MarkMessageRead( _selectedMail.MailID, _selectedMail.Type );
-			_selectedMail.Status = ServiceMailData.MailStatus.Accessed;
+			_selectedMail.Status = ServiceMailData.STATUS_READ;
 		}
 
         // setup rewards
@@ -231,15 +231,15 @@ public class MailboxPopup : Popup
 
 		switch (_selectedMail.Link)
 		{
-		case ServiceMailData.LinkType.Exploration:
+		case ServiceMailData.LINK_ADVENTURE:
 			if( Managers.Screen.CurrentScreen != TScreen.Map )
 				Managers.Screen.NavigateTo( TScreen.Map );
 			break;
-		case ServiceMailData.LinkType.PvP:
+		case ServiceMailData.LINK_ARENA:
 			if( Managers.Screen.CurrentScreen != TScreen.PvP )
 				Managers.Screen.NavigateTo( TScreen.PvP );
 			break;
-		case ServiceMailData.LinkType.Challenges:
+		case ServiceMailData.LINK_CHALLENGE:
 			if( Managers.Screen.CurrentScreen != TScreen.Home )
 			{
 				args.Add( "SHOW_CHALLENGES", string.Empty );
@@ -250,11 +250,11 @@ public class MailboxPopup : Popup
 				Messenger<int>.Broadcast( "SHOW_CHALLENGES", 0 );
 			}
 			break;
-		case ServiceMailData.LinkType.Quests:
+		case ServiceMailData.LINK_QUESTS:
 			if( Managers.Screen.CurrentScreen != TScreen.EditDeck )
 				Managers.Screen.NavigateTo( TScreen.EditDeck );
 			break;
-		case ServiceMailData.LinkType.ChallengeDetail:
+		case ServiceMailData.LINK_ITEMS:
 			if( Managers.Screen.CurrentScreen != TScreen.Home )
 			{
 				args.Add( "SHOW_INVENTORY_POPUP", null );
@@ -265,7 +265,7 @@ public class MailboxPopup : Popup
 				Messenger.Broadcast( "SHOW_INVENTORY_POPUP" );
 			}
 			break;
-		case ServiceMailData.LinkType.Cards:
+		case ServiceMailData.LINK_DECK:
 			if( Managers.Screen.CurrentScreen != TScreen.Home )
 			{
 				args.Add( "SHOW_INVENTORY_POPUP", null );
@@ -276,11 +276,11 @@ public class MailboxPopup : Popup
 				Messenger.Broadcast( "SHOW_INVENTORY_POPUP" );
 			}
 			break;
-		case ServiceMailData.LinkType.Research:
+		case ServiceMailData.LINK_RESEARCH:
 			if( Managers.Screen.CurrentScreen != TScreen.Research )
 				Managers.Screen.NavigateTo( TScreen.Research );
 			break;
-		case ServiceMailData.LinkType.GuildWar:
+		case ServiceMailData.LINK_RUMBLE:
 			// From Home a broadcast opens guild war; on the guild war screen nothing is done; from
 			// anywhere else Home is loaded with the request.
 			if( Managers.Screen.CurrentScreen == TScreen.Home )
@@ -293,7 +293,7 @@ public class MailboxPopup : Popup
 				Managers.Screen.NavigateTo( TScreen.Home, args );
 			}
 			break;
-		case ServiceMailData.LinkType.Store:
+		case ServiceMailData.LINK_SHOP:
 			if( Managers.Screen.CurrentScreen == TScreen.Home )
 			{
 				Messenger.Broadcast( "DISPLAY_SHOP" );

@@ -168,7 +168,7 @@ public class PvPSceneController : MonoBehaviour
 		Opponent = Managers.Arena.PVPOpponent;
 		OnOpponentUpdate();
 
-		EventButton.SetActive(_event != null && _event.Action == (int)ServicePVPEvent.Action.DisplayCombatScene);
+		EventButton.SetActive(_event != null && _event.Action == (int)ServiceEventData.EventAction.Battle_PvP);
 		showEventTimeRemaining();
 
 		// The panel starts 6 units below its resting place; StartRoutine slides it back up once
@@ -344,7 +344,7 @@ public class PvPSceneController : MonoBehaviour
 
 		yield return StartCoroutine(Managers.Deck.ShowLeaderUnlock());
 
-		if (_event != null && _event.Action == (int)ServicePVPEvent.Action.DisplayCombatScene)
+		if (_event != null && _event.Action == (int)ServiceEventData.EventAction.Battle_PvP)
 		{
 			float loadImageStartTime = Time.time;
 			StartCoroutine(ScreenUtil.WWWDownloadImage(EventBanner, _event.WebPicture));

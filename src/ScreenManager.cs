@@ -21,6 +21,9 @@ public enum TScreen {
     HeroSquad,
     LostConnection,
 	Transition,
+    BootLoader,
+    Lobby,
+    Login,
 }
 
 public class ScreenManager : GameManager {

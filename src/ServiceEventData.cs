@@ -20,6 +20,24 @@ public class ServiceEventData : ServiceData {
 	public const int EVENT_TYPE_GUILD_SIEGE = 9;
     public const int EVENT_TYPE_HERO_SQUAD = 10;
 
+    public static class EventType
+    {
+        public const int Brawl = EVENT_TYPE_BRAWL;
+        public const int Challenge = EVENT_TYPE_CHALLENGE;
+        public const int GuildWar = EVENT_TYPE_GUILD_WAR;
+        public const int GuildSiege = EVENT_TYPE_GUILD_SIEGE;
+        public const int GuildRaid = EVENT_TYPE_GUILD_SIEGE;
+        public const int HeroSquadChallenge = EVENT_TYPE_HERO_SQUAD;
+    }
+
+    public enum EventAction
+    {
+        Battle_PvP = EVENT_ACTION_PVP,
+        Battle_PvE = EVENT_ACTION_PVE,
+        GuildWarfare_PvP = EVENT_ACTION_GUILD_WAR,
+        GuildRaid_PvE,
+    }
+
     private string _name;
     private string _desc;
 

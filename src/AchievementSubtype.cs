@@ -1,0 +1,7 @@
+/// <summary>
+/// Quest list filters; All shows every quest.
+/// </summary>
+public enum AchievementSubtype
+{
+    All,
+}
