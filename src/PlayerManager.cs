@@ -32,6 +32,13 @@ public class PlayerManager : GameManager
 
 	public int UserID { get; private set; }
 
+	public new TPlayerStatus Status {
+		get {
+			KongregateAPI api = KongregateAPI.GetAPI();
+			return api != null && api.IsReady() && api.Services.IsGuest() ? TPlayerStatus.Guest : TPlayerStatus.Registered;
+		}
+	}
+
 	public DateTime InstallDate { get; private set; }
 	public int SoftCurrency { get; private set; }
 	public int HardCurrency { get; private set; }
