@@ -1,0 +1,61 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Home screen guild button showing the player's guild badge; a tap runs the guild action, or the
+/// no-guild action when the player has no guild.
+/// </summary>
+public class GuildButton : MonoBehaviour
+{
+	public tk2dSprite GuildIcon;
+	public tk2dUIItem Button;
+
+	private Action _onAction;
+	private Action _onNoGuildAction;
+
+	void Start()
+	{
+		if (Button != null)
+		{
+			Button.OnClick += OnTap;
+		}
+	}
+
+	void OnEnable()
+	{
+		Messenger.AddListener("MY_GUILD_UPDATED", OnGuildUpdated);
+		OnGuildUpdated();
+	}
+
+	void OnDisable()
+	{
+		Messenger.RemoveListener("MY_GUILD_UPDATED", OnGuildUpdated);
+	}
+
+	void OnGuildUpdated()
+	{
+		if (GuildIcon != null)
+		{
+			GuildIcon.SetSprite(Managers.Guild.PlayerHasGuild ? Managers.Guild.GetIcon(Managers.Guild.Guild.Icon).Name : "guildNone");
+		}
+	}
+
+	public void SetOnAction(Action callback)
+	{
+		_onAction = callback;
+	}
+
+	public void SetOnNoGuildAction(Action callback)
+	{
+		_onNoGuildAction = callback;
+	}
+
+	void OnTap()
+	{
+		Action action = Managers.Guild.PlayerHasGuild ? _onAction : _onNoGuildAction;
+		if (action != null)
+		{
+			action();
+		}
+	}
+}
