@@ -1,0 +1,158 @@
+// Stand-in for the game's server: holds one player's state, answers the API calls and serves the game-data files.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+
+namespace GameServer
+{
+    /// <summary>
+    /// Each API call is a method of this class named as the call, taking a Call and returning the
+    /// reply's fields; the handlers of each area stand in their own file.
+    /// </summary>
+    public partial class Server
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly string dataFolder;
+        readonly Dictionary<string, MethodInfo> handlers;
+
+        public Server(int port, string dataFolder = null)
+        {
+            Port = port;
+            this.dataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data");
+            State = JsonNode.Parse(File.ReadAllText(Path.Combine(this.dataFolder, "player.json"))).AsObject();
+            handlers = typeof(Server).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Where(m => m.ReturnType == typeof(JsonObject) && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(Call))
+                .ToDictionary(m => m.Name);
+            listener.Prefixes.Add(Url);
+        }
+
+        public int Port { get; private set; }
+        public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
+
+        /// <summary>The player's state; lock it to read it while the server runs.</summary>
+        public JsonObject State { get; private set; }
+
+        /// <summary>The names of the API calls received, in order.</summary>
+        public List<string> Calls { get; } = new List<string>();
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
+            listener.Close();
+        }
+
+        void Handle(HttpListenerContext context)
+        {
+            HttpListenerRequest request = context.Request;
+            string path = request.Url.AbsolutePath.TrimStart('/');
+            byte[] body;
+            int status = 200;
+            if (path == "api.php")
+            {
+                string form = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+                Call call = new Call(request.QueryString["message"], form);
+                lock (State) body = Encoding.UTF8.GetBytes(Dispatch(call).ToJsonString());
+            }
+            else if (path.Length == 0)
+            {
+                body = Encoding.UTF8.GetBytes("OK");
+            }
+            else
+            {
+                string file = Path.GetFullPath(Path.Combine(dataFolder, path));
+                if (file.StartsWith(Path.GetFullPath(dataFolder)) && File.Exists(file))
+                {
+                    body = File.ReadAllBytes(file);
+                }
+                else
+                {
+                    status = 404;
+                    body = Encoding.UTF8.GetBytes("Not found");
+                }
+            }
+            context.Response.StatusCode = status;
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+
+        JsonObject Dispatch(Call call)
+        {
+            Calls.Add(call.Name);
+            JsonObject reply;
+            JsonObject account = State["account"].AsObject();
+            if (call.Name == null || !handlers.TryGetValue(call.Name, out MethodInfo handler))
+            {
+                reply = Fail("Unknown call " + call.Name);
+            }
+            else if (call.Name != "getUserAccount" && (call.Str("user_id") != (string)account["user_id"] || call.Str("password") != (string)account["password"]))
+            {
+                reply = new JsonObject { ["result"] = false, ["invalid_credentials"] = 1 };
+            }
+            else
+            {
+                reply = (JsonObject)handler.Invoke(this, new object[] { call }) ?? new JsonObject();
+            }
+            if (!reply.ContainsKey("result")) reply["result"] = true;
+            reply["time"] = Now;
+            reply["version"] = State["version"]?.DeepClone();
+            return reply;
+        }
+
+        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+
+        /// <summary>A failed result with the message the game shows.</summary>
+        static JsonObject Fail(string message)
+        {
+            return new JsonObject { ["result"] = false, ["result_message"] = new JsonArray(message) };
+        }
+
+        /// <summary>A copy of a part of the state, to put in a reply.</summary>
+        JsonNode Copy(string key)
+        {
+            return State[key]?.DeepClone();
+        }
+    }
+
+    /// <summary>One API call: its name and the form fields the game posted.</summary>
+    public class Call
+    {
+        readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+
+        public Call(string name, string form)
+        {
+            Name = name;
+            foreach (string pair in form.Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] kv = pair.Split('=', 2);
+                fields[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
+            }
+        }
+
+        public string Name { get; private set; }
+
+        public string Str(string key) { return fields.TryGetValue(key, out string v) ? v : ""; }
+
+        public int Int(string key) { return int.TryParse(Str(key), out int v) ? v : 0; }
+    }
+}
