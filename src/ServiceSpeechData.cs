@@ -5,8 +5,6 @@ using DorvaDex.Data;
 
 using LanviMex.Data;
 using LanviMex.Utils;
-using LanviMex.Service.Data;
-using LanviMex.Constants;
 
 
 public class ServiceSpeechData : ServiceData

@@ -6,8 +6,6 @@ using DorvaDex.Data;
 
 using LanviMex.Data;
 using LanviMex.Utils;
-using LanviMex.Service.Data;
-using LanviMex.Constants;
 
 
 public class ServiceStoreFeatureData : ServiceData

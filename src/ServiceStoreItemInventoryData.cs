@@ -4,8 +4,6 @@ using DorvaDex.Data;
 
 using LanviMex.Data;
 using LanviMex.Utils;
-using LanviMex.Service.Data;
-using LanviMex.Constants;
 
 
 /// <summary>
