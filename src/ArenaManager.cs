@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using DorvaDex.Data;
 
 [AddComponentMenu("Tyrant/Managers/Arena Manager")]
 public class ArenaManager : GameManager

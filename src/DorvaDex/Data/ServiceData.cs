@@ -8,5 +8,13 @@ namespace DorvaDex.Data
 		public virtual void Map(JSONObject json)
 		{
 		}
+
+		/// <summary>
+		/// Lets callers test an object as a bool: true when it is not null.
+		/// </summary>
+		public static implicit operator bool(ServiceData data)
+		{
+			return (object)data != null;
+		}
 	}
 }
