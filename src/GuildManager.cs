@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DorvaDex.Data;
-using TyrantService.Data;
-using TyrantService.Responses;
 using UnityEngine;
 
 /// <summary>
@@ -219,7 +217,7 @@ public class GuildManager : GameManager
         }));
     }
 
-    public IEnumerator SetGuildSettings(string Name, int RecruitmentStatus, int MinRating, string Message, int IconID, Action<SetGuildSettingsResponse> callback)
+    public IEnumerator SetGuildSettings(string Name, int RecruitmentStatus, int MinRating, string Message, int IconID, Action<SetGuildSettingsResponse> callback = null)
     {
         yield return StartCoroutine(Service.SetGuildSettings(Name, RecruitmentStatus, MinRating, Message, IconID, callback));
     }
