@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using DorvaDex.Data;
+using LanviMex.Data;
 using Xunit;
 
 public class DataLayerTests
@@ -19,5 +21,36 @@ public class DataLayerTests
         ServiceBasicData refused = new ServiceBasicData(new JSONObject("{\"result\":false,\"invalid_credentials\":1,\"version\":\"1.2\"}"));
         Assert.False(refused.Result);
         Assert.Equal("INVALID CREDENTIALS", refused.Version);
+    }
+
+    [Fact]
+    public void CardMapperReadsCardsWithLevelStatsAndSkills()
+    {
+        string xml = @"<data>
+  <card><id>7</id><name>Scout</name><rarity>2</rarity><maxLevel>2</maxLevel><isCommander>0</isCommander><trait>fast</trait>
+    <stats><level>1</level><attack>3</attack><health>10</health><skill><skillID>strike</skillID><x>2</x></skill></stats>
+    <stats><level>2</level><attack>4</attack><health>12</health><skill><skillID>strike</skillID><x>3</x></skill><skill><skillID>heal</skillID><x>1</x><y>2</y></skill></stats>
+  </card>
+  <card><id>9</id><name>Boss</name><isCommander>1</isCommander><fightPoseAsset><assetName>boss_fight</assetName><assetBundleID>4</assetBundleID></fightPoseAsset></card>
+</data>";
+        List<Card> cards = new StaticDataProvider<Card, CardMapper>(xml).SelectAll();
+
+        Assert.Equal(2, cards.Count);
+        Card scout = cards[0];
+        Assert.Equal("Scout", scout.Name);
+        Assert.Equal("rare", scout.RarityDescription);
+        Assert.False(scout.IsCommander);
+        Assert.Equal(new List<string> { "fast" }, scout.Traits);
+        Assert.Null(scout.FightPoseAsset);
+        Assert.Equal(4, scout.getLevel(2).Attack);
+        Assert.Equal(3, scout.getLevel(2).Skills[0].X);
+        Assert.Equal("2", scout.getLevel(2).Skills[1].Y);
+        Assert.Equal(new List<string> { "strike", "heal" }, scout.GetSkills());
+
+        Card boss = cards[1];
+        Assert.True(boss.IsCommander);
+        Assert.Equal("boss_fight", boss.FightPoseAsset.assetName);
+        Assert.Equal(4, boss.FightPoseAsset.assetBundleID);
+        Assert.Equal(1f, boss.FightPoseAsset.assetScale);
     }
 }
