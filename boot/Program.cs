@@ -1,0 +1,25 @@
+// The start: does the Unity player's part, loading the BootLoader scene and running the frame loop.
+using System;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Boot
+{
+    public static class Program
+    {
+        /// <summary>Usage: Boot [seconds to run, default 600] [settings file, default settings.json].</summary>
+        public static int Main(string[] args)
+        {
+            double seconds = args.Length > 0 ? double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 600;
+            string settings = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "settings.json");
+            BootLoader.Register(File.ReadAllText(settings));
+            SceneManager.LoadScene("BootLoader");
+            Stopwatch clock = Stopwatch.StartNew();
+            Host.RunUntil(() => Host.QuitRequested || clock.Elapsed.TotalSeconds > seconds, int.MaxValue);
+            UnityEngine.Debug.Log(Host.QuitRequested ? "Application.Quit" : "Time limit reached");
+            return 0;
+        }
+    }
+}
