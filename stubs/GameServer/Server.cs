@@ -25,7 +25,10 @@ namespace GameServer
         {
             Port = port;
             this.dataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data");
-            State = JsonNode.Parse(File.ReadAllText(Path.Combine(this.dataFolder, "player.json"))).AsObject();
+            State = new JsonObject();
+            foreach (string file in Directory.GetFiles(this.dataFolder, "player*.json").OrderBy(f => f))
+                foreach (var part in JsonNode.Parse(File.ReadAllText(file)).AsObject())
+                    State[part.Key] = part.Value?.DeepClone();
             handlers = typeof(Server).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
                 .Where(m => m.ReturnType == typeof(JsonObject) && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(Call))
                 .ToDictionary(m => m.Name);
@@ -35,7 +38,10 @@ namespace GameServer
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
 
-        /// <summary>The player's state; lock it to read it while the server runs.</summary>
+        /// <summary>
+        /// The player's state, seeded from data/player.json and the data/player.*.json files beside
+        /// it (one per area); lock it to read it while the server runs.
+        /// </summary>
         public JsonObject State { get; private set; }
 
         /// <summary>The names of the API calls received, in order.</summary>
