@@ -23,5 +23,11 @@ namespace GameServer
                 if (part.Key != "account") reply[part.Key] = part.Value.DeepClone();
             return reply;
         }
+
+        /// <summary>An analytics event: nothing to answer.</summary>
+        JsonObject recordEvent(Call call)
+        {
+            return new JsonObject();
+        }
     }
 }
