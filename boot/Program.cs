@@ -15,6 +15,7 @@ namespace Boot
             double seconds = args.Length > 0 ? double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 600;
             string settings = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "settings.json");
             BootLoader.Register(File.ReadAllText(settings));
+            Messenger.AddListener(EngineEvents.MANAGERS_BECAME_READY, () => UnityEngine.Debug.Log(EngineEvents.MANAGERS_BECAME_READY));
             SceneManager.LoadScene("BootLoader");
             Stopwatch clock = Stopwatch.StartNew();
             Host.RunUntil(() => Host.QuitRequested || clock.Elapsed.TotalSeconds > seconds, int.MaxValue);

@@ -116,7 +116,6 @@ namespace GameServer
             if (!reply.ContainsKey("result")) reply["result"] = true;
             reply["time"] = Now;
             reply["version"] = State["version"]?.DeepClone();
-            System.Console.WriteLine("TMPLOG " + call.Name + " " + reply.ToJsonString().Substring(0, System.Math.Min(200, reply.ToJsonString().Length)));
             return reply;
         }
 

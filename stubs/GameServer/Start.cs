@@ -24,6 +24,30 @@ namespace GameServer
             return reply;
         }
 
+        /// <summary>The periodic refresh: the same parts as init.</summary>
+        JsonObject update(Call call)
+        {
+            return init(call);
+        }
+
+        /// <summary>The envelope carries the version.</summary>
+        JsonObject getVersionNumber(Call call)
+        {
+            return new JsonObject();
+        }
+
+        JsonObject getUserData(Call call)
+        {
+            return new JsonObject { ["user_data"] = Copy("user_data") };
+        }
+
+        /// <summary>Keeps the player's setting (music, sound, tutorial, autopilot, speed, ...) in the user data's flags.</summary>
+        JsonObject setUserFlag(Call call)
+        {
+            State["user_data"]["flags"][call.Str("flag")] = call.Int("value");
+            return new JsonObject();
+        }
+
         /// <summary>An analytics event: nothing to answer.</summary>
         JsonObject recordEvent(Call call)
         {
