@@ -75,6 +75,7 @@ namespace Boot
                     {
                         GameObject prefab = new GameObject(prefabType);
                         prefab.SetActive(false);
+                        prefab.transform.SetParent(component.transform, false);
                         FillReferences(prefab.AddComponent(game.GetType(prefabType, true)), scene, prefabs, depth + 1);
                         f.SetValue(component, prefab);
                     }

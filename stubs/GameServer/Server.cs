@@ -64,7 +64,7 @@ namespace GameServer
 
         public void Stop()
         {
-            listener.Stop();
+            if (listener.IsListening) listener.Stop();
             listener.Close();
         }
 

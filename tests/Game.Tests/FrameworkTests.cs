@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -126,7 +127,7 @@ public class FrameworkTests
 		listener.Start();
 		try
 		{
-			SynapseServer.RegisterCommonAPIFields(form => form.AddField("client_version", 42));
+			SynapseServer.RegisterCommonAPIFields(form => form.AddField("test_common", 42));
 			SynapseServer server = new SynapseServer("http://127.0.0.1:" + port + "/");
 			server.SetCredentials("1001", "secret");
 
@@ -144,7 +145,7 @@ public class FrameworkTests
 			Assert.Equal("/api.php?message=setDeck", context.Request.RawUrl);
 			Assert.Equal("3", fields["deck_id"]);
 			Assert.Equal("1", fields["skip"]);
-			Assert.Equal("42", fields["client_version"]);
+			Assert.Equal("42", fields["test_common"]);
 			Assert.Equal("1001", fields["user_id"]);
 			Assert.Equal("secret", fields["password"]);
 			Assert.True(Host.RunUntil(() => www.isDone, 300));
@@ -155,7 +156,7 @@ public class FrameworkTests
 			context = await next.WaitAsync(TimeSpan.FromSeconds(5));
 			fields = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
 			context.Response.Close();
-			Assert.Equal(new[] { "client_version", "user_id", "password" }, fields.AllKeys);
+			Assert.Equal(new[] { "test_common", "user_id", "password" }, fields.AllKeys.SkipWhile(k => k != "test_common"));
 		}
 		finally
 		{

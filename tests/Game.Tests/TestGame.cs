@@ -15,6 +15,9 @@ using Xunit;
 /// </summary>
 public sealed class TestGame : IDisposable
 {
+	/// <summary>One port for the whole run: the game keeps its server client across restarts.</summary>
+	static readonly int port = FreePort();
+
 	readonly string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
 	public GameServer.Server Server { get; private set; }
@@ -23,10 +26,6 @@ public sealed class TestGame : IDisposable
 	public TestGame(Action<JsonObject> seed = null, bool toHome = true)
 	{
 		Host.Reset();
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
 		Server = new GameServer.Server(port);
 		seed?.Invoke(Server.State);
 		Server.Start();
@@ -35,10 +34,20 @@ public sealed class TestGame : IDisposable
 		settings["PlayerPrefsFolder"] = Path.Combine(folder, "prefs");
 		settings["ResourcesFolder"] = Path.Combine(folder, "resources");
 		settings["AppInfo"]["liveUrl"] = Server.Url;
+		settings["AppInfo"]["assetUrl"] = Server.Url + "bundles/";
 		Boot.BootLoader.Register(settings.ToJsonString());
 		SceneManager.LoadScene("BootLoader");
 		if (toHome)
 			Assert.True(RunUntil(() => Managers.Screen != null && Managers.Screen.CurrentScreen == TScreen.Home), "the game did not reach Home");
+	}
+
+	static int FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int free = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return free;
 	}
 
 	/// <summary>Runs frames until the condition holds; false if it still doesn't after maxFrames.</summary>
