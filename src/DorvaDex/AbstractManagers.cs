@@ -71,6 +71,7 @@ namespace DorvaDex
 				while (managers.Any(x => x.Status != TManagerStatus.Started))
 					yield return null;
 				started += managers.Count;
+				Debug.Log("Started " + string.Join(", ", managers.Select(x => x.GetType().Name)));
 				Messenger<int>.Broadcast(EngineEvents.INIT_PROGRESS, 100 * started / staged.Count);
 			}
 
