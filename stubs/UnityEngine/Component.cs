@@ -101,8 +101,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-
         internal override void OnBecameInactive()
         {
             base.OnBecameInactive();
@@ -134,23 +132,12 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { Host.StopCoroutine(this, c => c.methodName == methodName); }
         public void StopAllCoroutines() { Host.StopCoroutines(this); }
 
-        public void Invoke(string methodName, float time) { Host.StartCoroutine(this, InvokeRoutine(methodName, time, -1f), "Invoke:" + methodName); }
+        public void Invoke(string methodName, float time) { Host.StartCoroutine(this, InvokeRoutine(methodName, time), null); }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.StartCoroutine(this, InvokeRoutine(methodName, time, repeatRate), "Invoke:" + methodName); }
-
-        public void CancelInvoke() { Host.StopCoroutine(this, c => c.methodName != null && c.methodName.StartsWith("Invoke:")); }
-        public void CancelInvoke(string methodName) { Host.StopCoroutine(this, c => c.methodName == "Invoke:" + methodName); }
-        public bool IsInvoking(string methodName) { return Host.HasCoroutine(this, "Invoke:" + methodName); }
-
-        IEnumerator InvokeRoutine(string methodName, float time, float repeatRate)
+        IEnumerator InvokeRoutine(string methodName, float time)
         {
             yield return new WaitForSeconds(time);
-            do
-            {
-                Host.Call(this, methodName);
-                if (repeatRate < 0) yield break;
-                yield return new WaitForSeconds(repeatRate);
-            } while (true);
+            Host.Call(this, methodName);
         }
 
         public static void print(object message) { Debug.Log(message); }

@@ -49,7 +49,6 @@ namespace UnityEngine
         {
             get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
-        public bool isStatic { get; set; }
 
         public bool CompareTag(string tag) { return this.tag == tag; }
 
@@ -176,8 +175,6 @@ namespace UnityEngine
         {
             return Host.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {

@@ -108,11 +108,6 @@ namespace UnityEngine
                 if (c.owner == (object)owner) c.done = true;
         }
 
-        internal static bool HasCoroutine(MonoBehaviour owner, string methodName)
-        {
-            return coroutines.Any(c => c.owner == (object)owner && !c.done && c.methodName == methodName);
-        }
-
         static MethodInfo FindMethod(Type type, string name, int argCount)
         {
             var key = (type, name, argCount);

@@ -111,16 +111,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            Vector3 f = forward.normalized;
-            float dot = Vector3.Dot(Vector3.forward, f);
-            if (dot < -0.99999f) return AngleAxis(180, Vector3.up);
-            Vector3 axis = Vector3.Cross(Vector3.forward, f);
-            if (axis.sqrMagnitude < 1e-12f) return identity;
-            return AngleAxis((float)(Math.Acos(Mathf.Clamp(dot, -1, 1)) * 180 / Math.PI), axis);
-        }
-
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
         public Vector3 eulerAngles
