@@ -140,6 +140,5 @@ namespace UnityEngine
             Host.Call(this, methodName);
         }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 }
