@@ -26,7 +26,7 @@ namespace GameServer
             Port = port;
             this.dataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data");
             State = new JsonObject();
-            foreach (string file in Directory.GetFiles(this.dataFolder, "player*.json").OrderBy(f => f))
+            foreach (string file in Directory.GetFiles(this.dataFolder, "player*.json").OrderBy(f => Path.GetFileName(f) != "player.json").ThenBy(f => f))
                 foreach (var part in JsonNode.Parse(File.ReadAllText(file)).AsObject())
                     State[part.Key] = part.Value?.DeepClone();
             handlers = typeof(Server).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
