@@ -1,0 +1,422 @@
+// Stand-in for the game's server: campaign missions and their battles, played out from the game data.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Xml.Linq;
+
+namespace GameServer
+{
+    /// <summary>
+    /// A battle is a plain simulation kept in the state as "active_battle_data", in the shape the
+    /// game resumes from. The player attacks on odd turns, the mission's enemy on even ones. The
+    /// player draws three cards on turn 1 and one on each later turn and plays one card a turn,
+    /// or a researched combo of a hand card with another hand card (playCard) or with a card of
+    /// the board (playBattlefieldCard); with an empty hand the turn passes. The enemy plays the
+    /// next card of its mission deck. From the turn after it is played, each card of the side
+    /// whose turn it is hits the living enemy card in its board slot, else the enemy commander,
+    /// for its attack. The side whose commander falls loses; the player also loses by forfeit or
+    /// when turn 50 ends. A victory pays the mission's gold and xp, raises its level and, the
+    /// first time, completes it and unlocks the next mission (or campaign).
+    /// </summary>
+    public partial class Server
+    {
+        const int TurnLimit = 50;
+
+        JsonObject startMission(Call call)
+        {
+            int id = call.Int("mission_id");
+            JsonObject user = State["user_data"].AsObject();
+            XElement mission = Asset("missions.xml", "mission", id);
+            if (Unlocked(id) == null)
+                return Fail("This mission is locked.");
+            int cost = (int)mission.Element("energyReq");
+            if (Energy(user) < cost)
+                return Fail("Not enough energy.");
+            user["energy"] = N(user["energy"]) - cost;
+
+            JsonObject deck = State["user_decks"].AsArray().First(d => N(d["deck_id"]) == N(user["active_deck"])).AsObject();
+            JsonNode commander = deck["commander"];
+            JsonObject map = new JsonObject();
+            JsonObject attacker = Side(map, 1, deck["units"].AsArray().Select(u => (N(u["unit_id"]), N(u["level"]))), N(Card(N(commander["hero_id"]), N(commander["level"]))["health"]));
+            JsonObject defender = Side(map, 101, mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
+            JsonObject battle = new JsonObject
+            {
+                ["battle_id"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["host_id"] = user["user_id"].DeepClone(),
+                ["host_is_attacker"] = 1,
+                ["attack_commander"] = commander["hero_id"].DeepClone(),
+                ["attack_commander_level"] = commander["level"].DeepClone(),
+                ["defend_commander"] = (int)mission.Element("commanderID"),
+                ["defend_commander_level"] = (int)mission.Element("commanderLevel"),
+                ["enemy_name"] = (string)mission.Element("enemyName"),
+                ["enemy_size"] = defender["deck"].AsArray().Count,
+                ["attacker_deck_count"] = attacker["deck"].AsArray().Count,
+                ["defender_deck_count"] = defender["deck"].AsArray().Count,
+                ["player_maxhealth"] = attacker["health"].DeepClone(),
+                ["enemy_maxhealth"] = defender["health"].DeepClone(),
+                ["kv_store"] = new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = 1 },
+                ["card_map"] = map,
+                ["turn"] = new JsonObject(),
+                ["state_data"] = new JsonObject { ["attacker_state"] = attacker, ["defender_state"] = defender },
+            };
+            NewTurn(battle, 0);
+            NewTurn(battle, 1);
+            JsonObject reply = Fight(battle, 0, 0, false, false);
+            reply["user_data"] = Copy("user_data");
+            return reply;
+        }
+
+        /// <summary>Plays a card or a combo of two on the player's turn; "skip" plays the rest of the battle on autopilot.</summary>
+        JsonObject playCard(Call call)
+        {
+            JsonObject battle = State["active_battle_data"]?.DeepClone().AsObject();
+            if (battle == null || call.Str("battle_id") != battle["battle_id"].ToJsonString())
+                return Fail("This battle is over.");
+            if (call.Str("skip") == "1")
+                return Fight(battle, 0, 0, false, true);
+            int uid = call.Int("card_uid"), uid2 = call.Int("card_uid2");
+            bool onField = call.Name == "playBattlefieldCard";
+            if (!Ints(Side(battle, true)["hand"]).Contains(uid) || uid2 > 0 && !Combos(battle, onField).Any(c => c.Uid == uid && c.Uid2 == uid2 || !onField && c.Uid == uid2 && c.Uid2 == uid))
+                return Fail("That card can't be played now.");
+            return Fight(battle, uid, uid2, onField, false);
+        }
+
+        JsonObject playBattlefieldCard(Call call)
+        {
+            return playCard(call);
+        }
+
+        JsonObject forfeitBattle(Call call)
+        {
+            JsonObject battle = State["active_battle_data"]?.DeepClone().AsObject();
+            return battle == null ? Fail("No battle to forfeit.") : End(battle, false);
+        }
+
+        /// <summary>
+        /// Plays the battle on from its last turn: the player's turn with the cards given (or the
+        /// autopilot's, or none with an empty hand), then the enemy's, until the player has cards
+        /// to choose from or the battle ends; returns the reply.
+        /// </summary>
+        JsonObject Fight(JsonObject battle, int uid, int uid2, bool onField, bool auto)
+        {
+            while (true)
+            {
+                var last = battle["turn"].AsObject().Last();
+                int number = int.Parse(last.Key);
+                JsonObject turn = last.Value.AsObject(), side = Side(battle, number % 2 == 1), foe = Side(battle, number % 2 == 0);
+                if (number % 2 == 1)
+                {
+                    if (auto)
+                        (uid, uid2, onField) = AutoPlay(battle);
+                    else if (uid == 0 && side["hand"].AsArray().Count > 0)
+                        return Save(battle);
+                }
+                else if (side["deck"].AsArray().Count > 0)
+                {
+                    uid = Take(side["deck"], N(side["deck"][0]));
+                    side["drawn"].AsArray().Add(uid);
+                }
+                if (uid > 0)
+                    Put(battle, turn, side, uid, uid2, onField);
+                uid = uid2 = 0;
+                Attack(battle, turn, side, foe);
+                if (N(foe["health"]) == 0 || number >= TurnLimit)
+                    return End(battle, N(foe["health"]) == 0 && number % 2 == 1);
+                NewTurn(battle, number + 1);
+            }
+        }
+
+        /// <summary>Keeps the battle while the player chooses, with the autopilot's choice and the combos in reach.</summary>
+        JsonObject Save(JsonObject battle)
+        {
+            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            JsonObject map = battle["card_map"].AsObject();
+            battle[onField ? "available_combo_data" : "available_hand_combo_data"] = new JsonArray(Combos(battle, onField).Select(c => (JsonNode)new JsonObject
+            {
+                ["card_id"] = c.Card,
+                ["card_uid1"] = c.Uid,
+                ["card_uid2"] = c.Uid2,
+                ["cards"] = new JsonObject { ["card1"] = map[c.Uid.ToString()]["unit_id"].DeepClone(), ["card2"] = map[c.Uid2.ToString()]["unit_id"].DeepClone() },
+            }).ToArray());
+            var auto = AutoPlay(battle);
+            battle["auto_play"] = new JsonArray(auto.Uid, auto.Uid2);
+            JsonObject data = battle.DeepClone().AsObject();
+            data.Remove("state_data");
+            // On resume the game deals the whole hand itself, so the turn it waits on keeps no draws.
+            battle["turn"].AsObject().Last().Value.AsObject().Remove("draws");
+            State["active_battle_data"] = battle;
+            return new JsonObject { ["battle_data"] = data };
+        }
+
+        JsonObject End(JsonObject battle, bool won)
+        {
+            State.Remove("active_battle_data");
+            battle.Remove("state_data");
+            battle["winner"] = won;
+            JsonObject reply = new JsonObject { ["battle_data"] = battle };
+            if (!won)
+                return reply;
+            int id = N(battle["kv_store"]["extra_battle_id"]);
+            XElement mission = Asset("missions.xml", "mission", id);
+            int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
+            battle["rewards"] = new JsonArray(new JsonObject { ["gold"] = gold, ["xp"] = xp });
+            JsonObject user = State["user_data"].AsObject();
+            user["money"] = N(user["money"]) + gold;
+            user["xp"] = N(user["xp"]) + xp;
+            user["num_missions_won"] = N(user["num_missions_won"]) + 1;
+            JsonObject levels = State["player_levels"].AsObject();
+            int level = levels.Where(l => N(user["xp"]) >= N(l.Value["xp"])).Max(l => int.Parse(l.Key));
+            user["level"] = level;
+            user["base_xp"] = N(levels[level.ToString()]["xp"]);
+            user["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
+            Complete(id);
+            foreach (string key in new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" })
+                reply[key] = Copy(key);
+            return reply;
+        }
+
+        /// <summary>Raises the mission's level; the first time, records it and unlocks what follows it.</summary>
+        void Complete(int id)
+        {
+            JsonNode entry = Unlocked(id);
+            entry["level"] = N(entry["level"]) + 1;
+            JsonArray completions = State["mission_completions"].AsArray();
+            if (completions.Any(c => N(c["mission_id"]) == id))
+                return;
+            int campaignId = N(entry["campaign_id"]);
+            completions.Add(new JsonObject { ["mission_id"] = id, ["campaign_id"] = campaignId, ["complete"] = 1 });
+            XElement campaign = Asset("missions.xml", "campaign", campaignId);
+            int next = campaign.Elements("mission").Select(m => (int)m).SkipWhile(m => m != id).Skip(1).FirstOrDefault();
+            if (next > 0)
+            {
+                Unlock(next, campaignId);
+                return;
+            }
+            JsonArray campaigns = State["current_campaigns"].AsArray();
+            campaigns.First(c => N(c["id"]) == campaignId)["completed"] = 1;
+            foreach (XElement following in campaign.Parent.Elements("campaign").Where(c => (int)c.Element("campaignReq") == campaignId))
+            {
+                campaigns.Add(new JsonObject { ["id"] = (int)following.Element("id") });
+                Unlock((int)following.Element("mission"), (int)following.Element("id"));
+            }
+        }
+
+        void Unlock(int id, int campaignId)
+        {
+            XElement mission = Asset("missions.xml", "mission", id);
+            State["current_missions"].AsArray().Add(new JsonObject
+            {
+                ["id"] = id,
+                ["campaign_id"] = campaignId,
+                ["level"] = 1,
+                ["energy"] = (int)mission.Element("energyReq"),
+                ["commander"] = (int)mission.Element("commanderID"),
+                ["commander_level"] = (int)mission.Element("commanderLevel"),
+            });
+        }
+
+        JsonNode Unlocked(int id)
+        {
+            return State["current_missions"].AsArray().FirstOrDefault(m => N(m["id"]) == id);
+        }
+
+        /// <summary>
+        /// Brings the energy up to date as the game counts it: a point per energy_recharge_time
+        /// seconds since last_energy_update_time, up to max_energy; the clock restarts when full.
+        /// </summary>
+        int Energy(JsonObject user)
+        {
+            int energy = N(user["energy"]), max = N(user["max_energy"]), recharge = N(user["energy_recharge_time"] ?? 60);
+            long last = L(user["last_energy_update_time"]);
+            int gained = (int)Math.Min((Now - last) / recharge, Math.Max(max - energy, 0));
+            user["energy"] = energy += gained;
+            user["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
+            return energy;
+        }
+
+        /// <summary>One side's state as the game resumes it, its cards given uids from the first one on; "deck" holds the cards not drawn.</summary>
+        JsonObject Side(JsonObject map, int uid, IEnumerable<(int Id, int Level)> cards, int health)
+        {
+            JsonArray deck = new JsonArray();
+            foreach (var card in cards)
+            {
+                map[uid.ToString()] = Card(card.Id, card.Level);
+                deck.Add(uid++);
+            }
+            return new JsonObject
+            {
+                ["health"] = health,
+                ["max_health"] = health,
+                ["deck"] = deck,
+                ["hand"] = new JsonArray(),
+                ["drawn"] = new JsonArray(),
+                ["field"] = new JsonArray(),
+                ["hidden_field_order"] = new JsonObject(),
+                ["units"] = new JsonObject(),
+            };
+        }
+
+        static JsonObject Side(JsonObject battle, bool attacker)
+        {
+            return battle["state_data"][attacker ? "attacker_state" : "defender_state"].AsObject();
+        }
+
+        /// <summary>Opens a turn; on the player's, draws from the deck into the hand.</summary>
+        static void NewTurn(JsonObject battle, int number)
+        {
+            JsonObject turn = new JsonObject();
+            foreach (string key in new[] { "draws", "plays", "actions", "attack_kill", "defend_kill" })
+                turn[key] = new JsonArray();
+            battle["turn"][number.ToString()] = turn;
+            JsonObject side = Side(battle, true);
+            for (int i = 0; number % 2 == 1 && i < (number == 1 ? 3 : 1) && side["deck"].AsArray().Count > 0; i++)
+            {
+                int uid = Take(side["deck"], N(side["deck"][0]));
+                turn["draws"].AsArray().Add(uid);
+                side["hand"].AsArray().Add(uid);
+                side["drawn"].AsArray().Add(uid);
+            }
+        }
+
+        /// <summary>Puts a card, or the combo of two, on the board: a combo with a board card takes its slot.</summary>
+        void Put(JsonObject battle, JsonObject turn, JsonObject side, int uid, int uid2, bool onField)
+        {
+            JsonObject map = battle["card_map"].AsObject(), order = side["hidden_field_order"].AsObject(), units = side["units"].AsObject();
+            JsonObject play = new JsonObject();
+            int pos = 0;
+            while (order.Any(o => N(o.Value) == pos))
+                pos++;
+            int combo = uid2 > 0 ? Combos(battle, onField, uid, uid2).First().Card : 0;
+            int card = Take(side["hand"], uid), damage = 0;
+            if (combo > 0)
+            {
+                foreach (int source in new[] { uid, uid2 })
+                    if (units[(source + 1).ToString()] is JsonNode unit)
+                        damage += N(map[source.ToString()]["health"]) - N(unit["st"]["health"]);
+                if (onField)
+                {
+                    pos = N(order[uid2.ToString()]);
+                    Remove(side, uid2);
+                }
+                else
+                    Take(side["hand"], uid2);
+                card = map.Select(c => int.Parse(c.Key)).Where(c => c < 100).Max() + 1;
+                map[card.ToString()] = Card(combo, 1);
+                play["card1_uid"] = uid;
+                play["card2_uid"] = uid2;
+            }
+            int health = N(map[card.ToString()]["health"]) - damage;
+            side["field"].AsArray().Add(card);
+            order[card.ToString()] = pos;
+            units[(card + 1).ToString()] = new JsonObject { ["a"] = map[card.ToString()]["attack"].DeepClone(), ["m"] = map[card.ToString()]["health"].DeepClone(), ["st"] = new JsonObject { ["health"] = health, ["wait"] = 0 } };
+            play["card_uid"] = card;
+            play["field_order"] = pos;
+            play["status"] = new JsonArray(Status(card, health));
+            turn["plays"].AsArray().Add(play);
+        }
+
+        /// <summary>Each card that was on the board before this turn hits the living foe card in its slot, else the foe's commander.</summary>
+        void Attack(JsonObject battle, JsonObject turn, JsonObject side, JsonObject foe)
+        {
+            bool attacker = side == Side(battle, true);
+            List<int> played = turn["plays"].AsArray().Select(p => N(p["card_uid"])).ToList();
+            foreach (int uid in Ints(side["field"]).Except(played))
+            {
+                if (N(foe["health"]) == 0)
+                    break;
+                int attack = N(battle["card_map"][uid.ToString()]["attack"]);
+                int target = Ints(foe["field"]).FirstOrDefault(f => N(foe["hidden_field_order"][f.ToString()]) == N(side["hidden_field_order"][uid.ToString()]) && Hp(foe, f) > 0);
+                JsonNode holder = target > 0 ? foe["units"][(target + 1).ToString()]["st"] : foe;
+                int health = Math.Max(0, N(holder["health"]) - attack);
+                holder["health"] = health;
+                target = target > 0 ? target : attacker ? -2 : -1;
+                turn["actions"].AsArray().Add(new JsonObject { ["card_uid"] = uid, ["targets"] = new JsonArray(target), ["value"] = attack, ["status"] = new JsonArray(Status(target, health)) });
+            }
+            foreach (int dead in Ints(foe["field"]).Where(f => Hp(foe, f) == 0))
+            {
+                Remove(foe, dead);
+                turn[attacker ? "defend_kill" : "attack_kill"].AsArray().Add(dead);
+            }
+        }
+
+        /// <summary>The autopilot's choice: the first combo in reach, else the strongest card in hand.</summary>
+        (int Uid, int Uid2, bool OnField) AutoPlay(JsonObject battle)
+        {
+            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            var combo = Combos(battle, onField).FirstOrDefault();
+            JsonNode map = battle["card_map"];
+            int best = Ints(Side(battle, true)["hand"]).OrderByDescending(u => N(map[u.ToString()]["attack"]) + N(map[u.ToString()]["health"])).FirstOrDefault();
+            return combo.Uid > 0 ? (combo.Uid, combo.Uid2, onField) : (best, 0, onField);
+        }
+
+        /// <summary>The researched combos of a hand card with another hand card, or with a board card.</summary>
+        IEnumerable<(int Uid, int Uid2, int Card)> Combos(JsonObject battle, bool onField, int uid = 0, int uid2 = 0)
+        {
+            JsonObject side = Side(battle, true);
+            JsonNode map = battle["card_map"];
+            List<int> hand = Ints(side["hand"]);
+            foreach (int a in hand)
+                foreach (int b in onField ? Ints(side["field"]) : hand.Where(h => h > a))
+                {
+                    int[] ids = { N(map[a.ToString()]["unit_id"]), N(map[b.ToString()]["unit_id"]) };
+                    JsonNode combo = State["user_combos"].AsArray().FirstOrDefault(c => new[] { N(c["cards"]["card1"]), N(c["cards"]["card2"]) }.OrderBy(i => i).SequenceEqual(ids.OrderBy(i => i)));
+                    if (combo != null && (uid == 0 || a == uid && b == uid2 || a == uid2 && b == uid))
+                        yield return (a, b, N(combo["card_id"]));
+                }
+        }
+
+        static void Remove(JsonObject side, int uid)
+        {
+            Take(side["field"], uid);
+            side["hidden_field_order"].AsObject().Remove(uid.ToString());
+            side["units"].AsObject().Remove((uid + 1).ToString());
+        }
+
+        static int Hp(JsonObject side, int uid)
+        {
+            return N(side["units"][(uid + 1).ToString()]["st"]["health"]);
+        }
+
+        static JsonObject Status(int uid, int health)
+        {
+            return new JsonObject { ["card_uid"] = uid, ["status_flag"] = "health", ["value"] = health };
+        }
+
+        /// <summary>Removes a value from a list of uids and returns it.</summary>
+        static int Take(JsonNode list, int uid)
+        {
+            JsonNode item = list.AsArray().FirstOrDefault(i => N(i) == uid);
+            list.AsArray().Remove(item);
+            return uid;
+        }
+
+        static List<int> Ints(JsonNode list)
+        {
+            return list.AsArray().Select(N).ToList();
+        }
+
+        static int N(JsonNode node)
+        {
+            return (int)L(node);
+        }
+
+        static long L(JsonNode node)
+        {
+            return node == null ? 0 : long.Parse(node.ToJsonString());
+        }
+
+        XElement Asset(string file, string kind, int id)
+        {
+            return XElement.Load(Path.Combine(dataFolder, "assets", file)).Elements(kind).FirstOrDefault(e => (int)e.Element("id") == id);
+        }
+
+        /// <summary>A card's entry in the battle's card map: its attack and health at the level, from cards.xml.</summary>
+        JsonObject Card(int id, int level)
+        {
+            XElement stats = Asset("cards.xml", "card", id).Elements("stats").First(s => (int)s.Element("level") == level);
+            return new JsonObject { ["unit_id"] = id, ["level"] = level, ["attack"] = (int)stats.Element("attack"), ["health"] = (int)stats.Element("health") };
+        }
+    }
+}
