@@ -1,0 +1,256 @@
+// Stand-in for the game's server: the arena, limited-time events, challenges and achievements.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public partial class Server
+    {
+        const int HuntingBattle = 5, PracticeBattle = 8, ChallengeBattle = 9;
+
+        JsonNode Opponent { get { return State["arena_opponents"][(int)State["arena_opponent"]]; } }
+
+        JsonObject getHuntingTargets(Call call)
+        {
+            return new JsonObject { ["hunting_targets"] = new JsonArray(Opponent.DeepClone()) };
+        }
+
+        /// <summary>The next rival of the pool, for the current one's refresh cost in gold.</summary>
+        JsonObject refreshHuntingTargets(Call call)
+        {
+            if (!Pay("money", (int)Opponent["refresh_cost"])) return Fail("Not enough gold");
+            State["arena_opponent"] = ((int)State["arena_opponent"] + 1) % State["arena_opponents"].AsArray().Count;
+            JsonObject reply = getHuntingTargets(call);
+            reply["new_rival"] = Opponent["user_id"].DeepClone();
+            reply["user_data"] = Copy("user_data");
+            return reply;
+        }
+
+        /// <summary>A battle against the current rival, for one stamina.</summary>
+        JsonObject startHuntingBattle(Call call)
+        {
+            if (call.Int("target_user_id") != (int)Opponent["user_id"]) return Fail("This rival is no longer available");
+            int stamina = (int)State["user_data"]["stamina"];
+            if (stamina < 1) return Fail("Not enough stamina");
+            State["user_data"]["stamina"] = stamina - 1;
+            State["user_data"]["last_stam_update_time"] = Now;
+            return Battle(HuntingBattle, Opponent);
+        }
+
+        /// <summary>A battle against a known player that costs nothing and gives nothing.</summary>
+        JsonObject startPracticeBattle(Call call)
+        {
+            JsonNode target = State["arena_opponents"].AsArray().FirstOrDefault(o => (int)o["user_id"] == call.Int("target_user_id"));
+            return target == null ? Fail("Unknown player") : Battle(PracticeBattle, target);
+        }
+
+        /// <summary>
+        /// A new battle of the player's active deck against the enemy's commander and deck, kept as
+        /// the state's arena_battle with the rival's rewards.
+        /// </summary>
+        JsonObject Battle(int type, JsonNode enemy)
+        {
+            JsonNode user = State["user_data"];
+            JsonNode deck = State["user_decks"].AsArray().First(d => (int)d["deck_id"] == (int)user["active_deck"]);
+            JsonArray units = deck["units"].AsArray(), enemyUnits = enemy["deck"].AsArray();
+            JsonObject cards = new JsonObject();
+            foreach (JsonNode unit in units.Concat(enemyUnits))
+                cards[(cards.Count + 1).ToString()] = new JsonObject { ["unit_id"] = unit["unit_id"].DeepClone(), ["level"] = unit["level"].DeepClone() };
+            JsonObject battle = new JsonObject
+            {
+                ["battle_id"] = ((long?)State["arena_battle"]?["battle_id"] ?? 0) + 1,
+                ["host_id"] = user["user_id"].DeepClone(),
+                ["host_is_attacker"] = true,
+                ["attack_commander"] = deck["commander"]["hero_id"].DeepClone(),
+                ["attack_commander_level"] = deck["commander"]["level"].DeepClone(),
+                ["defend_commander"] = enemy["commander"]["unit_id"].DeepClone(),
+                ["defend_commander_level"] = enemy["commander"]["level"].DeepClone(),
+                ["enemy_id"] = type == ChallengeBattle ? 0 : (int)enemy["user_id"],
+                ["enemy_name"] = enemy["name"].DeepClone(),
+                ["enemy_size"] = enemyUnits.Count,
+                ["attacker_deck_count"] = units.Count,
+                ["card_map"] = cards,
+                ["kv_store"] = new JsonObject { ["battle_type"] = type },
+            };
+            State["arena_battle"] = new JsonObject
+            {
+                ["battle_id"] = battle["battle_id"].DeepClone(),
+                ["gold_reward"] = type == HuntingBattle ? enemy["gold_reward"].DeepClone() : 0,
+                ["points_reward"] = type == HuntingBattle ? enemy["points_reward"].DeepClone() : 0,
+            };
+            return new JsonObject { ["battle_data"] = battle, ["user_data"] = Copy("user_data") };
+        }
+
+        /// <summary>The arena's global rankings by rating, or an event's by its points.</summary>
+        JsonObject getRankings(Call call)
+        {
+            JsonNode user = State["user_data"];
+            if (call.Str("ranking_id") == "pvpGlobal")
+                return Rankings("rating", State["arena_opponents"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["pvp_rating"]))
+                    .Append((user["user_id"], user["name"], (int)State["pvp_data"]["rating"])), 0);
+            JsonNode ev = Event(call.Int("ranking_index"), 0);
+            if (call.Str("ranking_id") != "event" || ev == null) return Fail("No such rankings");
+            return Rankings("pvp_points", ev["rankings"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["points"]))
+                .Append((user["user_id"], user["name"], (int)ev["points"])), call.Int("ranking_index"));
+        }
+
+        JsonObject Rankings(string scoreKey, IEnumerable<(JsonNode id, JsonNode name, int score)> rows, int index)
+        {
+            JsonArray data = new JsonArray();
+            foreach (var row in rows.OrderByDescending(r => r.score))
+                data.Add(new JsonObject { ["user_id"] = row.id.DeepClone(), ["name"] = row.name.DeepClone(), ["rank"] = data.Count + 1, [scoreKey] = row.score });
+            return new JsonObject
+            {
+                ["rankings"] = new JsonObject { ["next_update_time"] = Now + 300, ["data"] = data },
+                ["request"] = new JsonObject { ["ranking_index"] = index },
+            };
+        }
+
+        /// <summary>The active event with this id, or its previous cycle when cycle names that one.</summary>
+        JsonNode Event(int id, int cycle)
+        {
+            JsonNode ev = State["active_events"].AsArray().FirstOrDefault(e => (int)e["id"] == id);
+            if (ev == null || cycle == 0 || (int?)ev["cycle"] == cycle) return ev;
+            return (int?)ev["previous_event"]?["cycle"] == cycle ? ev["previous_event"] : null;
+        }
+
+        /// <summary>The end of the event's scoring; its end_time closes the claims.</summary>
+        static long TrackingEnd(JsonNode ev)
+        {
+            return (long?)ev["tracking_end_time"] ?? (long)ev["end_time"];
+        }
+
+        /// <summary>Whether the event's points and rank meet a reward tier's requirement.</summary>
+        static bool Reached(JsonNode ev, JsonNode tier)
+        {
+            int minRank = (int?)tier["req"]?["min_rank"] ?? 0, rank = (int?)ev["rank"] ?? 0;
+            return (int)ev["points"] >= ((int?)tier["req"]?["min_points"] ?? 0) && (minRank == 0 || (rank > 0 && rank <= minRank));
+        }
+
+        /// <summary>Every milestone of the event (or cycle) reached and not yet claimed.</summary>
+        JsonObject claimMilestoneRewards(Call call)
+        {
+            JsonNode ev = Event(call.Int("event_id"), call.Int("cycle"));
+            if (ev == null || (long)ev["end_time"] < Now) return Fail("This event is over");
+            JsonObject rewards = new JsonObject();
+            foreach (JsonNode milestone in ev["milestone_reward"].AsArray().Where(m => (bool?)m["is_claimed"] != true && Reached(ev, m)))
+            {
+                milestone["is_claimed"] = true;
+                AddReward(rewards, milestone);
+            }
+            return rewards.Count == 0 ? Fail("No rewards to claim") : Claimed(rewards);
+        }
+
+        /// <summary>The best reward tier of the event (or cycle), once its scoring has ended.</summary>
+        JsonObject claimEventRewards(Call call)
+        {
+            JsonNode ev = Event(call.Int("event_id"), call.Int("cycle"));
+            if (ev == null || (long)ev["end_time"] < Now) return Fail("This event is over");
+            if (Now < TrackingEnd(ev) + ((long?)ev["claim_delay"] ?? 0)) return Fail("Rewards can be claimed once the event ends");
+            if ((bool?)ev["has_claimed"] == true) return Fail("Rewards already claimed");
+            JsonNode tier = ev["event_reward"].AsArray().OrderBy(t => (int)t["tier"]).FirstOrDefault(t => Reached(ev, t));
+            if (tier == null) return Fail("No rewards to claim");
+            ev["has_claimed"] = true;
+            JsonObject rewards = new JsonObject();
+            AddReward(rewards, tier);
+            return Claimed(rewards);
+        }
+
+        static void AddReward(JsonObject rewards, JsonNode reward)
+        {
+            foreach (string key in new[] { "gold", "hc" })
+                if (reward[key] != null) rewards[key] = ((int?)rewards[key] ?? 0) + (int)reward[key];
+        }
+
+        /// <summary>Gives the rewards' gold and gems.</summary>
+        void Give(JsonNode rewards)
+        {
+            JsonNode user = State["user_data"];
+            user["money"] = (int)user["money"] + ((int?)rewards["gold"] ?? 0);
+            user["tokens"] = (int)user["tokens"] + ((int?)rewards["hc"] ?? 0);
+        }
+
+        JsonObject Claimed(JsonObject rewards)
+        {
+            Give(rewards);
+            return new JsonObject { ["rewards"] = rewards, ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+        }
+
+        /// <summary>Takes an amount of a user_data currency; false when the player has less.</summary>
+        bool Pay(string currency, int amount)
+        {
+            JsonNode user = State["user_data"];
+            if ((int)user[currency] < amount) return false;
+            user[currency] = (int)user[currency] - amount;
+            return true;
+        }
+
+        JsonNode Challenge(int id)
+        {
+            return State["active_events"].AsArray().FirstOrDefault(e => (int?)e["challenge_data"]?["id"] == id);
+        }
+
+        /// <summary>A battle against the challenge's boss, for the challenge's battle cost in its energy.</summary>
+        JsonObject startChallenge(Call call)
+        {
+            JsonNode ev = Challenge(call.Int("challenge_id"));
+            if (ev == null || (long)ev["start_time"] > Now || TrackingEnd(ev) < Now) return Fail("This challenge is not running");
+            JsonNode challenge = ev["challenge_data"], energy = challenge["energy"];
+            if ((int)energy["current_value"] < (int)energy["battle_cost"]) return Fail("Not enough " + energy["display_name"]);
+            energy["current_value"] = (int)energy["current_value"] - (int)energy["battle_cost"];
+            energy["last_recharge_time"] = Now;
+            JsonObject reply = Battle(ChallengeBattle, challenge);
+            reply["active_events"] = Copy("active_events");
+            return reply;
+        }
+
+        /// <summary>Fills the challenge's energy for its recharge cost in gems.</summary>
+        JsonObject refillChallengeEnergy(Call call)
+        {
+            JsonNode ev = Challenge(call.Int("challenge_id"));
+            if (ev == null) return Fail("This challenge is not running");
+            JsonNode energy = ev["challenge_data"]["energy"];
+            if (!Pay("tokens", (int)energy["recharge_cost"])) return Fail("Not enough gems");
+            energy["current_value"] = energy["max_value"].DeepClone();
+            return new JsonObject { ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+        }
+
+        /// <summary>A challenge reward of the store (item types 11-19), paid in the item its cost names.</summary>
+        JsonObject buyChallengeReward(Call call)
+        {
+            JsonNode item = State["store_items"].AsArray().FirstOrDefault(i => (int)i["id"] == call.Int("challenge_reward_id") && (int)i["item_type"] is >= 11 and <= 19);
+            if (item == null) return Fail("No such reward");
+            JsonNode owned = State["user_items"].AsArray().FirstOrDefault(i => (int)i["id"] == (int)item["cost"]["item"]);
+            if (owned == null || (int)owned["number"] < (int)item["cost"]["num"]) return Fail("Not enough tickets");
+            owned["number"] = (int)owned["number"] - (int)item["cost"]["num"];
+            Give(item);
+            return new JsonObject
+            {
+                ["new_sc"] = (int?)item["gold"] ?? 0,
+                ["new_hc"] = (int?)item["hc"] ?? 0,
+                ["user_items"] = Copy("user_items"),
+                ["user_data"] = Copy("user_data"),
+            };
+        }
+
+        /// <summary>Gives a finished quest's rewards and moves it to the completed ones.</summary>
+        JsonObject completeAchievement(Call call)
+        {
+            JsonArray quests = State["user_achievements"].AsArray();
+            JsonNode quest = quests.FirstOrDefault(q => (int)q["id"] == call.Int("achievement_id"));
+            if (quest == null || (int?)quest["status"] != 1) return Fail("This quest is not finished");
+            quests.Remove(quest);
+            quest["status"] = 2;
+            State["completed_achievements"].AsArray().Add(quest);
+            Give(quest["rewards"]);
+            return new JsonObject
+            {
+                ["rewards"] = quest["rewards"].DeepClone(),
+                ["user_achievements"] = Copy("user_achievements"),
+                ["completed_achievements"] = Copy("completed_achievements"),
+                ["user_data"] = Copy("user_data"),
+            };
+        }
+    }
+}

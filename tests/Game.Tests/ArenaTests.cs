@@ -1,0 +1,159 @@
+using System.Linq;
+using Xunit;
+
+public class ArenaTests
+{
+	[Fact]
+	public void ArenaRivalRefreshBattlesRankingsAndTiers()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Assert.Equal(3, Managers.Arena.GetPlatinumRank().Id);
+			Assert.False(Managers.Arena.PlayerPvPLevelData.IsPlatinum);
+			game.Call<GetArenaOpponentResponse>(cb => Managers.Arena.GetArenaOpponent(cb));
+			Assert.Equal("Rival", Managers.Arena.PVPOpponent.Name);
+			Assert.Equal(30, Managers.Arena.PVPOpponent.GoldReward);
+
+			int gold = Managers.Player.SoftCurrency, stamina = Managers.Player.Stamina;
+			Assert.Equal(5002, game.Call<RefreshArenaOpponentResponse>(cb => Managers.Arena.RefreshArenaOpponent(cb)).OpponentID);
+			Assert.Equal("Challenger", Managers.Arena.PVPOpponent.Name);
+			Assert.Equal(gold - 20, Managers.Player.SoftCurrency);
+
+			Assert.True(game.Call<StartArenaBattleResponse>(cb => Managers.Arena.StartArenaBattle(cb)).Response.Result);
+			Assert.Equal(5002, Managers.Combat.CombatData.EnemyID);
+			Assert.Equal(ServiceCombatData.BATTLE_HUNTING, Managers.Combat.CombatData.BattleType);
+			Assert.Equal(stamina - 1, Managers.Player.Stamina);
+
+			game.Call<StartArenaBattleResponse>(cb => Managers.Arena.StartPracticeBattle(cb));
+			Assert.Equal(ServiceCombatData.BATTLE_PRACTICE, Managers.Combat.CombatData.BattleType);
+			Assert.Equal(stamina - 1, Managers.Player.Stamina);
+
+			GetRankingsResponse rankings = game.Call<GetRankingsResponse>(cb => Managers.Arena.GetGlobalRankings(cb));
+			Assert.Equal(new[] { "Challenger", "Rival", "Player" }, rankings.Rankings.Select(r => r.Name));
+			lock (game.Server.State)
+			{
+				Assert.Equal(stamina - 1, (int)game.Server.State["user_data"]["stamina"]);
+				Assert.Equal(gold - 20, (int)game.Server.State["user_data"]["money"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void EventsRankingsMilestonesRewardsCyclesAndEventMap()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Assert.Equal(new[] { 1, 2, 3 }, Managers.Events.ActiveEvents.Select(e => e.EventID));
+			ServiceEventData raid = Managers.Events.CurrentPVEEvent;
+			Assert.Equal(new[] { 1001, 1002 }, Managers.Mission.CampaignMissions(raid.Campaigns[0]).Select(m => m.ID));
+			Assert.NotNull(Managers.Mission.UnlockedMissionData(1001));
+
+			GetRankingsResponse rankings = game.Call<GetRankingsResponse>(cb => Managers.Events.GetEventRankings(1, cb));
+			Assert.Equal(2, rankings.Rankings.Single(r => r.UserId == Managers.Player.UserID).Rank);
+
+			int gold = Managers.Player.SoftCurrency;
+			Assert.Equal(1, Managers.Events.EventWithUnclaimedMilestoneRewards());
+			Assert.Equal(100, game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimMilestoneRewards(1, cb))).rewards.SoftCurrency);
+			Assert.False(Managers.Events.HasUnclaimedEventMilestoneRewards(1));
+
+			Assert.Equal(2, Managers.Events.EventWithUnclaimedRewards());
+			Assert.Equal(200, game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimEventRewards(2, cb))).rewards.SoftCurrency);
+			Assert.True(Managers.Events.GetEvent(2).HasClaimed);
+
+			Assert.Equal(3, Managers.Events.EventWithUnclaimedMilestoneRewards());
+			Assert.Equal(60, game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimCyclingMilestoneRewards(3, 2, cb))).rewards.SoftCurrency);
+			Assert.Equal(new[] { 3, 1 }, Managers.Events.EventsWithUnclaimedRewards().Single());
+			Assert.Equal(80, game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimCyclingEventRewards(3, 1, cb))).rewards.SoftCurrency);
+			Assert.Empty(Managers.Events.EventsWithUnclaimedRewards());
+			Assert.Equal(gold + 440, Managers.Player.SoftCurrency);
+			lock (game.Server.State)
+			{
+				Assert.Equal(gold + 440, (int)game.Server.State["user_data"]["money"]);
+				Assert.True((bool)game.Server.State["active_events"][2]["previous_event"]["has_claimed"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void ChallengeStartRefillAndRewardShop()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Assert.True(game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb)).Response.Result);
+			Assert.Equal(ServiceCombatData.BATTLE_CHALLENGE, Managers.Combat.CombatData.BattleType);
+			Assert.Equal(2, Managers.Challenge.GetChallenge(1).ChallengeData.Energy);
+
+			int gems = Managers.Player.HardCurrency, gold = Managers.Player.SoftCurrency;
+			Managers.Store.RechargeChallengeEnergy(1);
+			Assert.True(game.RunUntil(() => Managers.Challenge.GetChallenge(1).ChallengeData.Energy == 3));
+			Assert.Equal(gems - 10, Managers.Player.HardCurrency);
+
+			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(11), "challenges_popup");
+			Assert.True(game.RunUntil(() => Managers.Items.GetNumItem(3) == 0));
+			Assert.Equal(gold + 100, Managers.Player.SoftCurrency);
+			lock (game.Server.State)
+			{
+				Assert.Equal(3, (int)game.Server.State["active_events"][2]["challenge_data"]["energy"]["current_value"]);
+				Assert.Equal(gems - 10, (int)game.Server.State["user_data"]["tokens"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void FinishedQuestIsCompletedWithItsRewards()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Assert.Equal(2, Assert.Single(Managers.Achievement.GetFinishedAchievements()).AchievementID);
+			int gold = Managers.Player.SoftCurrency;
+
+			CompleteAchievementResponse done = game.Call<CompleteAchievementResponse>(cb => Managers.Achievement.CompleteAchievement(2, cb));
+			Assert.Equal(50, done.Rewards.SoftCurrency);
+			Assert.Empty(Managers.Achievement.GetFinishedAchievements());
+			Assert.Equal(gold + 50, Managers.Player.SoftCurrency);
+			lock (game.Server.State)
+				Assert.Equal(2, (int)game.Server.State["completed_achievements"].AsArray().Single()["status"]);
+		}
+	}
+
+	[Fact]
+	public void AChallengeThatIsNotRunningCannotStart()
+	{
+		using (TestGame game = new TestGame(s => s["active_events"][2]["tracking_end_time"] = 1704153600L))
+		{
+			Assert.False(game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb)).Response.Result);
+			Assert.Null(Managers.Combat.CombatData);
+			lock (game.Server.State)
+				Assert.Equal(3, (int)game.Server.State["active_events"][2]["challenge_data"]["energy"]["current_value"]);
+		}
+	}
+
+	[Fact]
+	public void ClaimedEventRewardsCannotBeClaimedAgain()
+	{
+		using (TestGame game = new TestGame())
+		{
+			game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimEventRewards(2, cb)));
+			int gold = Managers.Player.SoftCurrency;
+
+			ClaimEventRewardsResponse again = game.Call<ClaimEventRewardsResponse>(cb => Managers.Events.StartCoroutine(Managers.Events.ClaimEventRewards(2, cb)));
+			Assert.False(again.Response.Result);
+			Assert.Null(again.rewards);
+			Assert.Equal(gold, Managers.Player.SoftCurrency);
+			lock (game.Server.State)
+				Assert.Equal(gold, (int)game.Server.State["user_data"]["money"]);
+		}
+	}
+
+	[Fact]
+	public void AChallengeWithItsEnergySpentCannotStart()
+	{
+		using (TestGame game = new TestGame(s => s["active_events"][2]["challenge_data"]["energy"]["current_value"] = 0))
+		{
+			StartChallengeResponse refused = game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb));
+			Assert.False(refused.Response.Result);
+			Assert.Equal("Not enough Might", refused.Response.ResultMessage);
+			Assert.Null(Managers.Combat.CombatData);
+		}
+	}
+}
