@@ -86,6 +86,8 @@ namespace GameServer
         JsonObject getRankings(Call call)
         {
             JsonNode user = State["user_data"];
+            if (call.Str("ranking_id").StartsWith("event_guild"))
+                return GuildEventRankings(call.Str("ranking_id"), call.Int("ranking_index"));
             if (call.Str("ranking_id") == "pvpGlobal")
                 return Rankings("rating", State["arena_opponents"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["pvp_rating"]))
                     .Append((user["user_id"], user["name"], (int)State["pvp_data"]["rating"])), 0);
