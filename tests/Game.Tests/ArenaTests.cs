@@ -43,7 +43,7 @@ public class ArenaTests
 	{
 		using (TestGame game = new TestGame())
 		{
-			Assert.Equal(new[] { 1, 2, 3 }, Managers.Events.ActiveEvents.Select(e => e.EventID));
+			Assert.Equal(new[] { 1, 2, 3 }, Managers.Events.ActiveEvents.Select(e => e.EventID).Where(id => id < 800));
 			ServiceEventData raid = Managers.Events.CurrentPVEEvent;
 			Assert.Equal(new[] { 1001, 1002 }, Managers.Mission.CampaignMissions(raid.Campaigns[0]).Select(m => m.ID));
 			Assert.NotNull(Managers.Mission.UnlockedMissionData(1001));

@@ -140,7 +140,7 @@ public class GuildsTests
 
 			lock (game.Server.State)
 				foreach (string key in new[] { "opt_in_end_time", "prep_end_time" })
-					game.Server.State["active_events"][0][key] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+					game.Server.State["active_events"].AsArray().Single(e => (int)e["type"] == 9)[key] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
 			game.Call<GameServiceResponse>(cb => Managers.GuildSiege.FightGuildSiege(1, cb));
 			Assert.Equal((ServiceCombatData.BATTLE_GUILD_SIEGE, "Vex", 2), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.EnemyName, Managers.GuildSiege.SiegeStatus.NumAttacks));
 			Assert.Equal((2L, 1001L, 16L), Read(game, s => ((long)s["guild_siege_status"]["num_attacks"], (long)s["guild_siege_status"]["locations"][1]["users"][0]["user_id"], (long)s["guild_siege_status"]["locations"][0]["location_id"])));
