@@ -97,9 +97,16 @@ namespace GameServer
                     body = Encoding.UTF8.GetBytes("Not found");
                 }
             }
-            context.Response.StatusCode = status;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+            catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException)
+            {
+                // The server was stopped while this request was handled: the reply has nowhere to go.
+            }
         }
 
         JsonObject Dispatch(Call call)

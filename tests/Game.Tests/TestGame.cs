@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,7 +12,8 @@ using Xunit;
 
 /// <summary>
 /// Boots the game as boot/ does, against the server stand-in on a free loopback port, with
-/// PlayerPrefs and Resources in a temp folder.
+/// PlayerPrefs and Resources in a temp folder and a new server client, which holds no credentials
+/// from the last game.
 /// </summary>
 public sealed class TestGame : IDisposable
 {
@@ -26,6 +28,7 @@ public sealed class TestGame : IDisposable
 	public TestGame(Action<JsonObject> seed = null, bool toHome = true)
 	{
 		Host.Reset();
+		typeof(GameManager).GetField("_service", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Server = new GameServer.Server(port);
 		seed?.Invoke(Server.State);
 		Server.Start();
