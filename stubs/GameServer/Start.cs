@@ -15,10 +15,11 @@ namespace GameServer
             return new JsonObject { ["new_user"] = account["user_id"].DeepClone(), ["new_password"] = account["password"].DeepClone(), ["new_install"] = 1 };
         }
 
-        /// <summary>Every part of the player's state but the account.</summary>
+        /// <summary>Every part of the player's state but the account; init first claims the day's login bonus.</summary>
         JsonObject init(Call call)
         {
             JsonObject reply = new JsonObject();
+            if (call.Name == "init") ClaimLoginBonus(reply);
             foreach (var part in State)
                 if (part.Key != "account") reply[part.Key] = part.Value.DeepClone();
             return reply;

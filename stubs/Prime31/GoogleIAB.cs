@@ -1,7 +1,9 @@
-// Stand-in for Prime31's Google In-App Billing plugin: the store lists the products asked for (no price) and takes no payment, so a purchase is cancelled unless a test sets GoogleIAB.TestNextPurchaseSucceeds.
+// Stand-in for Prime31's Google In-App Billing plugin: the store lists the products asked for (no price) and takes no payment, so a purchase is cancelled unless a test sets GoogleIAB.TestNextPurchaseSucceeds; a completed purchase's receipt is signed with the key the server stand-in checks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 public class GooglePurchase
 {
@@ -44,7 +46,9 @@ public static class GoogleIAB
             return;
         }
         TestNextPurchaseSucceeds = false;
-        GooglePurchase purchase = new GooglePurchase { productId = sku, originalJson = "{\"productId\":\"" + sku + "\"}", signature = string.Empty };
+        string receipt = "{\"productId\":\"" + sku + "\"}";
+        string signature = Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes("stand-in store"), Encoding.UTF8.GetBytes(receipt)));
+        GooglePurchase purchase = new GooglePurchase { productId = sku, originalJson = receipt, signature = signature };
         owned.Add(purchase);
         NativeCallbacks.Post(() => GoogleIABManager.Purchased(purchase));
     }
