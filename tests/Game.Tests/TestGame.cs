@@ -68,8 +68,11 @@ public sealed class TestGame : IDisposable
 		return result;
 	}
 
+	/// <summary>Shuts the managers down as a restart does, so none keeps listening into the next game.</summary>
 	public void Dispose()
 	{
+		GameObject managers = GameObject.FindGameObjectWithTag("Managers");
+		if (managers != null) managers.GetComponent<Managers>().DestroyAllManagers();
 		Host.Reset();
 		Server.Stop();
 		try { Directory.Delete(folder, true); } catch (IOException) { }
