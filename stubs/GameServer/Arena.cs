@@ -179,15 +179,6 @@ namespace GameServer
             return new JsonObject { ["rewards"] = rewards, ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
         }
 
-        /// <summary>Takes an amount of a user_data currency; false when the player has less.</summary>
-        bool Pay(string currency, int amount)
-        {
-            JsonNode user = State["user_data"];
-            if ((int)user[currency] < amount) return false;
-            user[currency] = (int)user[currency] - amount;
-            return true;
-        }
-
         JsonNode Challenge(int id)
         {
             return State["active_events"].AsArray().FirstOrDefault(e => (int?)e["challenge_data"]?["id"] == id);

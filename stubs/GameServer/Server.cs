@@ -57,7 +57,11 @@ namespace GameServer
                     HttpListenerContext context;
                     try { context = listener.GetContext(); }
                     catch (Exception) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        try { Handle(context); }
+                        catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) { }
+                    });
                 }
             }) { IsBackground = true }.Start();
         }
@@ -138,6 +142,16 @@ namespace GameServer
         static JsonObject Fail(string message)
         {
             return new JsonObject { ["result"] = false, ["result_message"] = new JsonArray(message) };
+        }
+
+        JsonObject User { get { return State["user_data"].AsObject(); } }
+
+        /// <summary>Takes an amount of a user_data currency; false when the player has less.</summary>
+        bool Pay(string currency, int amount)
+        {
+            if ((int)User[currency] < amount) return false;
+            User[currency] = (int)User[currency] - amount;
+            return true;
         }
 
         /// <summary>A copy of a part of the state, to put in a reply.</summary>

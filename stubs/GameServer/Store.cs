@@ -14,8 +14,6 @@ namespace GameServer
         /// <summary>The key the store stand-in (stubs/Prime31 GoogleIAB) signs its receipts with.</summary>
         const string StoreSigningKey = "stand-in store";
 
-        JsonObject User { get { return State["user_data"].AsObject(); } }
-
         static int Int(JsonNode node, string key)
         {
             return (int?)node?[key] ?? 0;
