@@ -11,8 +11,10 @@ namespace Boot
 {
     /// <summary>
     /// The settings file describes the scene: each object with its components and their serialized
-    /// fields (filled as Unity fills them), the prefabs its fields name, and the AppInfo asset. A
-    /// reference field left empty gets the scene's component of that type, or a blank child object.
+    /// fields (filled as Unity fills them), the prefabs its fields name, the prefabs Resources.Load
+    /// gives (a path with its components; their sprites have an empty collection, as no art is loaded),
+    /// and the AppInfo asset. A reference field left empty gets
+    /// the scene's component of that type, or a blank child object.
     /// </summary>
     public static class BootLoader
     {
@@ -54,6 +56,23 @@ namespace Boot
                 }
                 Dictionary<string, string> prefabs = settings.GetProperty("Prefabs").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString());
                 foreach (Component c in scene.ToArray()) FillReferences(c, scene, prefabs, 0);
+                if (settings.TryGetProperty("Resources", out JsonElement assets))
+                {
+                    foreach (JsonProperty asset in assets.EnumerateObject())
+                    {
+                        GameObject prefab = new GameObject(Path.GetFileName(asset.Name));
+                        prefab.SetActive(false);
+                        foreach (JsonElement component in asset.Value.EnumerateArray())
+                        {
+                            string name = component.GetString();
+                            Type type = game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name, true);
+                            FillReferences(prefab.GetComponent(type) ?? prefab.AddComponent(type), scene, prefabs, 1);
+                        }
+                        foreach (tk2dBaseSprite sprite in prefab.GetComponentsInChildren<tk2dBaseSprite>(true))
+                            if (sprite.Collection == null) sprite.SetSprite(new tk2dSpriteCollectionData(), -1);
+                        Host.RegisterPrefab(asset.Name, prefab);
+                    }
+                }
                 foreach (GameObject go in roots) go.SetActive(true);
             }
         }

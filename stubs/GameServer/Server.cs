@@ -106,12 +106,11 @@ namespace GameServer
         {
             Calls.Add(call.Name);
             JsonObject reply;
-            JsonObject account = State["account"].AsObject();
             if (call.Name == null || !handlers.TryGetValue(call.Name, out MethodInfo handler))
             {
                 reply = Fail("Unknown call " + call.Name);
             }
-            else if (call.Name != "getUserAccount" && (call.Str("user_id") != (string)account["user_id"] || call.Str("password") != (string)account["password"]))
+            else if (call.Name != "getUserAccount" && !SignsIn(call))
             {
                 reply = new JsonObject { ["result"] = false, ["invalid_credentials"] = 1 };
             }

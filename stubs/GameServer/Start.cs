@@ -5,10 +5,27 @@ namespace GameServer
 {
     public partial class Server
     {
+        /// <summary>
+        /// The credentials of the account or of the sign-in the server links to it (account.sync),
+        /// which reaches the same player.
+        /// </summary>
+        bool SignsIn(Call call)
+        {
+            JsonNode account = State["account"];
+            foreach (JsonNode login in new[] { account, account["sync"] })
+                if (login != null && call.Str("user_id") == (string)login["user_id"] && call.Str("password") == (string)login["password"])
+                    return true;
+            return false;
+        }
+
+        /// <summary>A device signed in as the account is offered the linked sign-in (account.sync) until it declines sync.</summary>
         JsonObject getUserAccount(Call call)
         {
             JsonObject account = State["account"].AsObject();
-            if (call.Str("user_id") == (string)account["user_id"] && call.Str("password") == (string)account["password"])
+            JsonNode sync = account["sync"];
+            if (sync != null && SignsIn(call) && call.Str("user_id") != (string)sync["user_id"] && call.Str("no_sync").Length == 0)
+                return new JsonObject { ["new_user"] = sync["user_id"].DeepClone(), ["new_password"] = sync["password"].DeepClone(), ["user_data"] = Copy("user_data"), ["new_user_data"] = Copy("user_data") };
+            if (SignsIn(call))
                 return new JsonObject();
             if (call.Str("user_id").Length > 0)
                 return new JsonObject { ["result"] = false, ["invalid_credentials"] = 1 };

@@ -191,7 +191,7 @@ namespace UnityEngine
             map[source.transform] = clone.transform;
             clone.tag = source.tag;
             clone.layer = source.layer;
-            clone.active = source.active;
+            clone.active = source.active || (parent == null && Host.IsPrefab(source));
             clone.transform.CopyLocal(source.transform);
             foreach (Component c in source.components)
             {

@@ -13,6 +13,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>Seconds of game time each frame advances.</summary>
@@ -24,6 +25,21 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
+
+        /// <summary>
+        /// Makes Resources.Load give this inactive object for the path; it is kept across scene loads
+        /// and its copies start active, as a prefab's do.
+        /// </summary>
+        public static void RegisterPrefab(string path, GameObject prefab)
+        {
+            if (Prefab(path) != null) Object.Destroy(prefabs[path]);
+            prefab.dontDestroyOnLoad = true;
+            prefabs[path] = prefab;
+        }
+
+        internal static GameObject Prefab(string path) { return prefabs.TryGetValue(path, out GameObject prefab) ? prefab : null; }
+
+        internal static bool IsPrefab(GameObject go) { return prefabs.ContainsValue(go); }
 
         internal static bool BuildScene(string name)
         {
@@ -38,6 +54,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray())
                 if (go.transform.parent == null) go.DestroyNow();
             objects.Clear();
+            prefabs.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
             QuitRequested = false;

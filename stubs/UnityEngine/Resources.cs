@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject (Unity engine): text assets are read from the folder Host.ResourcesFolder names; other assets have no files here.
+// Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject (Unity engine): text assets are read from the folder Host.ResourcesFolder names, prefabs are those the host registered; other assets have no files here.
 using System;
 using System.IO;
 using System.Linq;
@@ -46,6 +46,8 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
+            GameObject prefab = Host.Prefab(path);
+            if (prefab != null && type.IsInstanceOfType(prefab)) return prefab;
             if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             string file = FindFile(path);
             if (file == null) return null;

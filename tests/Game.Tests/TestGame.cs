@@ -26,6 +26,8 @@ public sealed class TestGame : IDisposable
 	public TestGame(Action<JsonObject> seed = null, bool toHome = true)
 	{
 		Host.Reset();
+		// A fresh start has no server client yet, so the last game's credentials don't sign this one in.
+		typeof(GameManager).GetField("_service", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Server = new GameServer.Server(port);
 		seed?.Invoke(Server.State);
 		Server.Start();

@@ -1,0 +1,229 @@
+// Stand-in for the game's server: hero training and squad, the tutorial's calls, the player's name, age and profile.
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public partial class Server
+    {
+        const int TrainingTask = 2, ResearchTask = 1, UpgradeCard = 10201;
+
+        JsonArray Tasks { get { return (State["user_tasks"] ??= new JsonArray()).AsArray(); } }
+
+        JsonObject Find(string key, string field, int id)
+        {
+            return State[key].AsArray().FirstOrDefault(e => (int)e[field] == id)?.AsObject();
+        }
+
+        JsonObject Task(Call call, int type)
+        {
+            return Tasks.FirstOrDefault(t => (int)t["task_index"] == call.Int("task_index") && (int)t["task_type"] == type)?.AsObject();
+        }
+
+        JsonObject Reply(params string[] keys)
+        {
+            JsonObject reply = new JsonObject();
+            foreach (string key in keys) reply[key] = Copy(key);
+            return reply;
+        }
+
+        bool Pay(string currency, int cost)
+        {
+            if ((int)State["user_data"][currency] < cost) return false;
+            State["user_data"][currency] = (int)State["user_data"][currency] - cost;
+            return true;
+        }
+
+        /// <summary>Takes the training level's items and runs a task of its time_required; one hero trains at a time.</summary>
+        JsonObject startHeroTraining(Call call)
+        {
+            JsonObject hero = Find("user_heroes", "hero_id", call.Int("hero_id"));
+            if (hero == null || (int)hero["unlocked"] == 0) return Fail("This hero is locked.");
+            if (Tasks.Any(t => (int)t["task_type"] == TrainingTask)) return Fail("A hero is already in training.");
+            int next = ((int?)hero["training_level"] ?? 0) + 1;
+            JsonObject level = Find("training_levels", "id", next);
+            if (level == null) return Fail("This hero is fully trained.");
+            if ((int)hero["level"] < next) return Fail("Upgrade this hero to level " + next + " to train.");
+            JsonObject item = Find("user_items", "id", (int)level["cost"]["item"]);
+            int needed = (int)level["cost"]["num"];
+            if (item == null || (int)item["number"] < needed) return Fail("Not enough items to train this hero.");
+            item["number"] = (int)item["number"] - needed;
+            Tasks.Add(new JsonObject
+            {
+                ["task_type"] = TrainingTask, ["task_index"] = Tasks.Select(t => (int)t["task_index"]).DefaultIfEmpty(0).Max() + 1,
+                ["slot_index"] = 0, ["task_id_1"] = (int)hero["hero_id"], ["task_id_2"] = next,
+                ["start_time"] = Now, ["end_time"] = Now + (int)level["time_required"]
+            });
+            return Reply("user_tasks", "user_items");
+        }
+
+        /// <summary>Ends the training now for the level's hc_cost in tokens.</summary>
+        JsonObject rushHeroTraining(Call call)
+        {
+            JsonObject task = Task(call, TrainingTask);
+            if (task == null) return Fail("No such training.");
+            if (!Pay("tokens", (int)Find("training_levels", "id", (int)task["task_id_2"])["hc_cost"])) return Fail("Not enough gems.");
+            task["end_time"] = Now;
+            return Reply("user_tasks", "user_data");
+        }
+
+        /// <summary>A training that has run its time raises the hero's training level.</summary>
+        JsonObject completeHeroTraining(Call call)
+        {
+            JsonObject task = Task(call, TrainingTask);
+            if (task == null) return Fail("No such training.");
+            if ((long)task["end_time"] > Now) return Fail("This training is not done yet.");
+            Tasks.Remove(task);
+            Find("user_heroes", "hero_id", (int)task["task_id_1"])["training_level"] = (int)task["task_id_2"];
+            return Reply("user_tasks", "user_heroes");
+        }
+
+        JsonObject updateHeroTraining(Call call)
+        {
+            return Reply("user_tasks", "user_heroes");
+        }
+
+        JsonObject getHeroSquad(Call call)
+        {
+            return HeroSquad(call.Int("target_user_id") == (int)State["user_data"]["user_id"]);
+        }
+
+        /// <summary>
+        /// Every hero of the player, marked with its squad_id, and the boosts the squad's heroes
+        /// reached in training, summed by kind; another player's squad is empty here.
+        /// </summary>
+        JsonObject HeroSquad(bool own)
+        {
+            JsonArray squad = new JsonArray();
+            JsonArray bonuses = new JsonArray();
+            if (own)
+            {
+                foreach (JsonNode hero in State["user_heroes"].AsArray())
+                {
+                    JsonObject member = hero.DeepClone().AsObject();
+                    member["user_id"] = State["user_data"]["user_id"].DeepClone();
+                    squad.Add(member);
+                }
+                var kinds = squad.Where(h => (int?)h["squad_id"] == 1)
+                    .SelectMany(h => (Find("hero_training_upgrades", "id", (int)h["hero_id"])?["upgrade"].AsArray() ?? new JsonArray())
+                        .Where(u => (int)u["level"] <= ((int?)h["training_level"] ?? 0))
+                        .GroupBy(Kind).Select(k => k.OrderBy(u => (int)u["level"]).Last()))
+                    .GroupBy(Kind);
+                foreach (var kind in kinds)
+                {
+                    JsonObject boost = kind.First()["boost"].DeepClone().AsObject();
+                    boost["mult"] = kind.Sum(u => (double)u["boost"]["mult"]);
+                    bonuses.Add(new JsonObject { ["level"] = 0, ["boost"] = boost });
+                }
+            }
+            return new JsonObject { ["user_hero_squad"] = squad, ["max_hero_squad_slots"] = own ? Copy("max_hero_squad_slots") : 0, ["user_hero_squad_bonuses"] = bonuses };
+        }
+
+        static string Kind(JsonNode upgrade)
+        {
+            return (string)upgrade["boost"]["type"] + "/" + (string)upgrade["boost"]["id"];
+        }
+
+        /// <summary>The squad: up to max_hero_squad_slots unlocked heroes.</summary>
+        JsonObject setHeroSquad(Call call)
+        {
+            int[] ids = JsonNode.Parse(call.Str("heroes")).AsArray().Select(n => (int)n).ToArray();
+            if (ids.Length > (int)State["max_hero_squad_slots"]) return Fail("The squad has no room for more heroes.");
+            if (ids.Any(id => (int?)Find("user_heroes", "hero_id", id)?["unlocked"] != 1)) return Fail("This hero is locked.");
+            foreach (JsonNode hero in State["user_heroes"].AsArray())
+                hero["squad_id"] = ids.Contains((int)hero["hero_id"]) ? 1 : 0;
+            JsonObject reply = HeroSquad(true);
+            reply["user_heroes"] = Copy("user_heroes");
+            return reply;
+        }
+
+        /// <summary>Unlocks a hero of the hero store for its sc_cost in money.</summary>
+        JsonObject buyHero(Call call)
+        {
+            JsonObject offer = Find("hero_store", "id", call.Int("hero_id"));
+            JsonObject hero = Find("user_heroes", "hero_id", call.Int("hero_id"));
+            if (offer == null || (int?)hero?["unlocked"] == 1) return Fail("This hero can't be bought.");
+            if (!Pay("money", (int?)offer["sc_cost"] ?? 0)) return Fail("Not enough coins.");
+            if (hero == null) State["user_heroes"].AsArray().Add(new JsonObject { ["hero_id"] = call.Int("hero_id"), ["level"] = 1, ["unlocked"] = 1 });
+            else hero["unlocked"] = 1;
+            return Reply("user_heroes", "user_data");
+        }
+
+        /// <summary>Gives the starter pack's hero, as the first deck's commander, and its cards.</summary>
+        JsonObject selectStarterPack(Call call)
+        {
+            JsonObject pack = Find("starter_packs", "id", call.Int("pack_id"));
+            if (pack == null) return Fail("No such starter pack.");
+            int heroId = int.Parse((string)pack["commander_id"]);
+            JsonObject hero = Find("user_heroes", "hero_id", heroId);
+            if (hero == null) State["user_heroes"].AsArray().Add(hero = new JsonObject { ["hero_id"] = heroId, ["level"] = 1 });
+            hero["unlocked"] = 1;
+            State["user_decks"][0]["commander"] = hero.DeepClone();
+            State["user_data"]["starter_hero_id"] = heroId;
+            foreach (JsonNode card in pack["card"].AsArray()) GiveCard(int.Parse((string)card));
+            return Reply("user_data", "user_heroes", "user_decks", "user_units");
+        }
+
+        void GiveCard(int id)
+        {
+            JsonArray units = State["user_units"].AsArray();
+            units.Add(new JsonObject { ["unit_index"] = units.Select(u => (int)u["unit_index"]).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = id, ["level"] = 1 });
+        }
+
+        JsonObject skipTutorial(Call call)
+        {
+            State["user_data"]["flags"]["tutorial"] = 1;
+            return Reply("user_data");
+        }
+
+        /// <summary>Gives the upgrade card the upgrade tutorial uses.</summary>
+        JsonObject tutorialGiveUpgradeCard(Call call)
+        {
+            GiveCard(UpgradeCard);
+            JsonObject reply = Reply("user_units");
+            reply["new_cards"] = new JsonArray(UpgradeCard);
+            return reply;
+        }
+
+        /// <summary>Ends a research task now, free of charge.</summary>
+        JsonObject tutorialRushComboResearch(Call call)
+        {
+            JsonObject task = Task(call, ResearchTask);
+            if (task == null) return Fail("No such research.");
+            task["end_time"] = Now;
+            return Reply("user_tasks");
+        }
+
+        /// <summary>Takes a name of 6 to 20 letters, digits and spaces; a refusal sends the name kept back.</summary>
+        JsonObject setUserName(Call call)
+        {
+            string name = call.Str("name");
+            if (name.Length < 6 || name.Length > 20 || !name.All(c => char.IsLetterOrDigit(c) || c == ' '))
+            {
+                JsonObject refused = Fail("That name can't be used.");
+                refused["user_data"] = Copy("user_data");
+                return refused;
+            }
+            State["user_data"]["name"] = name;
+            return Reply("user_data");
+        }
+
+        /// <summary>Keeps the age the player gave in the common fields the analytics read.</summary>
+        JsonObject setAge(Call call)
+        {
+            State["common_fields"]["player_age"] = call.Int("age");
+            return Reply("common_fields");
+        }
+
+        /// <summary>The player's profile: user data, arena standing and the active deck's commander.</summary>
+        JsonObject getUserProfile(Call call)
+        {
+            JsonObject profile = State["user_data"].DeepClone().AsObject();
+            if (call.Int("target_user_id") != (int)profile["user_id"]) return Fail("No such player.");
+            JsonNode commander = Find("user_decks", "deck_id", (int)profile["active_deck"])["commander"];
+            profile["pvp_data"] = Copy("pvp_data");
+            profile["commander"] = new JsonObject { ["unit_id"] = (int)commander["hero_id"], ["level"] = (int)commander["level"] };
+            return new JsonObject { ["user_profile_info"] = profile };
+        }
+    }
+}
