@@ -242,17 +242,6 @@ namespace GameServer
             return Salvage(IntList(call.Str("units")));
         }
 
-        /// <summary>Unlocks a leader of the hero store for its coins.</summary>
-        JsonObject buyHero(Call call)
-        {
-            JsonNode offer = Item("hero_store", call.Int("hero_id"));
-            JsonNode hero = Hero(call.Int("hero_id"));
-            if (offer == null || hero == null || (int)hero["unlocked"] == 1) return Fail("This leader can't be unlocked.");
-            if (!Pay("money", (int)offer["sc_cost"])) return Fail("Not enough coins to unlock this leader.");
-            hero["unlocked"] = 1;
-            return Reply("user_heroes", "user_data");
-        }
-
         XElement Combo(int card1, int card2)
         {
             return GameData("combos.xml", "combo").FirstOrDefault(c => new[] { card1, card2 }.OrderBy(x => x)
