@@ -214,6 +214,7 @@ public class ScreenManager : GameManager {
     /// </summary>
     private IEnumerator LoadScreen(string screenName, bool instant) {
         var startTime = Time.time;
+        TScreen screen = _nextScreen;
 
         tk2dUIManager.Instance.InputEnabled = false;
         _isLoading = true;
@@ -239,7 +240,7 @@ public class ScreenManager : GameManager {
         // Screen fields are updated before LoadScene so the new scene's Awake and Start already
         // see the new current screen.
         _prevScreen = _curScreen;
-        _curScreen = _nextScreen;
+        _curScreen = screen;
         _nextScreen = TScreen.None;
         
         UnityEngine.SceneManagement.SceneManager.LoadScene(screenName);

@@ -155,11 +155,17 @@ namespace Synodex
 		}
 
 		/// <summary>
-		/// Needs a loaded bundle. The callback always runs, possibly with a null asset.
+		/// Waits for a running load of the bundle, then needs it loaded. The callback always runs,
+		/// possibly with a null asset.
 		/// </summary>
 		public IEnumerator Coroutine_LoadAsset<T>(string name, CallbackAsset<T> callback) where T : UnityEngine.Object
 		{
 			T asset = null;
+
+			while (loading)
+			{
+				yield return null;
+			}
 
 			AssetBundleRequest abr = assetBundle.LoadAssetAsync<T>(name);
 			yield return abr;

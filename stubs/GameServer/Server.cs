@@ -57,7 +57,11 @@ namespace GameServer
                     HttpListenerContext context;
                     try { context = listener.GetContext(); }
                     catch (Exception) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        try { Handle(context); }
+                        catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) { }
+                    });
                 }
             }) { IsBackground = true }.Start();
         }

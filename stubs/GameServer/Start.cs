@@ -47,11 +47,5 @@ namespace GameServer
             State["user_data"]["flags"][call.Str("flag")] = call.Int("value");
             return new JsonObject();
         }
-
-        /// <summary>An analytics event: nothing to answer.</summary>
-        JsonObject recordEvent(Call call)
-        {
-            return new JsonObject();
-        }
     }
 }

@@ -7,7 +7,14 @@ namespace I2.Loc
 	{
 		public static readonly List<LanguageSource> Sources = new List<LanguageSource>();
 
-		public static string CurrentLanguage { get; set; }
+		static string currentLanguage;
+
+		/// <summary>Until one is chosen, the system's language when a source has it.</summary>
+		public static string CurrentLanguage
+		{
+			get { return currentLanguage ?? (HasLanguage(UnityEngine.Application.systemLanguage.ToString()) ? UnityEngine.Application.systemLanguage.ToString() : null); }
+			set { currentLanguage = value; }
+		}
 
 		public static bool HasLanguage(string language, bool allowDiscardingRegion = true, bool initialize = true)
 		{

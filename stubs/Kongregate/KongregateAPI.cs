@@ -1,4 +1,4 @@
-// Stand-in for the Kongregate SDK's KongregateAPI: a guest player, ready once initialised; its events reach the listener object through SendMessage on the frame loop.
+// Stand-in for the Kongregate SDK's KongregateAPI: a guest player, ready once initialised; its events reach the listener object through SendMessage on the frame loop; analytics events are kept with the common properties.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,14 +25,28 @@ public class KongregateAPI
 
     public class KongAnalytics
     {
-        public void SetCommonPropsCallback(Func<Dictionary<string, object>> callback) { }
+        Func<Dictionary<string, object>> commonProps;
+
+        /// <summary>The events sent (purchases as "start_purchase" and "finish_purchase"), each with the common properties under its own.</summary>
+        public List<KeyValuePair<string, Dictionary<string, object>>> Events { get; } = new List<KeyValuePair<string, Dictionary<string, object>>>();
+
+        public void SetCommonPropsCallback(Func<Dictionary<string, object>> callback) { commonProps = callback; }
         public void Start() { }
         public string GetInstallReferrer() { return string.Empty; }
         public string GetAutoPropertiesJSON() { return "{}"; }
-        public void AddEvent(string name, object properties = null) { }
-        public void StartPurchase(string productId, int quantity, Dictionary<string, object> properties) { }
-        public void FinishPurchase(string result, string transactionId, Dictionary<string, object> properties) { }
-        public void FinishPurchaseWithProductId(string result, string productId, string receipt, Dictionary<string, object> properties) { }
+        public void AddEvent(string name, object properties = null) { Record(name, properties); }
+        public void StartPurchase(string productId, int quantity, Dictionary<string, object> properties) { Record("start_purchase", properties, ("product_id", productId), ("quantity", quantity)); }
+        public void FinishPurchase(string result, string transactionId, Dictionary<string, object> properties) { Record("finish_purchase", properties, ("result", result), ("transaction_id", transactionId)); }
+        public void FinishPurchaseWithProductId(string result, string productId, string receipt, Dictionary<string, object> properties) { Record("finish_purchase", properties, ("result", result), ("product_id", productId)); }
+
+        void Record(string name, object properties, params (string key, object value)[] fields)
+        {
+            Dictionary<string, object> all = new Dictionary<string, object>(commonProps?.Invoke() ?? new Dictionary<string, object>());
+            if (properties is Dictionary<string, object> own)
+                foreach (var p in own) all[p.Key] = p.Value;
+            foreach (var f in fields) all[f.key] = f.value;
+            Events.Add(new KeyValuePair<string, Dictionary<string, object>>(name, all));
+        }
         public string GetResourceAsString(string resource, string attribute, string defaultValue) { return defaultValue; }
         public int GetResourceAsInt(string resource, string attribute, int defaultValue) { return defaultValue; }
         public float GetResourceAsFloat(string resource, string attribute, float defaultValue) { return defaultValue; }

@@ -76,6 +76,15 @@ namespace UnityEngine
             foreach (var p in due) p.Key.DestroyNow();
         }
 
+        /// <summary>The app goes to the background or comes back: OnApplicationPause reaches every behaviour of the active objects.</summary>
+        public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
+
+        internal static void SendToAll(string message, object arg = null)
+        {
+            foreach (MonoBehaviour b in LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray())
+                if (!b.destroyed) Call(b, message, arg, arg != null);
+        }
+
         /// <summary>Runs frames until the condition holds or maxFrames have run; returns whether it holds.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames)
         {

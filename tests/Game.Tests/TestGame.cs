@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,6 +27,8 @@ public sealed class TestGame : IDisposable
 	public TestGame(Action<JsonObject> seed = null, bool toHome = true)
 	{
 		Host.Reset();
+		// A fresh install is a fresh process: the game's shared server client starts without the last game's credentials.
+		typeof(GameManager).GetField("_service", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Server = new GameServer.Server(port);
 		seed?.Invoke(Server.State);
 		Server.Start();

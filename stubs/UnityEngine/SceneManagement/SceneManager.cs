@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement (Unity engine): loading a scene clears the old one and runs the host's builder for the new.
+// Stand-in for UnityEngine.SceneManagement (Unity engine): loading a scene clears the old one, runs the host's builder for the new, then sends OnLevelWasLoaded.
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
@@ -21,6 +21,7 @@ namespace UnityEngine.SceneManagement
             active = new Scene { name = sceneName };
             if (!Host.BuildScene(sceneName))
                 Debug.Log("Scene '" + sceneName + "' has no builder here; it opens empty.");
+            Host.SendToAll("OnLevelWasLoaded");
         }
     }
 }
