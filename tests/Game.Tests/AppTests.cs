@@ -113,6 +113,9 @@ public class AppTests
 				icon.SetCallback(go => called = go == null);
 				icon.LoadAsset("ChallengeItemIcon", 2);
 				Assert.True(game.RunUntil(() => called));
+				called = false;
+				icon.LoadAsset(new ServiceAssetPrefabData { assetName = "Card" });
+				Assert.True(called);
 				Assert.Equal(0, icon.transform.childCount);
 
 				Managers.Assets.keepBundleIDs = new[] { 2 };
