@@ -20,7 +20,10 @@ namespace UnityEngine.SceneManagement
                 go.DestroyNow();
             active = new Scene { name = sceneName };
             if (!Host.BuildScene(sceneName))
-                Debug.Log("Scene '" + sceneName + "' has no builder here; it opens empty.");
+            {
+                Debug.Log("Scene '" + sceneName + "' has no builder here; it opens with a main camera only.");
+                new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            }
             Host.SendToAll("OnLevelWasLoaded");
         }
     }
