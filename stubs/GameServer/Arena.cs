@@ -35,51 +35,39 @@ namespace GameServer
             if (stamina < 1) return Fail("Not enough stamina");
             State["user_data"]["stamina"] = stamina - 1;
             State["user_data"]["last_stam_update_time"] = Now;
-            return Battle(HuntingBattle, Opponent);
+            return ArenaBattle(HuntingBattle, Opponent);
         }
 
         /// <summary>A battle against a known player that costs nothing and gives nothing.</summary>
         JsonObject startPracticeBattle(Call call)
         {
             JsonNode target = State["arena_opponents"].AsArray().FirstOrDefault(o => (int)o["user_id"] == call.Int("target_user_id"));
-            return target == null ? Fail("Unknown player") : Battle(PracticeBattle, target);
+            return target == null ? Fail("Unknown player") : ArenaBattle(PracticeBattle, target);
+        }
+
+        /// <summary>A battle against an arena rival; the end of a hunting battle pays the rival's rewards.</summary>
+        JsonObject ArenaBattle(int type, JsonNode rival)
+        {
+            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = type }, new JsonObject { ["enemy_id"] = rival["user_id"].DeepClone() }, rival);
+            reply["user_data"] = Copy("user_data");
+            return reply;
         }
 
         /// <summary>
-        /// A new battle of the player's active deck against the enemy's commander and deck, kept as
-        /// the state's arena_battle with the rival's rewards.
+        /// The rival's gold_reward in gold and its points_reward in the pvp_data points, or in its
+        /// rating once the player's level is a platinum rank; a win more.
         /// </summary>
-        JsonObject Battle(int type, JsonNode enemy)
+        string[] ArenaWon(int rivalId, JsonObject rewards)
         {
-            JsonNode user = State["user_data"];
-            JsonNode deck = State["user_decks"].AsArray().First(d => (int)d["deck_id"] == (int)user["active_deck"]);
-            JsonArray units = deck["units"].AsArray(), enemyUnits = enemy["deck"].AsArray();
-            JsonObject cards = new JsonObject();
-            foreach (JsonNode unit in units.Concat(enemyUnits))
-                cards[(cards.Count + 1).ToString()] = new JsonObject { ["unit_id"] = unit["unit_id"].DeepClone(), ["level"] = unit["level"].DeepClone() };
-            JsonObject battle = new JsonObject
-            {
-                ["battle_id"] = ((long?)State["arena_battle"]?["battle_id"] ?? 0) + 1,
-                ["host_id"] = user["user_id"].DeepClone(),
-                ["host_is_attacker"] = true,
-                ["attack_commander"] = deck["commander"]["hero_id"].DeepClone(),
-                ["attack_commander_level"] = deck["commander"]["level"].DeepClone(),
-                ["defend_commander"] = enemy["commander"]["unit_id"].DeepClone(),
-                ["defend_commander_level"] = enemy["commander"]["level"].DeepClone(),
-                ["enemy_id"] = type == ChallengeBattle ? 0 : (int)enemy["user_id"],
-                ["enemy_name"] = enemy["name"].DeepClone(),
-                ["enemy_size"] = enemyUnits.Count,
-                ["attacker_deck_count"] = units.Count,
-                ["card_map"] = cards,
-                ["kv_store"] = new JsonObject { ["battle_type"] = type },
-            };
-            State["arena_battle"] = new JsonObject
-            {
-                ["battle_id"] = battle["battle_id"].DeepClone(),
-                ["gold_reward"] = type == HuntingBattle ? enemy["gold_reward"].DeepClone() : 0,
-                ["points_reward"] = type == HuntingBattle ? enemy["points_reward"].DeepClone() : 0,
-            };
-            return new JsonObject { ["battle_data"] = battle, ["user_data"] = Copy("user_data") };
+            JsonNode rival = State["arena_opponents"].AsArray().First(o => (int)o["user_id"] == rivalId), pvp = State["pvp_data"];
+            bool platinum = (bool?)State["pvp_ranks"].AsArray().FirstOrDefault(r => (int)r["id"] == (int)pvp["level"])?["platinum"] == true;
+            int points = (int)rival["points_reward"];
+            pvp[platinum ? "rating" : "points"] = (int)pvp[platinum ? "rating" : "points"] + points;
+            pvp["win_count"] = (int)pvp["win_count"] + 1;
+            rewards["gold"] = rival["gold_reward"].DeepClone();
+            rewards[platinum ? "rating_change" : "points"] = points;
+            Give(rewards);
+            return new[] { "user_data", "pvp_data" };
         }
 
         /// <summary>The arena's global rankings by rating, or an event's by its points.</summary>
@@ -193,9 +181,25 @@ namespace GameServer
             if ((int)energy["current_value"] < (int)energy["battle_cost"]) return Fail("Not enough " + energy["display_name"]);
             energy["current_value"] = (int)energy["current_value"] - (int)energy["battle_cost"];
             energy["last_recharge_time"] = Now;
-            JsonObject reply = Battle(ChallengeBattle, challenge);
+            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = ChallengeBattle, ["challenge_id"] = challenge["id"].DeepClone() }, new JsonObject(), challenge);
+            reply["user_data"] = Copy("user_data");
             reply["active_events"] = Copy("active_events");
             return reply;
+        }
+
+        /// <summary>The challenge's win_points in its event's points and its reward item (reward_item_amount, else one).</summary>
+        string[] ChallengeWon(int id, JsonObject rewards)
+        {
+            JsonNode ev = Challenge(id), challenge = ev["challenge_data"];
+            int points = (int?)challenge["battle_reward"]?["win_points"] ?? 1, item = (int?)challenge["reward_item_id"] ?? 0, amount = (int?)challenge["reward_item_amount"] ?? 1;
+            ev["points"] = (int)ev["points"] + points;
+            rewards["event"] = new JsonObject { ["event_id"] = ev["id"].DeepClone(), ["num"] = points };
+            if (item > 0)
+            {
+                AddItem(item, amount);
+                rewards["item"] = new JsonArray(new JsonObject { ["id"] = item, ["number"] = amount });
+            }
+            return new[] { "active_events", "user_items" };
         }
 
         /// <summary>Fills the challenge's energy for its recharge cost in gems.</summary>

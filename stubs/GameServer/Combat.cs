@@ -9,20 +9,23 @@ using System.Xml.Linq;
 namespace GameServer
 {
     /// <summary>
-    /// A battle is a plain simulation kept in the state as "active_battle_data", in the shape the
-    /// game resumes from. The player attacks on odd turns, the mission's enemy on even ones. The
-    /// player draws three cards on turn 1 and one on each later turn and plays one card a turn,
-    /// or a researched combo of a hand card with another hand card (playCard) or with a card of
-    /// the board (playBattlefieldCard); with an empty hand the turn passes. The enemy plays the
-    /// next card of its mission deck. From the turn after it is played, each card of the side
-    /// whose turn it is hits the living enemy card in its board slot, else the enemy commander,
-    /// for its attack. The side whose commander falls loses; the player also loses by forfeit or
-    /// when turn 50 ends. A victory pays the mission's gold and xp, raises its level and, the
-    /// first time, completes it and unlocks the next mission (or campaign).
+    /// Every battle (a mission's, the arena's, a challenge's, the guild war's and siege's) is a
+    /// plain simulation kept in the state as "active_battle_data", in the shape the game resumes
+    /// from. The player attacks on odd turns, the enemy on even ones. The player draws three
+    /// cards on turn 1 and one on each later turn and plays one card a turn, or a researched
+    /// combo of a hand card with another hand card (playCard) or with a card of the board
+    /// (playBattlefieldCard); with an empty hand the turn passes. The enemy plays the next card
+    /// of its deck. From the turn after it is played, each card of the side whose turn it is hits
+    /// the living enemy card in its board slot, else the enemy commander, for its attack. The
+    /// side whose commander falls loses; the player also loses by forfeit or when turn 50 ends.
+    /// A victory pays by the battle's kind: a mission's gold and xp, raising its level and, the
+    /// first time, completing it and unlocking the next mission (or campaign); the others' in
+    /// their area's file.
     /// </summary>
     public partial class Server
     {
-        const int TurnLimit = 50;
+        const int TurnLimit = 50, MissionBattle = 1;
+        long lastBattle;
 
         JsonObject startMission(Call call)
         {
@@ -35,37 +38,61 @@ namespace GameServer
             if (Energy(user) < cost)
                 return Fail("Not enough energy.");
             user["energy"] = N(user["energy"]) - cost;
+            JsonObject reply = NewBattle(new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = MissionBattle }, new JsonObject(), (string)mission.Element("enemyName"),
+                ((int)mission.Element("commanderID"), (int)mission.Element("commanderLevel")), mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
+            reply["user_data"] = Copy("user_data");
+            return reply;
+        }
 
+        /// <summary>
+        /// A new battle of the player's active deck against an enemy commander and deck, with the
+        /// health given or else the commander's; kv is its kv_store (battle_type and what its end
+        /// pays by), fields its kind's own battle fields. Plays on to the player's first choice.
+        /// </summary>
+        JsonObject NewBattle(JsonObject kv, JsonObject fields, string name, (int Id, int Level) commander, IEnumerable<(int Id, int Level)> cards, int health = 0)
+        {
+            JsonObject user = State["user_data"].AsObject();
             JsonObject deck = State["user_decks"].AsArray().First(d => N(d["deck_id"]) == N(user["active_deck"])).AsObject();
-            JsonNode commander = deck["commander"];
+            JsonNode leader = deck["commander"];
             JsonObject map = new JsonObject();
-            JsonObject attacker = Side(map, 1, deck["units"].AsArray().Select(u => (N(u["unit_id"]), N(u["level"]))), N(Card(N(commander["hero_id"]), N(commander["level"]))["health"]));
-            JsonObject defender = Side(map, 101, mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
+            JsonObject attacker = Side(map, 1, Lineup(deck["units"]), N(Card(N(leader["hero_id"]), N(leader["level"]))["health"]));
+            JsonObject defender = Side(map, 101, cards, health > 0 ? health : N(Card(commander.Id, commander.Level)["health"]));
             JsonObject battle = new JsonObject
             {
-                ["battle_id"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["battle_id"] = lastBattle = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), lastBattle + 1),
                 ["host_id"] = user["user_id"].DeepClone(),
                 ["host_is_attacker"] = 1,
-                ["attack_commander"] = commander["hero_id"].DeepClone(),
-                ["attack_commander_level"] = commander["level"].DeepClone(),
-                ["defend_commander"] = (int)mission.Element("commanderID"),
-                ["defend_commander_level"] = (int)mission.Element("commanderLevel"),
-                ["enemy_name"] = (string)mission.Element("enemyName"),
+                ["attack_commander"] = leader["hero_id"].DeepClone(),
+                ["attack_commander_level"] = leader["level"].DeepClone(),
+                ["defend_commander"] = commander.Id,
+                ["defend_commander_level"] = commander.Level,
+                ["enemy_name"] = name,
                 ["enemy_size"] = defender["deck"].AsArray().Count,
                 ["attacker_deck_count"] = attacker["deck"].AsArray().Count,
                 ["defender_deck_count"] = defender["deck"].AsArray().Count,
                 ["player_maxhealth"] = attacker["health"].DeepClone(),
                 ["enemy_maxhealth"] = defender["health"].DeepClone(),
-                ["kv_store"] = new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = 1 },
+                ["kv_store"] = kv,
                 ["card_map"] = map,
                 ["turn"] = new JsonObject(),
                 ["state_data"] = new JsonObject { ["attacker_state"] = attacker, ["defender_state"] = defender },
             };
+            foreach (var field in fields)
+                battle[field.Key] = field.Value?.DeepClone();
             NewTurn(battle, 0);
             NewTurn(battle, 1);
-            JsonObject reply = Fight(battle, 0, 0, false, false);
-            reply["user_data"] = Copy("user_data");
-            return reply;
+            return Fight(battle, 0, 0, false, false);
+        }
+
+        /// <summary>A battle against an enemy kept in the state: its name, commander (unit_id, level) and deck.</summary>
+        JsonObject NewBattle(JsonObject kv, JsonObject fields, JsonNode enemy)
+        {
+            return NewBattle(kv, fields, (string)enemy["name"], (N(enemy["commander"]["unit_id"]), N(enemy["commander"]["level"])), Lineup(enemy["deck"]));
+        }
+
+        static IEnumerable<(int Id, int Level)> Lineup(JsonNode units)
+        {
+            return units.AsArray().Select(u => (N(u["unit_id"]), N(u["level"])));
         }
 
         /// <summary>Plays a card or a combo of two on the player's turn; "skip" plays the rest of the battle on autopilot.</summary>
@@ -150,18 +177,39 @@ namespace GameServer
             return new JsonObject { ["battle_data"] = data };
         }
 
+        /// <summary>Ends the battle; a victory pays what its kind pays.</summary>
         JsonObject End(JsonObject battle, bool won)
         {
             State.Remove("active_battle_data");
             battle.Remove("state_data");
             battle["winner"] = won;
-            JsonObject reply = new JsonObject { ["battle_data"] = battle };
+            JsonObject reply = new JsonObject { ["battle_data"] = battle }, rewards = new JsonObject();
             if (!won)
                 return reply;
-            int id = N(battle["kv_store"]["extra_battle_id"]);
+            JsonNode kv = battle["kv_store"];
+            string[] keys = N(kv["battle_type"]) switch
+            {
+                MissionBattle => MissionWon(N(kv["extra_battle_id"]), rewards),
+                HuntingBattle => ArenaWon(N(battle["enemy_id"]), rewards),
+                ChallengeBattle => ChallengeWon(N(kv["challenge_id"]), rewards),
+                GuildWarBattle => GuildWarWon(rewards),
+                GuildSiegeBattle => GuildSiegeWon(rewards),
+                _ => new string[0],
+            };
+            if (rewards.Count > 0)
+                battle["rewards"] = new JsonArray(rewards);
+            foreach (string key in keys)
+                reply[key] = Copy(key);
+            return reply;
+        }
+
+        /// <summary>Pays the mission's gold and xp and completes it.</summary>
+        string[] MissionWon(int id, JsonObject rewards)
+        {
             XElement mission = Asset("missions.xml", "mission", id);
             int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
-            battle["rewards"] = new JsonArray(new JsonObject { ["gold"] = gold, ["xp"] = xp });
+            rewards["gold"] = gold;
+            rewards["xp"] = xp;
             JsonObject user = State["user_data"].AsObject();
             user["money"] = N(user["money"]) + gold;
             user["xp"] = N(user["xp"]) + xp;
@@ -172,9 +220,7 @@ namespace GameServer
             user["base_xp"] = N(levels[level.ToString()]["xp"]);
             user["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
             Complete(id);
-            foreach (string key in new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" })
-                reply[key] = Copy(key);
-            return reply;
+            return new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" };
         }
 
         /// <summary>Raises the mission's level; the first time, records it and unlocks what follows it.</summary>

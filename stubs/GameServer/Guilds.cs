@@ -8,9 +8,8 @@ namespace GameServer
 {
     public partial class Server
     {
-        const int Officer = 5, Leader = 10;
+        const int Officer = 5, Leader = 10, GuildWarBattle = 10, GuildSiegeBattle = 11;
         const string NoGuild = "You are not in a guild.", NotAllowed = "Your guild role does not allow this.", InGuild = "You are already in a guild.";
-        int guildBattles;
 
         static long GuildNum(JsonNode n) { return n == null ? 0 : long.Parse(n.ToJsonString()); }
 
@@ -245,13 +244,10 @@ namespace GameServer
             return new JsonObject { ["character_token"] = Copy("character_token") };
         }
 
-        /// <summary>The start of a battle against a guild's member, as the combat manager reads it.</summary>
+        /// <summary>A battle against a member of another guild (their commander and deck).</summary>
         JsonObject GuildBattle(int type, JsonNode enemy, JsonNode guild, JsonNode icon)
         {
-            JsonNode deck = State["user_decks"].AsArray().First(d => GuildNum(d["deck_id"]) == GuildNum(State["user_data"]["active_deck"]));
-            return new JsonObject { ["battle_id"] = Now * 1000 + ++guildBattles, ["host_id"] = MyId, ["host_is_attacker"] = true,
-                ["attack_commander"] = deck["commander"]["hero_id"].DeepClone(), ["enemy_name"] = enemy.DeepClone(),
-                ["enemy_guild_name"] = guild.DeepClone(), ["enemy_guild_icon"] = icon.DeepClone(), ["kv_store"] = new JsonObject { ["battle_type"] = type } };
+            return NewBattle(new JsonObject { ["battle_type"] = type }, new JsonObject { ["enemy_guild_name"] = guild.DeepClone(), ["enemy_guild_icon"] = icon.DeepClone() }, enemy);
         }
 
         JsonObject getGuildWarStatus(Call call)
@@ -270,9 +266,20 @@ namespace GameServer
             if (!(bool)State["guild_war_active"] || GuildNum(war["tracking_end_time"]) < Now) return Fail("No Guild Rumble is running.");
             if (GuildNum(energy["current_value"]) == 0) return Fail("Energy refreshes with each match.");
             energy["current_value"] = GuildNum(energy["current_value"]) - 1;
-            JsonObject reply = getGuildWarStatus(call);
-            reply["battle_data"] = GuildBattle(10, match["them_leaders"][0]["name"], match["them_name"], match["them_icon"]);
+            JsonObject reply = GuildBattle(GuildWarBattle, match["them_leaders"][0], match["them_name"], match["them_icon"]);
+            foreach (var part in getGuildWarStatus(call))
+                reply[part.Key] = part.Value?.DeepClone();
             return reply;
+        }
+
+        /// <summary>A win is a kill: a point for the player and the guild in the war, the match and the guild's war points.</summary>
+        string[] GuildWarWon(JsonObject rewards)
+        {
+            JsonNode war = State["guild_war_event_data"], match = State["guild_war_current_match"], me = ByUserId(match["us_leaders"], MyId);
+            foreach (var (holder, key) in new[] { (war, "personal_points"), (war, "guild_points"), (match, "us_kills"), (MyGuild, "war_points"), (me, "rating") })
+                if (holder != null) holder[key] = GuildNum(holder[key]) + 1;
+            rewards["guild_war_points"] = 1;
+            return new[] { "guild_war_event_data", "guild_war_current_match", "faction" };
         }
 
         static JsonObject GuildRankings(JsonNode name, IEnumerable<JsonNode> rows)
@@ -386,9 +393,16 @@ namespace GameServer
             if (GuildNum(Siege["num_attacks"]) == 0) return Fail("No attacks left.");
             if (target == null || target["users"].AsArray().Count == 0) return Fail("That island has no defenders.");
             Siege["num_attacks"] = GuildNum(Siege["num_attacks"]) - 1;
-            JsonObject reply = SiegeStatus();
-            reply["battle_data"] = GuildBattle(11, target["users"][0]["name"], Siege["enemy_faction_name"], Siege["enemy_faction_icon"]);
+            JsonObject reply = GuildBattle(GuildSiegeBattle, target["users"][0], Siege["enemy_faction_name"], Siege["enemy_faction_icon"]);
+            reply["guild_siege_status"] = Copy("guild_siege_status");
             return reply;
+        }
+
+        /// <summary>A win is a point for the guild in the siege.</summary>
+        string[] GuildSiegeWon(JsonObject rewards)
+        {
+            Siege["points"] = GuildNum(Siege["points"]) + 1;
+            return new[] { "guild_siege_status" };
         }
 
         JsonObject getGuildSiegeHistory(Call call)

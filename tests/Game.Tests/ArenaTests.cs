@@ -23,6 +23,7 @@ public class ArenaTests
 			Assert.Equal(5002, Managers.Combat.CombatData.EnemyID);
 			Assert.Equal(ServiceCombatData.BATTLE_HUNTING, Managers.Combat.CombatData.BattleType);
 			Assert.Equal(stamina - 1, Managers.Player.Stamina);
+			Assert.Equal((true, 52, gold + 20), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.Arena.PlayerPvPData.Points, Managers.Player.SoftCurrency));
 
 			game.Call<StartArenaBattleResponse>(cb => Managers.Arena.StartPracticeBattle(cb));
 			Assert.Equal(ServiceCombatData.BATTLE_PRACTICE, Managers.Combat.CombatData.BattleType);
@@ -33,7 +34,7 @@ public class ArenaTests
 			lock (game.Server.State)
 			{
 				Assert.Equal(stamina - 1, (int)game.Server.State["user_data"]["stamina"]);
-				Assert.Equal(gold - 20, (int)game.Server.State["user_data"]["money"]);
+				Assert.Equal(gold + 20, (int)game.Server.State["user_data"]["money"]);
 			}
 		}
 	}
@@ -96,6 +97,7 @@ public class ArenaTests
 				Assert.Equal(3, (int)game.Server.State["active_events"][2]["challenge_data"]["energy"]["current_value"]);
 				Assert.Equal(gems - 10, (int)game.Server.State["user_data"]["tokens"]);
 			}
+			Assert.Equal((true, 40, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.Events.GetEvent(3).Points, Managers.Items.GetNumItem(3)));
 		}
 	}
 

@@ -107,6 +107,7 @@ public class GuildsTests
 			Assert.Equal((ServiceCombatData.BATTLE_GUILD_WAR, "Vex"), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.EnemyName));
 			Assert.Equal(2, Managers.GuildWar.CurrentGuildWar.GuildWarData.Energy);
 			Assert.Equal(2, Read(game, s => (long)s["guild_war_event_data"]["energy"]["current_value"]));
+			Assert.Equal((true, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.GuildWar.CurrentGuildWar.GuildWarData.PersonalPoints));
 
 			GetRankingsResponse own = game.Call<GetRankingsResponse>(cb => Managers.GuildWar.GetCurrentMatchRankings(false, cb));
 			Assert.Equal(("Vanguard", "Ada"), (own.Name, own.Rankings[0].Name));
@@ -144,6 +145,7 @@ public class GuildsTests
 			game.Call<GameServiceResponse>(cb => Managers.GuildSiege.FightGuildSiege(1, cb));
 			Assert.Equal((ServiceCombatData.BATTLE_GUILD_SIEGE, "Vex", 2), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.EnemyName, Managers.GuildSiege.SiegeStatus.NumAttacks));
 			Assert.Equal((2L, 1001L, 16L), Read(game, s => ((long)s["guild_siege_status"]["num_attacks"], (long)s["guild_siege_status"]["locations"][1]["users"][0]["user_id"], (long)s["guild_siege_status"]["locations"][0]["location_id"])));
+			Assert.Equal((true, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.GuildSiege.SiegeStatus.Points));
 		}
 	}
 
