@@ -35,22 +35,14 @@ namespace GameServer
             if (stamina < 1) return Fail("Not enough stamina");
             State["user_data"]["stamina"] = stamina - 1;
             State["user_data"]["last_stam_update_time"] = Now;
-            return ArenaBattle(HuntingBattle, Opponent);
+            return NewBattle(new JsonObject { ["battle_type"] = HuntingBattle }, new JsonObject { ["enemy_id"] = Opponent["user_id"].DeepClone() }, Opponent);
         }
 
         /// <summary>A battle against a known player that costs nothing and gives nothing.</summary>
         JsonObject startPracticeBattle(Call call)
         {
-            JsonNode target = State["arena_opponents"].AsArray().FirstOrDefault(o => (int)o["user_id"] == call.Int("target_user_id"));
-            return target == null ? Fail("Unknown player") : ArenaBattle(PracticeBattle, target);
-        }
-
-        /// <summary>A battle against an arena rival; the end of a hunting battle pays the rival's rewards.</summary>
-        JsonObject ArenaBattle(int type, JsonNode rival)
-        {
-            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = type }, new JsonObject { ["enemy_id"] = rival["user_id"].DeepClone() }, rival);
-            reply["user_data"] = Copy("user_data");
-            return reply;
+            JsonNode target = Find(State["arena_opponents"], "user_id", call.Int("target_user_id"));
+            return target == null ? Fail("Unknown player") : NewBattle(new JsonObject { ["battle_type"] = PracticeBattle }, new JsonObject { ["enemy_id"] = target["user_id"].DeepClone() }, target);
         }
 
         /// <summary>
@@ -59,14 +51,14 @@ namespace GameServer
         /// </summary>
         string[] ArenaWon(int rivalId, JsonObject rewards)
         {
-            JsonNode rival = State["arena_opponents"].AsArray().First(o => (int)o["user_id"] == rivalId), pvp = State["pvp_data"];
-            bool platinum = (bool?)State["pvp_ranks"].AsArray().FirstOrDefault(r => (int)r["id"] == (int)pvp["level"])?["platinum"] == true;
-            int points = (int)rival["points_reward"];
-            pvp[platinum ? "rating" : "points"] = (int)pvp[platinum ? "rating" : "points"] + points;
-            pvp["win_count"] = (int)pvp["win_count"] + 1;
+            JsonNode rival = Find(State["arena_opponents"], "user_id", rivalId), pvp = State["pvp_data"];
+            bool platinum = (bool?)Find(State["pvp_ranks"], "id", N(pvp["level"]))?["platinum"] == true;
+            int points = N(rival["points_reward"]);
+            pvp[platinum ? "rating" : "points"] = N(pvp[platinum ? "rating" : "points"]) + points;
+            pvp["win_count"] = N(pvp["win_count"]) + 1;
             rewards["gold"] = rival["gold_reward"].DeepClone();
             rewards[platinum ? "rating_change" : "points"] = points;
-            Give(rewards);
+            Give(0, N(rival["gold_reward"]), 0);
             return new[] { "user_data", "pvp_data" };
         }
 
@@ -100,7 +92,7 @@ namespace GameServer
         /// <summary>The active event with this id, or its previous cycle when cycle names that one.</summary>
         JsonNode Event(int id, int cycle)
         {
-            JsonNode ev = State["active_events"].AsArray().FirstOrDefault(e => (int)e["id"] == id);
+            JsonNode ev = Find(State["active_events"], "id", id);
             if (ev == null || cycle == 0 || (int?)ev["cycle"] == cycle) return ev;
             return (int?)ev["previous_event"]?["cycle"] == cycle ? ev["previous_event"] : null;
         }
@@ -153,18 +145,12 @@ namespace GameServer
                 if (reward[key] != null) rewards[key] = ((int?)rewards[key] ?? 0) + (int)reward[key];
         }
 
-        /// <summary>Gives the rewards' gold and gems.</summary>
-        void Give(JsonNode rewards)
-        {
-            JsonNode user = State["user_data"];
-            user["money"] = (int)user["money"] + ((int?)rewards["gold"] ?? 0);
-            user["tokens"] = (int)user["tokens"] + ((int?)rewards["hc"] ?? 0);
-        }
-
         JsonObject Claimed(JsonObject rewards)
         {
-            Give(rewards);
-            return new JsonObject { ["rewards"] = rewards, ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+            Give(N(rewards["hc"]), N(rewards["gold"]), 0);
+            JsonObject reply = Reply("active_events", "user_data");
+            reply["rewards"] = rewards;
+            return reply;
         }
 
         JsonNode Challenge(int id)
@@ -182,7 +168,6 @@ namespace GameServer
             energy["current_value"] = (int)energy["current_value"] - (int)energy["battle_cost"];
             energy["last_recharge_time"] = Now;
             JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = ChallengeBattle, ["challenge_id"] = challenge["id"].DeepClone() }, new JsonObject(), challenge);
-            reply["user_data"] = Copy("user_data");
             reply["active_events"] = Copy("active_events");
             return reply;
         }
@@ -210,44 +195,37 @@ namespace GameServer
             JsonNode energy = ev["challenge_data"]["energy"];
             if (!Pay("tokens", (int)energy["recharge_cost"])) return Fail("Not enough gems");
             energy["current_value"] = energy["max_value"].DeepClone();
-            return new JsonObject { ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+            return Reply("active_events", "user_data");
         }
 
         /// <summary>A challenge reward of the store (item types 11-19), paid in the item its cost names.</summary>
         JsonObject buyChallengeReward(Call call)
         {
-            JsonNode item = State["store_items"].AsArray().FirstOrDefault(i => (int)i["id"] == call.Int("challenge_reward_id") && (int)i["item_type"] is >= 11 and <= 19);
-            if (item == null) return Fail("No such reward");
-            JsonNode owned = State["user_items"].AsArray().FirstOrDefault(i => (int)i["id"] == (int)item["cost"]["item"]);
+            JsonNode item = Find(State["store_items"], "id", call.Int("challenge_reward_id"));
+            if (item == null || N(item["item_type"]) is < 11 or > 19) return Fail("No such reward");
+            JsonNode owned = Find(State["user_items"], "id", N(item["cost"]["item"]));
             if (owned == null || (int)owned["number"] < (int)item["cost"]["num"]) return Fail("Not enough tickets");
             owned["number"] = (int)owned["number"] - (int)item["cost"]["num"];
-            Give(item);
-            return new JsonObject
-            {
-                ["new_sc"] = (int?)item["gold"] ?? 0,
-                ["new_hc"] = (int?)item["hc"] ?? 0,
-                ["user_items"] = Copy("user_items"),
-                ["user_data"] = Copy("user_data"),
-            };
+            Give(N(item["hc"]), N(item["gold"]), 0);
+            JsonObject reply = Reply("user_items", "user_data");
+            reply["new_sc"] = N(item["gold"]);
+            reply["new_hc"] = N(item["hc"]);
+            return reply;
         }
 
         /// <summary>Gives a finished quest's rewards and moves it to the completed ones.</summary>
         JsonObject completeAchievement(Call call)
         {
             JsonArray quests = State["user_achievements"].AsArray();
-            JsonNode quest = quests.FirstOrDefault(q => (int)q["id"] == call.Int("achievement_id"));
+            JsonNode quest = Find(quests, "id", call.Int("achievement_id"));
             if (quest == null || (int?)quest["status"] != 1) return Fail("This quest is not finished");
             quests.Remove(quest);
             quest["status"] = 2;
             State["completed_achievements"].AsArray().Add(quest);
-            Give(quest["rewards"]);
-            return new JsonObject
-            {
-                ["rewards"] = quest["rewards"].DeepClone(),
-                ["user_achievements"] = Copy("user_achievements"),
-                ["completed_achievements"] = Copy("completed_achievements"),
-                ["user_data"] = Copy("user_data"),
-            };
+            Give(N(quest["rewards"]["hc"]), N(quest["rewards"]["gold"]), 0);
+            JsonObject reply = Reply("user_achievements", "completed_achievements", "user_data");
+            reply["rewards"] = quest["rewards"].DeepClone();
+            return reply;
         }
     }
 }

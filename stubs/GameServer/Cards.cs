@@ -1,6 +1,5 @@
 // Stand-in for the game's server: the deck, card and combo research calls.
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
@@ -9,15 +8,10 @@ namespace GameServer
 {
     public partial class Server
     {
+        const int ResearchTask = 1;
+
         JsonArray Units { get { return State["user_units"].AsArray(); } }
         JsonArray Tasks { get { return State["user_tasks"].AsArray(); } }
-
-        JsonObject Reply(params string[] keys)
-        {
-            JsonObject reply = new JsonObject();
-            foreach (string key in keys) reply[key] = Copy(key);
-            return reply;
-        }
 
         static int[] IntList(string list)
         {
@@ -29,15 +23,9 @@ namespace GameServer
             return (double?)State["config_data"][key] ?? fallback;
         }
 
-        /// <summary>The elements of a game-data file (data/assets).</summary>
-        XElement[] GameData(string file, string element)
-        {
-            return XDocument.Load(Path.Combine(dataFolder, "assets", file)).Root.Elements(element).ToArray();
-        }
-
         XElement Card(int id)
         {
-            return GameData("cards.xml", "card").FirstOrDefault(c => (int)c.Element("id") == id);
+            return GameData("cards.xml", "card", id);
         }
 
         int Rarity(int cardID)
@@ -56,22 +44,7 @@ namespace GameServer
 
         JsonNode Unit(int index)
         {
-            return Units.FirstOrDefault(u => (int)u["unit_index"] == index);
-        }
-
-        JsonNode Deck(int id)
-        {
-            return State["user_decks"].AsArray().FirstOrDefault(d => (int)d["deck_id"] == id);
-        }
-
-        JsonNode Hero(int id)
-        {
-            return State["user_heroes"].AsArray().FirstOrDefault(h => (int)h["hero_id"] == id);
-        }
-
-        JsonNode Item(string list, int id)
-        {
-            return State[list].AsArray().FirstOrDefault(i => (int)i["id"] == id);
+            return Find(Units, "unit_index", index);
         }
 
         /// <summary>After units change: decks hold copies of the units still owned, each unit its salvage value, every card owned stays discovered.</summary>
@@ -86,8 +59,8 @@ namespace GameServer
 
         JsonObject setDeckUnits(Call call)
         {
-            JsonNode deck = Deck(call.Int("deck_id"));
-            JsonNode hero = Hero(call.Int("commander_index"));
+            JsonNode deck = Find(State["user_decks"], "deck_id", call.Int("deck_id"));
+            JsonNode hero = Find(State["user_heroes"], "hero_id", call.Int("commander_index"));
             int[] units = IntList(call.Str("units"));
             if (deck == null || hero == null || (int)hero["unlocked"] != 1 || units.Any(u => Unit(u) == null) || units.Distinct().Count() < units.Length)
                 return Fail("Invalid squad.");
@@ -101,8 +74,8 @@ namespace GameServer
 
         JsonObject setDeckCommander(Call call)
         {
-            JsonNode deck = Deck(call.Int("deck_id"));
-            JsonNode hero = Hero(call.Int("commander_id"));
+            JsonNode deck = Find(State["user_decks"], "deck_id", call.Int("deck_id"));
+            JsonNode hero = Find(State["user_heroes"], "hero_id", call.Int("commander_id"));
             if (deck == null || hero == null || (int)hero["unlocked"] != 1) return Fail("Invalid leader.");
             deck["commander"] = hero.DeepClone();
             return Reply("user_decks");
@@ -110,7 +83,7 @@ namespace GameServer
 
         JsonObject setDeckName(Call call)
         {
-            JsonNode deck = Deck(call.Int("deck_id"));
+            JsonNode deck = Find(State["user_decks"], "deck_id", call.Int("deck_id"));
             if (deck == null) return Fail("Invalid squad.");
             deck["name"] = call.Str("name");
             return Reply("user_decks");
@@ -118,7 +91,7 @@ namespace GameServer
 
         JsonObject setActiveDeck(Call call)
         {
-            if (Deck(call.Int("deck_id")) == null) return Fail("Invalid squad.");
+            if (Find(State["user_decks"], "deck_id", call.Int("deck_id")) == null) return Fail("Invalid squad.");
             User["active_deck"] = call.Int("deck_id");
             return Reply("user_data");
         }
@@ -133,7 +106,7 @@ namespace GameServer
         /// <summary>A squad set to auto is filled with the auto lineup.</summary>
         JsonObject setAutoDeck(Call call)
         {
-            JsonNode deck = Deck(call.Int("deck_id"));
+            JsonNode deck = Find(State["user_decks"], "deck_id", call.Int("deck_id"));
             if (deck == null) return Fail("Invalid squad.");
             deck["autodeck"] = call.Int("value");
             if (call.Int("value") == 1) deck["units"] = new JsonArray(AutoLineup());
@@ -142,7 +115,7 @@ namespace GameServer
 
         JsonObject getAutoDeck(Call call)
         {
-            JsonNode deck = Deck((int)User["active_deck"]);
+            JsonNode deck = ActiveDeck;
             return new JsonObject { ["auto_deck"] = new JsonObject {
                 ["deck_id"] = (int)deck["deck_id"],
                 ["commander_index"] = (int)deck["commander"]["hero_id"],
@@ -168,7 +141,7 @@ namespace GameServer
             int target = call.Int("target_level") > 0 ? call.Int("target_level") : level + 1;
             if (target <= level || target > (int)card.Element("maxLevel")) return Fail("This card is at its highest level.");
             int watts = Cost("card_upgrade_costs", rarity, level, target);
-            JsonNode fragments = Item("user_items", (int)unit["unit_id"]);
+            JsonNode fragments = Find(State["user_items"], "id", (int)unit["unit_id"]);
             if (!instant && rarity == 5 && ((int?)fragments?["number"] ?? 0) < watts) return Fail("Not enough fragments to upgrade this card.");
             bool paid = instant ? Pay("tokens", (int)Math.Ceiling(watts * Config("instant_upgrade_hc_per_watt", 1)))
                 : rarity == 5 ? Pay("money", Cost("card_upgrade_sc_costs", rarity, level, target)) : Pay("salvage", watts);
@@ -210,12 +183,12 @@ namespace GameServer
         {
             int id = call.Int("card_id");
             if (Card(id) == null || Rarity(id) != 5 || Units.Any(u => (int)u["unit_id"] == id)) return Fail("This card can't be crafted.");
-            JsonNode fragments = Item("user_items", id);
+            JsonNode fragments = Find(State["user_items"], "id", id);
             int needed = Cost("card_upgrade_costs", 5, 0, 1);
             if (((int?)fragments?["number"] ?? 0) < needed) return Fail("Not enough fragments to craft this card.");
             if (!Pay("money", Cost("card_upgrade_sc_costs", 5, 0, 1))) return Fail("Not enough coins to craft this card.");
             fragments["number"] = (int)fragments["number"] - needed;
-            Units.Add(new JsonObject { ["unit_index"] = Units.Max(u => (int)u["unit_index"]) + 1, ["unit_id"] = id, ["level"] = 1 });
+            AddUnit(id);
             UnitsChanged();
             return Reply("user_units", "user_data", "user_items");
         }
@@ -260,11 +233,6 @@ namespace GameServer
             return (int)Math.Ceiling(Config("speed_up_base", 0) * Math.Pow(Math.Max(0, seconds) / 3600.0, Config("speed_up_coefficient", 1)));
         }
 
-        JsonNode ResearchTask(string field, int value)
-        {
-            return Tasks.FirstOrDefault(t => (int)t["task_type"] == 1 && (int)t[field] == value);
-        }
-
         /// <summary>Why a research of the call's two cards in its slot can't start, or null.</summary>
         string ResearchRefusal(Call call)
         {
@@ -272,7 +240,7 @@ namespace GameServer
             if (Combo(card1, card2) == null || !Units.Any(u => (int)u["unit_id"] == card1) || !Units.Any(u => (int)u["unit_id"] == card2))
                 return "These cards make no combo.";
             if (slot < 1 || slot > (int)User["max_research_slots"]) return "This research slot is locked.";
-            return ResearchTask("slot_index", slot) != null ? "This research slot is busy." : null;
+            return Task(ResearchTask, "slot_index", slot) != null ? "This research slot is busy." : null;
         }
 
         /// <summary>Puts the combo of two cards in the player's combos.</summary>
@@ -288,7 +256,7 @@ namespace GameServer
         {
             string refusal = ResearchRefusal(call);
             if (refusal != null) return Fail(refusal);
-            Tasks.Add(new JsonObject { ["task_type"] = 1, ["task_index"] = Tasks.Select(t => (int)t["task_index"]).DefaultIfEmpty().Max() + 1,
+            Tasks.Add(new JsonObject { ["task_type"] = ResearchTask, ["task_index"] = Next(Tasks, "task_index"),
                 ["slot_index"] = call.Int("slot_index"), ["task_id_1"] = call.Int("card1"), ["task_id_2"] = call.Int("card2"),
                 ["start_time"] = Now, ["end_time"] = Now + ResearchTime(call.Int("card1"), call.Int("card2")) });
             return Reply("user_tasks");
@@ -305,7 +273,7 @@ namespace GameServer
 
         JsonObject completeResearch(Call call)
         {
-            JsonNode task = ResearchTask("task_index", call.Int("task_index"));
+            JsonNode task = Task(ResearchTask, "task_index", call.Int("task_index"));
             if (task == null || (long)task["end_time"] > Now) return Fail("This research is not finished.");
             Tasks.Remove(task);
             Learn((int)task["task_id_1"], (int)task["task_id_2"]);
@@ -322,27 +290,27 @@ namespace GameServer
 
         JsonObject speedUpResearch(Call call)
         {
-            JsonNode task = ResearchTask("task_index", call.Int("task_index"));
+            JsonNode task = Task(ResearchTask, "task_index", call.Int("task_index"));
             if (task != null && !Pay("tokens", FinishCost((long)task["end_time"] - Now))) return Fail("Not enough gems.");
             return Hasten(task, long.MaxValue, "user_data");
         }
 
         JsonObject tutorialRushComboResearch(Call call)
         {
-            return Hasten(ResearchTask("task_index", call.Int("task_index")));
+            return Hasten(Task(ResearchTask, "task_index", call.Int("task_index")));
         }
 
         JsonObject triggerResearchAd(Call call)
         {
-            return Hasten(ResearchTask("task_index", call.Int("task_index")), (long)Config("research_ad_speedup_time", 0));
+            return Hasten(Task(ResearchTask, "task_index", call.Int("task_index")), (long)Config("research_ad_speedup_time", 0));
         }
 
         /// <summary>Takes one of the player's research boost items off the research in a slot.</summary>
         JsonObject useResearchSpeedUpItem(Call call)
         {
-            JsonNode item = Item("item_data", call.Int("item_id")), owned = Item("user_items", call.Int("item_id"));
+            JsonNode item = Find(State["item_data"], "id", call.Int("item_id")), owned = Find(State["user_items"], "id", call.Int("item_id"));
             if (item?["research_speed_up_time"] == null || ((int?)owned?["number"] ?? 0) < 1) return Fail("You have no such item.");
-            JsonNode task = ResearchTask("slot_index", call.Int("slot_index"));
+            JsonNode task = Task(ResearchTask, "slot_index", call.Int("slot_index"));
             if (task != null) owned["number"] = (int)owned["number"] - 1;
             return Hasten(task, (int)item["research_speed_up_time"], "user_items");
         }

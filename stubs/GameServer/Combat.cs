@@ -1,7 +1,6 @@
 // Stand-in for the game's server: campaign missions and their battles, played out from the game data.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
@@ -30,29 +29,26 @@ namespace GameServer
         JsonObject startMission(Call call)
         {
             int id = call.Int("mission_id");
-            JsonObject user = State["user_data"].AsObject();
-            XElement mission = Asset("missions.xml", "mission", id);
+            XElement mission = GameData("missions.xml", "mission", id);
             if (Unlocked(id) == null)
                 return Fail("This mission is locked.");
             int cost = (int)mission.Element("energyReq");
-            if (Energy(user) < cost)
+            if (Energy() < cost)
                 return Fail("Not enough energy.");
-            user["energy"] = N(user["energy"]) - cost;
-            JsonObject reply = NewBattle(new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = MissionBattle }, new JsonObject(), (string)mission.Element("enemyName"),
+            User["energy"] = N(User["energy"]) - cost;
+            return NewBattle(new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = MissionBattle }, new JsonObject(), (string)mission.Element("enemyName"),
                 ((int)mission.Element("commanderID"), (int)mission.Element("commanderLevel")), mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
-            reply["user_data"] = Copy("user_data");
-            return reply;
         }
 
         /// <summary>
         /// A new battle of the player's active deck against an enemy commander and deck, with the
         /// health given or else the commander's; kv is its kv_store (battle_type and what its end
-        /// pays by), fields its kind's own battle fields. Plays on to the player's first choice.
+        /// pays by), fields its kind's own battle fields. Plays on to the player's first choice; the
+        /// reply carries the user data.
         /// </summary>
         JsonObject NewBattle(JsonObject kv, JsonObject fields, string name, (int Id, int Level) commander, IEnumerable<(int Id, int Level)> cards, int health = 0)
         {
-            JsonObject user = State["user_data"].AsObject();
-            JsonObject deck = State["user_decks"].AsArray().First(d => N(d["deck_id"]) == N(user["active_deck"])).AsObject();
+            JsonObject deck = ActiveDeck;
             JsonNode leader = deck["commander"];
             JsonObject map = new JsonObject();
             JsonObject attacker = Side(map, 1, Lineup(deck["units"]), N(Card(N(leader["hero_id"]), N(leader["level"]))["health"]));
@@ -60,7 +56,7 @@ namespace GameServer
             JsonObject battle = new JsonObject
             {
                 ["battle_id"] = lastBattle = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), lastBattle + 1),
-                ["host_id"] = user["user_id"].DeepClone(),
+                ["host_id"] = User["user_id"].DeepClone(),
                 ["host_is_attacker"] = 1,
                 ["attack_commander"] = leader["hero_id"].DeepClone(),
                 ["attack_commander_level"] = leader["level"].DeepClone(),
@@ -81,7 +77,9 @@ namespace GameServer
                 battle[field.Key] = field.Value?.DeepClone();
             NewTurn(battle, 0);
             NewTurn(battle, 1);
-            return Fight(battle, 0, 0, false, false);
+            JsonObject reply = Fight(battle, 0, 0, false, false);
+            reply["user_data"] = Copy("user_data");
+            return reply;
         }
 
         /// <summary>A battle against an enemy kept in the state: its name, commander (unit_id, level) and deck.</summary>
@@ -158,7 +156,7 @@ namespace GameServer
         /// <summary>Keeps the battle while the player chooses, with the autopilot's choice and the combos in reach.</summary>
         JsonObject Save(JsonObject battle)
         {
-            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            bool onField = N(User["battlefield_combos"]) > 0;
             JsonObject map = battle["card_map"].AsObject();
             battle[onField ? "available_combo_data" : "available_hand_combo_data"] = new JsonArray(Combos(battle, onField).Select(c => (JsonNode)new JsonObject
             {
@@ -183,11 +181,9 @@ namespace GameServer
             State.Remove("active_battle_data");
             battle.Remove("state_data");
             battle["winner"] = won;
-            JsonObject reply = new JsonObject { ["battle_data"] = battle }, rewards = new JsonObject();
-            if (!won)
-                return reply;
+            JsonObject rewards = new JsonObject();
             JsonNode kv = battle["kv_store"];
-            string[] keys = N(kv["battle_type"]) switch
+            string[] keys = !won ? new string[0] : N(kv["battle_type"]) switch
             {
                 MissionBattle => MissionWon(N(kv["extra_battle_id"]), rewards),
                 HuntingBattle => ArenaWon(N(battle["enemy_id"]), rewards),
@@ -198,27 +194,26 @@ namespace GameServer
             };
             if (rewards.Count > 0)
                 battle["rewards"] = new JsonArray(rewards);
-            foreach (string key in keys)
-                reply[key] = Copy(key);
+            JsonObject reply = Reply(keys);
+            reply["battle_data"] = battle;
             return reply;
         }
 
         /// <summary>Pays the mission's gold and xp and completes it.</summary>
         string[] MissionWon(int id, JsonObject rewards)
         {
-            XElement mission = Asset("missions.xml", "mission", id);
+            XElement mission = GameData("missions.xml", "mission", id);
             int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
             rewards["gold"] = gold;
             rewards["xp"] = xp;
-            JsonObject user = State["user_data"].AsObject();
-            user["money"] = N(user["money"]) + gold;
-            user["xp"] = N(user["xp"]) + xp;
-            user["num_missions_won"] = N(user["num_missions_won"]) + 1;
+            Give(0, gold, 0);
+            User["xp"] = N(User["xp"]) + xp;
+            User["num_missions_won"] = N(User["num_missions_won"]) + 1;
             JsonObject levels = State["player_levels"].AsObject();
-            int level = levels.Where(l => N(user["xp"]) >= N(l.Value["xp"])).Max(l => int.Parse(l.Key));
-            user["level"] = level;
-            user["base_xp"] = N(levels[level.ToString()]["xp"]);
-            user["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
+            int level = levels.Where(l => N(User["xp"]) >= N(l.Value["xp"])).Max(l => int.Parse(l.Key));
+            User["level"] = level;
+            User["base_xp"] = N(levels[level.ToString()]["xp"]);
+            User["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
             Complete(id);
             return new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" };
         }
@@ -229,11 +224,11 @@ namespace GameServer
             JsonNode entry = Unlocked(id);
             entry["level"] = N(entry["level"]) + 1;
             JsonArray completions = State["mission_completions"].AsArray();
-            if (completions.Any(c => N(c["mission_id"]) == id))
+            if (Find(completions, "mission_id", id) != null)
                 return;
             int campaignId = N(entry["campaign_id"]);
             completions.Add(new JsonObject { ["mission_id"] = id, ["campaign_id"] = campaignId, ["complete"] = 1 });
-            XElement campaign = Asset("missions.xml", "campaign", campaignId);
+            XElement campaign = GameData("missions.xml", "campaign", campaignId);
             int next = campaign.Elements("mission").Select(m => (int)m).SkipWhile(m => m != id).Skip(1).FirstOrDefault();
             if (next > 0)
             {
@@ -241,7 +236,7 @@ namespace GameServer
                 return;
             }
             JsonArray campaigns = State["current_campaigns"].AsArray();
-            campaigns.First(c => N(c["id"]) == campaignId)["completed"] = 1;
+            Find(campaigns, "id", campaignId)["completed"] = 1;
             foreach (XElement following in campaign.Parent.Elements("campaign").Where(c => (int)c.Element("campaignReq") == campaignId))
             {
                 campaigns.Add(new JsonObject { ["id"] = (int)following.Element("id") });
@@ -251,7 +246,7 @@ namespace GameServer
 
         void Unlock(int id, int campaignId)
         {
-            XElement mission = Asset("missions.xml", "mission", id);
+            XElement mission = GameData("missions.xml", "mission", id);
             State["current_missions"].AsArray().Add(new JsonObject
             {
                 ["id"] = id,
@@ -265,20 +260,20 @@ namespace GameServer
 
         JsonNode Unlocked(int id)
         {
-            return State["current_missions"].AsArray().FirstOrDefault(m => N(m["id"]) == id);
+            return Find(State["current_missions"], "id", id);
         }
 
         /// <summary>
         /// Brings the energy up to date as the game counts it: a point per energy_recharge_time
         /// seconds since last_energy_update_time, up to max_energy; the clock restarts when full.
         /// </summary>
-        int Energy(JsonObject user)
+        int Energy()
         {
-            int energy = N(user["energy"]), max = N(user["max_energy"]), recharge = N(user["energy_recharge_time"] ?? 60);
-            long last = L(user["last_energy_update_time"]);
+            int energy = N(User["energy"]), max = N(User["max_energy"]), recharge = N(User["energy_recharge_time"] ?? 60);
+            long last = L(User["last_energy_update_time"]);
             int gained = (int)Math.Min((Now - last) / recharge, Math.Max(max - energy, 0));
-            user["energy"] = energy += gained;
-            user["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
+            User["energy"] = energy += gained;
+            User["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
             return energy;
         }
 
@@ -390,7 +385,7 @@ namespace GameServer
         /// <summary>The autopilot's choice: the first combo in reach, else the strongest card in hand.</summary>
         (int Uid, int Uid2, bool OnField) AutoPlay(JsonObject battle)
         {
-            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            bool onField = N(User["battlefield_combos"]) > 0;
             var combo = Combos(battle, onField).FirstOrDefault();
             JsonNode map = battle["card_map"];
             int best = Ints(Side(battle, true)["hand"]).OrderByDescending(u => N(map[u.ToString()]["attack"]) + N(map[u.ToString()]["health"])).FirstOrDefault();
@@ -443,25 +438,10 @@ namespace GameServer
             return list.AsArray().Select(N).ToList();
         }
 
-        static int N(JsonNode node)
-        {
-            return (int)L(node);
-        }
-
-        static long L(JsonNode node)
-        {
-            return node == null ? 0 : long.Parse(node.ToJsonString());
-        }
-
-        XElement Asset(string file, string kind, int id)
-        {
-            return XElement.Load(Path.Combine(dataFolder, "assets", file)).Elements(kind).FirstOrDefault(e => (int)e.Element("id") == id);
-        }
-
         /// <summary>A card's entry in the battle's card map: its attack and health at the level, from cards.xml.</summary>
         JsonObject Card(int id, int level)
         {
-            XElement stats = Asset("cards.xml", "card", id).Elements("stats").First(s => (int)s.Element("level") == level);
+            XElement stats = Card(id).Elements("stats").First(s => (int)s.Element("level") == level);
             return new JsonObject { ["unit_id"] = id, ["level"] = level, ["attack"] = (int)stats.Element("attack"), ["health"] = (int)stats.Element("health") };
         }
     }

@@ -11,63 +11,50 @@ namespace GameServer
         const int Officer = 5, Leader = 10, GuildWarBattle = 10, GuildSiegeBattle = 11;
         const string NoGuild = "You are not in a guild.", NotAllowed = "Your guild role does not allow this.", InGuild = "You are already in a guild.";
 
-        static long GuildNum(JsonNode n) { return n == null ? 0 : long.Parse(n.ToJsonString()); }
-
-        int MyId { get { return (int)GuildNum(State["user_data"]["user_id"]); } }
+        int MyId { get { return N(User["user_id"]); } }
 
         /// <summary>The player's guild (state "faction"), or null; the other guilds are in "guild_list".</summary>
-        JsonObject MyGuild { get { return GuildNum(State["faction"]["faction_id"]) > 0 ? State["faction"].AsObject() : null; } }
+        JsonObject MyGuild { get { return L(State["faction"]["faction_id"]) > 0 ? State["faction"].AsObject() : null; } }
 
         JsonArray OtherGuilds { get { return State["guild_list"].AsArray(); } }
 
         IEnumerable<JsonObject> Guilds { get { return OtherGuilds.Select(g => g.AsObject()).Prepend(MyGuild).Where(g => g != null); } }
 
-        JsonObject Guild(int id) { return Guilds.FirstOrDefault(g => GuildNum(g["faction_id"]) == id); }
+        JsonObject Guild(int id) { return Guilds.FirstOrDefault(g => L(g["faction_id"]) == id); }
 
-        static JsonObject ByUserId(JsonNode list, long userId) { return list?.AsArray().FirstOrDefault(m => GuildNum(m["user_id"]) == userId)?.AsObject(); }
+        static void DropUser(JsonNode list, long userId) { list?.AsArray().Remove(Find(list, "user_id", userId)); }
 
-        static void DropUser(JsonNode list, long userId) { list?.AsArray().Remove(ByUserId(list, userId)); }
-
-        JsonObject GuildMember(int userId) { return ByUserId(MyGuild?["members"], userId); }
+        JsonObject GuildMember(int userId) { return Find(MyGuild?["members"], "user_id", userId); }
 
         /// <summary>The player's role in their guild; -1 without one.</summary>
-        int MyRole { get { JsonObject me = GuildMember(MyId); return me == null ? -1 : (int)GuildNum(me["member_role"]); } }
-
-        /// <summary>The player's guild and invites, as the guild manager reads them.</summary>
-        JsonObject MyGuildReply()
-        {
-            return new JsonObject { ["faction"] = Copy("faction"), ["faction_invites"] = Copy("faction_invites") };
-        }
+        int MyRole { get { JsonObject me = GuildMember(MyId); return me == null ? -1 : N(me["member_role"]); } }
 
         void GuildLog(int type, JsonObject target)
         {
             JsonArray feed = MyGuild["feed"].AsArray();
             feed.Add(new JsonObject { ["faction_id"] = MyGuild["faction_id"].DeepClone(), ["activity_id"] = feed.Count + 1, ["time"] = Now, ["type"] = type,
-                ["user_id"] = MyId, ["user_name"] = State["user_data"]["name"].DeepClone(), ["target_user_id"] = target["user_id"].DeepClone(),
+                ["user_id"] = MyId, ["user_name"] = User["name"].DeepClone(), ["target_user_id"] = target["user_id"].DeepClone(),
                 ["target_user_name"] = target["name"].DeepClone(), ["member_role"] = target["member_role"].DeepClone() });
         }
 
         JsonObject EnterGuild(JsonObject guild, int role)
         {
-            JsonObject user = State["user_data"].AsObject();
             JsonArray members = guild["members"].AsArray();
             OtherGuilds.Remove(guild);
             DropUser(guild["invites"], MyId);
-            members.Add(new JsonObject { ["user_id"] = MyId, ["name"] = user["name"].DeepClone(), ["level"] = user["level"].DeepClone(), ["member_role"] = role });
+            members.Add(new JsonObject { ["user_id"] = MyId, ["name"] = User["name"].DeepClone(), ["level"] = User["level"].DeepClone(), ["member_role"] = role });
             guild["num_members"] = members.Count;
             State["faction"] = guild;
             GuildLog(1, GuildMember(MyId));
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject createGuild(Call call)
         {
-            JsonObject user = State["user_data"].AsObject();
             if (MyGuild != null) return Fail(InGuild);
-            if (GuildNum(user["level"]) < GuildNum(State["guild_level_req"])) return Fail("Your level is too low to create a guild.");
-            if (GuildNum(user["money"]) < GuildNum(State["guild_cost"])) return Fail("Not enough coins to create a guild.");
-            user["money"] = GuildNum(user["money"]) - GuildNum(State["guild_cost"]);
-            JsonObject guild = new JsonObject { ["faction_id"] = Guilds.Max(g => GuildNum(g["faction_id"])) + 1, ["leader_id"] = MyId, ["name"] = call.Str("guild_name"),
+            if (L(User["level"]) < L(State["guild_level_req"])) return Fail("Your level is too low to create a guild.");
+            if (!Pay("money", N(State["guild_cost"]))) return Fail("Not enough coins to create a guild.");
+            JsonObject guild = new JsonObject { ["faction_id"] = Guilds.Max(g => L(g["faction_id"])) + 1, ["leader_id"] = MyId, ["name"] = call.Str("guild_name"),
                 ["members"] = new JsonArray(), ["invites"] = new JsonArray(), ["feed"] = new JsonArray() };
             JsonObject reply = EnterGuild(guild, Leader);
             reply["user_data"] = Copy("user_data");
@@ -76,7 +63,7 @@ namespace GameServer
 
         JsonObject updateGuild(Call call)
         {
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject setGuildSettings(Call call)
@@ -87,14 +74,14 @@ namespace GameServer
             MyGuild["min_rating"] = call.Int("min_rating");
             MyGuild["message"] = call.Str("text");
             MyGuild["guild_icon"] = call.Int("icon_id");
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject joinGuild(Call call)
         {
             JsonObject guild = Guild(call.Int("faction_id"));
             if (MyGuild != null) return Fail(InGuild);
-            if (guild == null || GuildNum(guild["recruitment_status"]) != 0) return Fail("This guild is not open to join.");
+            if (guild == null || L(guild["recruitment_status"]) != 0) return Fail("This guild is not open to join.");
             return EnterGuild(guild, 0);
         }
 
@@ -102,7 +89,7 @@ namespace GameServer
         {
             JsonObject guild = Guild(call.Int("faction_id"));
             JsonArray invites = State["faction_invites"].AsArray();
-            JsonNode invite = invites.FirstOrDefault(i => GuildNum(i["faction_id"]) == call.Int("faction_id"));
+            JsonNode invite = Find(invites, "faction_id", call.Int("faction_id"));
             if (MyGuild != null) return Fail(InGuild);
             if (invite == null || guild == null) return Fail("This invite is no longer valid.");
             invites.Remove(invite);
@@ -112,11 +99,11 @@ namespace GameServer
         JsonObject rejectGuildInvite(Call call)
         {
             JsonArray invites = State["faction_invites"].AsArray();
-            JsonNode invite = invites.FirstOrDefault(i => GuildNum(i["faction_id"]) == call.Int("faction_id"));
+            JsonNode invite = Find(invites, "faction_id", call.Int("faction_id"));
             if (invite == null) return Fail("This invite is no longer valid.");
             invites.Remove(invite);
             DropUser(Guild(call.Int("faction_id"))?["invites"], MyId);
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         /// <summary>A leader may leave only as the last member; a guild left empty is gone.</summary>
@@ -131,14 +118,14 @@ namespace GameServer
             guild["num_members"] = members.Count;
             State["faction"] = new JsonObject { ["faction_id"] = 0 };
             if (members.Count > 0) OtherGuilds.Add(guild);
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         /// <summary>The member a call names, when the player's role may act on theirs; else null.</summary>
         JsonObject GuildTarget(Call call, Func<int, int, bool> allowed)
         {
             JsonObject target = GuildMember(call.Int("target_user_id"));
-            return target != null && allowed(MyRole, (int)GuildNum(target["member_role"])) ? target : null;
+            return target != null && allowed(MyRole, N(target["member_role"])) ? target : null;
         }
 
         JsonObject SetGuildRole(JsonObject target, int role, int type)
@@ -146,7 +133,7 @@ namespace GameServer
             if (target == null) return Fail(NotAllowed);
             target["member_role"] = role;
             GuildLog(type, target);
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject promoteMember(Call call)
@@ -178,31 +165,31 @@ namespace GameServer
             GuildLog(2, target);
             MyGuild["members"].AsArray().Remove(target);
             MyGuild["num_members"] = MyGuild["members"].AsArray().Count;
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject sendGuildInvite(Call call)
         {
             int target = call.Int("target_user_id");
             if (MyRole < Officer) return Fail(NotAllowed);
-            if (GuildMember(target) != null || ByUserId(MyGuild["invites"], target) != null) return Fail("That player is already in or invited to your guild.");
+            if (GuildMember(target) != null || Find(MyGuild["invites"], "user_id", target) != null) return Fail("That player is already in or invited to your guild.");
             MyGuild["invites"].AsArray().Add(new JsonObject { ["user_id"] = target, ["name"] = "Player " + target });
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject revokeGuildInvite(Call call)
         {
-            JsonObject invite = ByUserId(MyGuild?["invites"], call.Int("target_user_id"));
+            JsonObject invite = Find(MyGuild?["invites"], "user_id", call.Int("target_user_id"));
             if (MyRole < Officer || invite == null) return Fail(NotAllowed);
             MyGuild["invites"].AsArray().Remove(invite);
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject revokeAllGuildInvites(Call call)
         {
             if (MyRole < Officer) return Fail(NotAllowed);
             MyGuild["invites"] = new JsonArray();
-            return MyGuildReply();
+            return Reply("faction", "faction_invites");
         }
 
         JsonObject getGuildFeed(Call call)
@@ -213,12 +200,12 @@ namespace GameServer
 
         JsonArray GuildList(Func<JsonObject, bool> which)
         {
-            return new JsonArray(Guilds.Where(which).OrderByDescending(g => GuildNum(g["total_rating"])).Select(g => g.DeepClone()).ToArray());
+            return new JsonArray(Guilds.Where(which).OrderByDescending(g => L(g["total_rating"])).Select(g => g.DeepClone()).ToArray());
         }
 
         JsonObject getRecruitingGuilds(Call call)
         {
-            return new JsonObject { ["recruiting_guilds"] = GuildList(g => g != MyGuild && GuildNum(g["recruitment_status"]) != 2) };
+            return new JsonObject { ["recruiting_guilds"] = GuildList(g => g != MyGuild && L(g["recruitment_status"]) != 2) };
         }
 
         JsonObject searchGuildName(Call call)
@@ -252,10 +239,7 @@ namespace GameServer
 
         JsonObject getGuildWarStatus(Call call)
         {
-            JsonObject reply = new JsonObject();
-            foreach (string key in new[] { "guild_war_active", "guild_war_next_start", "guild_war_event_data", "guild_war_current_match", "guild_war_matches" })
-                reply[key] = Copy(key);
-            return reply;
+            return Reply("guild_war_active", "guild_war_next_start", "guild_war_event_data", "guild_war_current_match", "guild_war_matches");
         }
 
         /// <summary>A fight spends a point of the war's energy and starts a battle against the opponent guild.</summary>
@@ -263,9 +247,9 @@ namespace GameServer
         {
             JsonNode war = State["guild_war_event_data"], energy = war["energy"], match = State["guild_war_current_match"];
             if (MyGuild == null) return Fail(NoGuild);
-            if (!(bool)State["guild_war_active"] || GuildNum(war["tracking_end_time"]) < Now) return Fail("No Guild Rumble is running.");
-            if (GuildNum(energy["current_value"]) == 0) return Fail("Energy refreshes with each match.");
-            energy["current_value"] = GuildNum(energy["current_value"]) - 1;
+            if (!(bool)State["guild_war_active"] || L(war["tracking_end_time"]) < Now) return Fail("No Guild Rumble is running.");
+            if (L(energy["current_value"]) == 0) return Fail("Energy refreshes with each match.");
+            energy["current_value"] = L(energy["current_value"]) - 1;
             JsonObject reply = GuildBattle(GuildWarBattle, match["them_leaders"][0], match["them_name"], match["them_icon"]);
             foreach (var part in getGuildWarStatus(call))
                 reply[part.Key] = part.Value?.DeepClone();
@@ -275,9 +259,9 @@ namespace GameServer
         /// <summary>A win is a kill: a point for the player and the guild in the war, the match and the guild's war points.</summary>
         string[] GuildWarWon(JsonObject rewards)
         {
-            JsonNode war = State["guild_war_event_data"], match = State["guild_war_current_match"], me = ByUserId(match["us_leaders"], MyId);
+            JsonNode war = State["guild_war_event_data"], match = State["guild_war_current_match"], me = Find(match["us_leaders"], "user_id", MyId);
             foreach (var (holder, key) in new[] { (war, "personal_points"), (war, "guild_points"), (match, "us_kills"), (MyGuild, "war_points"), (me, "rating") })
-                if (holder != null) holder[key] = GuildNum(holder[key]) + 1;
+                if (holder != null) holder[key] = L(holder[key]) + 1;
             rewards["guild_war_points"] = 1;
             return new[] { "guild_war_event_data", "guild_war_current_match", "faction" };
         }
@@ -308,29 +292,25 @@ namespace GameServer
             if (id == "event_guild_war")
                 return GuildRankings("History", State["guild_war_matches"].AsArray().Select(m => GuildRow(m["them_name"], null, m["them_icon"], m["us_kills"])));
             if (id == "event_guild")
-                return GuildRankings(State["guild_war_event_data"]["name"], Guilds.OrderByDescending(g => GuildNum(g["war_points"])).Select(g => GuildRow(g["name"], g["faction_id"], g["guild_icon"], g["war_points"])));
+                return GuildRankings(State["guild_war_event_data"]["name"], Guilds.OrderByDescending(g => L(g["war_points"])).Select(g => GuildRow(g["name"], g["faction_id"], g["guild_icon"], g["war_points"])));
             if (id == "event_guild_siege" && index == 0)
                 return GuildRankings(MyGuild?["name"], MyGuild?["members"].AsArray() ?? new JsonArray());
             if (id == "event_guild_siege" && index == 1)
                 return GuildRankings(siege["enemy_faction_name"], siege["enemy_locations"].AsArray().SelectMany(l => l["users"].AsArray()));
             if (id == "event_guild_siege")
                 return GuildRankings("Guild Siege", new[] { GuildRow(MyGuild?["name"], MyGuild?["faction_id"], MyGuild?["guild_icon"], siege["points"]),
-                    GuildRow(siege["enemy_faction_name"], siege["enemy_faction_id"], siege["enemy_faction_icon"], siege["enemy_points"]) }.OrderByDescending(r => GuildNum(r["rating"])));
+                    GuildRow(siege["enemy_faction_name"], siege["enemy_faction_id"], siege["enemy_faction_icon"], siege["enemy_points"]) }.OrderByDescending(r => L(r["rating"])));
             return Fail("Unknown ranking " + id);
         }
 
         JsonObject Siege { get { return State["guild_siege_status"].AsObject(); } }
 
-        JsonObject SiegeStatus() { return new JsonObject { ["guild_siege_status"] = Copy("guild_siege_status") }; }
-
-        JsonNode SiegeSlot(string list, long slot) { return Siege[list].AsArray().FirstOrDefault(l => GuildNum(l["slot_id"]) == slot); }
-
         /// <summary>The running siege's phase from its event (type 9) in active_events: optIn, prep or battle; null when none runs.</summary>
         string SiegePhase()
         {
-            JsonNode e = State["active_events"].AsArray().FirstOrDefault(x => GuildNum(x["type"]) == 9);
-            if (e == null || GuildNum(e["tracking_end_time"] ?? e["end_time"]) < Now) return null;
-            return GuildNum(e["opt_in_end_time"]) >= Now ? "optIn" : GuildNum(e["prep_end_time"]) >= Now ? "prep" : "battle";
+            JsonNode e = Find(State["active_events"], "type", 9);
+            if (e == null || L(e["tracking_end_time"] ?? e["end_time"]) < Now) return null;
+            return L(e["opt_in_end_time"]) >= Now ? "optIn" : L(e["prep_end_time"]) >= Now ? "prep" : "battle";
         }
 
         /// <summary>Leaders and officers opt in while the siege is open; the guild takes the first five islands.</summary>
@@ -343,12 +323,12 @@ namespace GameServer
             foreach (JsonNode island in Siege["available_locations"].AsArray().Take(5))
                 locations.Add(new JsonObject { ["faction_id"] = MyGuild["faction_id"].DeepClone(), ["slot_id"] = locations.Count + 1, ["location_id"] = island["id"].DeepClone(),
                     ["hp"] = 100, ["max_hp"] = 100, ["data"] = island.DeepClone(), ["users"] = new JsonArray() });
-            return SiegeStatus();
+            return Reply("guild_siege_status");
         }
 
         JsonObject getGuildSiegeStatus(Call call)
         {
-            return SiegeStatus();
+            return Reply("guild_siege_status");
         }
 
         /// <summary>Places an island (location_id) on each slot; officers only, before the battle.</summary>
@@ -359,40 +339,40 @@ namespace GameServer
             if (Siege["locations"].AsArray().Count == 0 || SiegePhase() == null || SiegePhase() == "battle") return Fail("Islands can't be changed now.");
             for (int i = 0; i < slots.Count; i++)
             {
-                JsonNode location = SiegeSlot("locations", GuildNum(slots[i])), island = Siege["available_locations"].AsArray().First(l => GuildNum(l["id"]) == GuildNum(ids[i]));
+                JsonNode location = Find(Siege["locations"], "slot_id", L(slots[i])), island = Find(Siege["available_locations"], "id", L(ids[i]));
                 location["location_id"] = island["id"].DeepClone();
                 location["data"] = island.DeepClone();
             }
-            return SiegeStatus();
+            return Reply("guild_siege_status");
         }
 
         /// <summary>The player defends one of the guild's islands, leaving any other.</summary>
         JsonObject selectUserGuildSiegeLocation(Call call)
         {
-            JsonNode location = SiegeSlot("locations", call.Int("slot_id"));
+            JsonNode location = Find(Siege["locations"], "slot_id", call.Int("slot_id"));
             if (location == null || GuildMember(MyId) == null || SiegePhase() == null) return Fail("Your guild holds no such island.");
             foreach (JsonNode l in Siege["locations"].AsArray())
                 DropUser(l["users"], MyId);
             location["users"].AsArray().Add(GuildMember(MyId).DeepClone());
-            return SiegeStatus();
+            return Reply("guild_siege_status");
         }
 
         JsonObject setGuildSiegeDefenseDeck(Call call)
         {
-            if (!State["user_decks"].AsArray().Any(d => GuildNum(d["deck_id"]) == call.Int("deck_id"))) return Fail("No such deck.");
+            if (Find(State["user_decks"], "deck_id", call.Int("deck_id")) == null) return Fail("No such deck.");
             Siege["defense_deck_id"] = call.Int("deck_id");
-            return SiegeStatus();
+            return Reply("guild_siege_status");
         }
 
         /// <summary>An attack on a defended enemy island during the battle phase, while attacks are left.</summary>
         JsonObject fightGuildSiege(Call call)
         {
-            JsonNode target = SiegeSlot("enemy_locations", call.Int("slot_id"));
+            JsonNode target = Find(Siege["enemy_locations"], "slot_id", call.Int("slot_id"));
             if (MyGuild == null) return Fail(NoGuild);
             if (SiegePhase() != "battle" || Siege["locations"].AsArray().Count == 0) return Fail("Your guild is not in a siege battle.");
-            if (GuildNum(Siege["num_attacks"]) == 0) return Fail("No attacks left.");
+            if (L(Siege["num_attacks"]) == 0) return Fail("No attacks left.");
             if (target == null || target["users"].AsArray().Count == 0) return Fail("That island has no defenders.");
-            Siege["num_attacks"] = GuildNum(Siege["num_attacks"]) - 1;
+            Siege["num_attacks"] = L(Siege["num_attacks"]) - 1;
             JsonObject reply = GuildBattle(GuildSiegeBattle, target["users"][0], Siege["enemy_faction_name"], Siege["enemy_faction_icon"]);
             reply["guild_siege_status"] = Copy("guild_siege_status");
             return reply;
@@ -401,7 +381,7 @@ namespace GameServer
         /// <summary>A win is a point for the guild in the siege.</summary>
         string[] GuildSiegeWon(JsonObject rewards)
         {
-            Siege["points"] = GuildNum(Siege["points"]) + 1;
+            Siege["points"] = L(Siege["points"]) + 1;
             return new[] { "guild_siege_status" };
         }
 

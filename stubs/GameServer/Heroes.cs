@@ -8,33 +8,23 @@ namespace GameServer
     {
         const int TrainingTask = 2, UpgradeCard = 10201;
 
-        JsonObject Find(string key, string field, int id)
-        {
-            return State[key].AsArray().FirstOrDefault(e => (int)e[field] == id)?.AsObject();
-        }
-
-        JsonObject Task(Call call, int type)
-        {
-            return Tasks.FirstOrDefault(t => (int)t["task_index"] == call.Int("task_index") && (int)t["task_type"] == type)?.AsObject();
-        }
-
         /// <summary>Takes the training level's items and runs a task of its time_required; one hero trains at a time.</summary>
         JsonObject startHeroTraining(Call call)
         {
-            JsonObject hero = Find("user_heroes", "hero_id", call.Int("hero_id"));
+            JsonObject hero = Find(State["user_heroes"], "hero_id", call.Int("hero_id"));
             if (hero == null || (int)hero["unlocked"] == 0) return Fail("This hero is locked.");
             if (Tasks.Any(t => (int)t["task_type"] == TrainingTask)) return Fail("A hero is already in training.");
             int next = ((int?)hero["training_level"] ?? 0) + 1;
-            JsonObject level = Find("training_levels", "id", next);
+            JsonObject level = Find(State["training_levels"], "id", next);
             if (level == null) return Fail("This hero is fully trained.");
             if ((int)hero["level"] < next) return Fail("Upgrade this hero to level " + next + " to train.");
-            JsonObject item = Find("user_items", "id", (int)level["cost"]["item"]);
+            JsonObject item = Find(State["user_items"], "id", (int)level["cost"]["item"]);
             int needed = (int)level["cost"]["num"];
             if (item == null || (int)item["number"] < needed) return Fail("Not enough items to train this hero.");
             item["number"] = (int)item["number"] - needed;
             Tasks.Add(new JsonObject
             {
-                ["task_type"] = TrainingTask, ["task_index"] = Tasks.Select(t => (int)t["task_index"]).DefaultIfEmpty(0).Max() + 1,
+                ["task_type"] = TrainingTask, ["task_index"] = Next(Tasks, "task_index"),
                 ["slot_index"] = 0, ["task_id_1"] = (int)hero["hero_id"], ["task_id_2"] = next,
                 ["start_time"] = Now, ["end_time"] = Now + (int)level["time_required"]
             });
@@ -44,9 +34,9 @@ namespace GameServer
         /// <summary>Ends the training now for the level's hc_cost in tokens.</summary>
         JsonObject rushHeroTraining(Call call)
         {
-            JsonObject task = Task(call, TrainingTask);
+            JsonObject task = Task(TrainingTask, "task_index", call.Int("task_index"));
             if (task == null) return Fail("No such training.");
-            if (!Pay("tokens", (int)Find("training_levels", "id", (int)task["task_id_2"])["hc_cost"])) return Fail("Not enough gems.");
+            if (!Pay("tokens", (int)Find(State["training_levels"], "id", (int)task["task_id_2"])["hc_cost"])) return Fail("Not enough gems.");
             task["end_time"] = Now;
             return Reply("user_tasks", "user_data");
         }
@@ -54,11 +44,11 @@ namespace GameServer
         /// <summary>A training that has run its time raises the hero's training level.</summary>
         JsonObject completeHeroTraining(Call call)
         {
-            JsonObject task = Task(call, TrainingTask);
+            JsonObject task = Task(TrainingTask, "task_index", call.Int("task_index"));
             if (task == null) return Fail("No such training.");
             if ((long)task["end_time"] > Now) return Fail("This training is not done yet.");
             Tasks.Remove(task);
-            Find("user_heroes", "hero_id", (int)task["task_id_1"])["training_level"] = (int)task["task_id_2"];
+            Find(State["user_heroes"], "hero_id", (int)task["task_id_1"])["training_level"] = (int)task["task_id_2"];
             return Reply("user_tasks", "user_heroes");
         }
 
@@ -89,7 +79,7 @@ namespace GameServer
                     squad.Add(member);
                 }
                 var kinds = squad.Where(h => (int?)h["squad_id"] == 1)
-                    .SelectMany(h => (Find("hero_training_upgrades", "id", (int)h["hero_id"])?["upgrade"].AsArray() ?? new JsonArray())
+                    .SelectMany(h => (Find(State["hero_training_upgrades"], "id", (int)h["hero_id"])?["upgrade"].AsArray() ?? new JsonArray())
                         .Where(u => (int)u["level"] <= ((int?)h["training_level"] ?? 0))
                         .GroupBy(Kind).Select(k => k.OrderBy(u => (int)u["level"]).Last()))
                     .GroupBy(Kind);
@@ -113,7 +103,7 @@ namespace GameServer
         {
             int[] ids = JsonNode.Parse(call.Str("heroes")).AsArray().Select(n => (int)n).ToArray();
             if (ids.Length > (int)State["max_hero_squad_slots"]) return Fail("The squad has no room for more heroes.");
-            if (ids.Any(id => (int?)Find("user_heroes", "hero_id", id)?["unlocked"] != 1)) return Fail("This hero is locked.");
+            if (ids.Any(id => (int?)Find(State["user_heroes"], "hero_id", id)?["unlocked"] != 1)) return Fail("This hero is locked.");
             foreach (JsonNode hero in State["user_heroes"].AsArray())
                 hero["squad_id"] = ids.Contains((int)hero["hero_id"]) ? 1 : 0;
             JsonObject reply = HeroSquad(true);
@@ -124,8 +114,8 @@ namespace GameServer
         /// <summary>Unlocks a hero of the hero store for its sc_cost in money.</summary>
         JsonObject buyHero(Call call)
         {
-            JsonObject offer = Find("hero_store", "id", call.Int("hero_id"));
-            JsonObject hero = Find("user_heroes", "hero_id", call.Int("hero_id"));
+            JsonObject offer = Find(State["hero_store"], "id", call.Int("hero_id"));
+            JsonObject hero = Find(State["user_heroes"], "hero_id", call.Int("hero_id"));
             if (offer == null || (int?)hero?["unlocked"] == 1) return Fail("This hero can't be bought.");
             if (!Pay("money", (int?)offer["sc_cost"] ?? 0)) return Fail("Not enough coins.");
             if (hero == null) State["user_heroes"].AsArray().Add(new JsonObject { ["hero_id"] = call.Int("hero_id"), ["level"] = 1, ["unlocked"] = 1 });
@@ -136,22 +126,16 @@ namespace GameServer
         /// <summary>Gives the starter pack's hero, as the first deck's commander, and its cards.</summary>
         JsonObject selectStarterPack(Call call)
         {
-            JsonObject pack = Find("starter_packs", "id", call.Int("pack_id"));
+            JsonObject pack = Find(State["starter_packs"], "id", call.Int("pack_id"));
             if (pack == null) return Fail("No such starter pack.");
             int heroId = int.Parse((string)pack["commander_id"]);
-            JsonObject hero = Find("user_heroes", "hero_id", heroId);
+            JsonObject hero = Find(State["user_heroes"], "hero_id", heroId);
             if (hero == null) State["user_heroes"].AsArray().Add(hero = new JsonObject { ["hero_id"] = heroId, ["level"] = 1 });
             hero["unlocked"] = 1;
             State["user_decks"][0]["commander"] = hero.DeepClone();
             State["user_data"]["starter_hero_id"] = heroId;
-            foreach (JsonNode card in pack["card"].AsArray()) GiveCard(int.Parse((string)card));
+            foreach (JsonNode card in pack["card"].AsArray()) AddUnit(int.Parse((string)card));
             return Reply("user_data", "user_heroes", "user_decks", "user_units");
-        }
-
-        void GiveCard(int id)
-        {
-            JsonArray units = State["user_units"].AsArray();
-            units.Add(new JsonObject { ["unit_index"] = units.Select(u => (int)u["unit_index"]).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = id, ["level"] = 1 });
         }
 
         JsonObject skipTutorial(Call call)
@@ -163,7 +147,7 @@ namespace GameServer
         /// <summary>Gives the upgrade card the upgrade tutorial uses.</summary>
         JsonObject tutorialGiveUpgradeCard(Call call)
         {
-            GiveCard(UpgradeCard);
+            AddUnit(UpgradeCard);
             JsonObject reply = Reply("user_units");
             reply["new_cards"] = new JsonArray(UpgradeCard);
             return reply;
@@ -195,7 +179,7 @@ namespace GameServer
         {
             JsonObject profile = State["user_data"].DeepClone().AsObject();
             if (call.Int("target_user_id") != (int)profile["user_id"]) return Fail("No such player.");
-            JsonNode commander = Find("user_decks", "deck_id", (int)profile["active_deck"])["commander"];
+            JsonNode commander = ActiveDeck["commander"];
             profile["pvp_data"] = Copy("pvp_data");
             profile["commander"] = new JsonObject { ["unit_id"] = (int)commander["hero_id"], ["level"] = (int)commander["level"] };
             return new JsonObject { ["user_profile_info"] = profile };

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace GameServer
 {
@@ -148,8 +149,8 @@ namespace GameServer
         /// <summary>Takes an amount of a user_data currency; false when the player has less.</summary>
         bool Pay(string currency, int amount)
         {
-            if ((int)User[currency] < amount) return false;
-            User[currency] = (int)User[currency] - amount;
+            if (N(User[currency]) < amount) return false;
+            User[currency] = N(User[currency]) - amount;
             return true;
         }
 
@@ -157,6 +158,90 @@ namespace GameServer
         JsonNode Copy(string key)
         {
             return State[key]?.DeepClone();
+        }
+
+        /// <summary>A reply with copies of these parts of the state.</summary>
+        JsonObject Reply(params string[] keys)
+        {
+            JsonObject reply = new JsonObject();
+            foreach (string key in keys) reply[key] = Copy(key);
+            return reply;
+        }
+
+        /// <summary>A JSON number as an int; 0 for none.</summary>
+        static int N(JsonNode node)
+        {
+            return (int)L(node);
+        }
+
+        /// <summary>A JSON number, whether the seed or a handler put it there; 0 for none.</summary>
+        static long L(JsonNode node)
+        {
+            return node == null ? 0 : long.Parse(node.ToJsonString());
+        }
+
+        /// <summary>The entry of a list (null for none) whose field holds the id, or null.</summary>
+        static JsonObject Find(JsonNode list, string field, long id)
+        {
+            return list?.AsArray().FirstOrDefault(e => L(e[field]) == id)?.AsObject();
+        }
+
+        /// <summary>One more than the highest value of the field in a list; 1 for an empty one.</summary>
+        static int Next(JsonNode list, string field)
+        {
+            return list.AsArray().Select(e => N(e[field])).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        JsonObject ActiveDeck { get { return Find(State["user_decks"], "deck_id", N(User["active_deck"])); } }
+
+        /// <summary>The player's task of a type (research, training) whose field holds the value, or null.</summary>
+        JsonObject Task(int type, string field, int value)
+        {
+            return State["user_tasks"].AsArray().FirstOrDefault(t => N(t["task_type"]) == type && N(t[field]) == value)?.AsObject();
+        }
+
+        /// <summary>The elements of a game-data file (data/assets).</summary>
+        XElement[] GameData(string file, string element)
+        {
+            return XDocument.Load(Path.Combine(dataFolder, "assets", file)).Root.Elements(element).ToArray();
+        }
+
+        /// <summary>The element of a game-data file with this id, or null.</summary>
+        XElement GameData(string file, string element, int id)
+        {
+            return GameData(file, element).FirstOrDefault(e => (int)e.Element("id") == id);
+        }
+
+        /// <summary>Gives gems, gold and salvage.</summary>
+        void Give(int gems, int gold, int salvage)
+        {
+            User["tokens"] = N(User["tokens"]) + gems;
+            User["money"] = N(User["money"]) + gold;
+            User["salvage"] = N(User["salvage"]) + salvage;
+        }
+
+        /// <summary>Adds a number of an item to the player's items (a negative number takes them); none left drops the item.</summary>
+        void AddItem(int itemID, int number)
+        {
+            JsonArray all = State["user_items"].AsArray();
+            JsonNode owned = Find(all, "id", itemID);
+            if (owned == null) all.Add(owned = new JsonObject { ["id"] = itemID, ["number"] = 0 });
+            owned["number"] = N(owned["number"]) + number;
+            if (N(owned["number"]) <= 0) all.Remove(owned);
+        }
+
+        /// <summary>Gives a card as a new unit (level 1 at least) and returns it.</summary>
+        JsonObject AddUnit(int cardID, int level = 1)
+        {
+            JsonArray all = State["user_units"].AsArray();
+            JsonObject unit = new JsonObject
+            {
+                ["unit_index"] = Next(all, "unit_index"),
+                ["unit_id"] = cardID,
+                ["level"] = Math.Max(level, 1)
+            };
+            all.Add(unit);
+            return unit;
         }
     }
 

@@ -56,7 +56,7 @@ namespace GameServer
 
         JsonObject getUserData(Call call)
         {
-            return new JsonObject { ["user_data"] = Copy("user_data") };
+            return Reply("user_data");
         }
 
         /// <summary>Keeps the player's setting (music, sound, tutorial, autopilot, speed, ...) in the user data's flags.</summary>

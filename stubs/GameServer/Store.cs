@@ -1,6 +1,5 @@
 // Stand-in for the game's server: the store, purchases, ads and boosts, items, mail and the login bonus.
 using System;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -14,28 +13,17 @@ namespace GameServer
         /// <summary>The key the store stand-in (stubs/Prime31 GoogleIAB) signs its receipts with.</summary>
         const string StoreSigningKey = "stand-in store";
 
-        static int Int(JsonNode node, string key)
-        {
-            return (int?)node?[key] ?? 0;
-        }
-
-        JsonObject With(JsonObject reply, params string[] keys)
-        {
-            foreach (string key in keys) reply[key] = Copy(key);
-            return reply;
-        }
-
         JsonObject getStoreData(Call call)
         {
-            return With(new JsonObject(), "store_items");
+            return Reply("store_items");
         }
 
         /// <summary>Sells an item for gems (cost_type 1) or gold at the price the player saw.</summary>
         JsonObject buyStoreItem(Call call)
         {
-            JsonObject item = State["store_items"].AsArray().FirstOrDefault(i => Int(i, "id") == call.Int("item_id"))?.AsObject();
+            JsonObject item = Find(State["store_items"], "id", call.Int("item_id"));
             bool gems = call.Int("cost_type") == 1;
-            if (item == null || item["product_id"] != null || Int(item, gems ? "hc_cost" : "sc_cost") != call.Int("expected_cost"))
+            if (item == null || item["product_id"] != null || N(item[gems ? "hc_cost" : "sc_cost"]) != call.Int("expected_cost"))
                 return Fail("That item is not for sale at that price.");
             return Buy(item, item, gems);
         }
@@ -43,19 +31,17 @@ namespace GameServer
         /// <summary>A box at its discount price.</summary>
         JsonObject buyBoxDiscount(Call call)
         {
-            JsonObject item = State["store_items"].AsArray().FirstOrDefault(i => Int(i, "id") == call.Int("item_id"))?.AsObject();
+            JsonObject item = Find(State["store_items"], "id", call.Int("item_id"));
             JsonObject discount = item?["box_discount"]?.AsObject();
-            if (discount == null || Int(discount, "box_discount_id") != call.Int("discount_id"))
+            if (discount == null || N(discount["box_discount_id"]) != call.Int("discount_id"))
                 return Fail("That discount is over.");
-            return Buy(item, discount, Int(discount, "hc_cost") > 0);
+            return Buy(item, discount, N(discount["hc_cost"]) > 0);
         }
 
         JsonObject Buy(JsonObject item, JsonObject price, bool gems)
         {
             string currency = gems ? "tokens" : "money";
-            int cost = Int(price, gems ? "hc_cost" : "sc_cost");
-            if (Int(User, currency) < cost) return Fail(gems ? "Not enough gems." : "Not enough gold.");
-            User[currency] = Int(User, currency) - cost;
+            if (!Pay(currency, N(price[gems ? "hc_cost" : "sc_cost"]))) return Fail(gems ? "Not enough gems." : "Not enough gold.");
             return Open(item);
         }
 
@@ -71,12 +57,10 @@ namespace GameServer
 
         JsonObject Recharge(string kind, string timeKey)
         {
-            int cost = Int(State["config_data"], kind + "_recharge_cost");
-            if (Int(User, "tokens") < cost) return Fail("Not enough gems.");
-            User["tokens"] = Int(User, "tokens") - cost;
-            User[kind] = Int(User, "max_" + kind);
+            if (!Pay("tokens", N(State["config_data"][kind + "_recharge_cost"]))) return Fail("Not enough gems.");
+            User[kind] = N(User["max_" + kind]);
             User[timeKey] = (int)Now;
-            return With(new JsonObject(), "user_data");
+            return Reply("user_data");
         }
 
         /// <summary>
@@ -86,73 +70,43 @@ namespace GameServer
         /// </summary>
         JsonObject Open(JsonObject item)
         {
-            JsonObject reply = new JsonObject();
             JsonArray units = new JsonArray();
             JsonNode pool = item["units"]?["unit"];
             if (pool != null)
             {
-                XElement[] cards = XDocument.Load(Path.Combine(dataFolder, "assets", "cards.xml")).Root.Elements("card")
+                XElement[] cards = GameData("cards.xml", "card")
                     .Where(c => c.Element("isCommander") == null && c.Element("isCombo") == null
-                        && (int)c.Element("rarity") >= Int(pool, "min_rarity") && (int)c.Element("rarity") <= Int(pool, "max_rarity")
-                        && (Int(pool, "set") == 0 || (int)c.Element("cardSet") == Int(pool, "set"))).ToArray();
-                for (int n = Math.Max(Int(item, "num_units"), 1); n > 0; n--)
-                    AddUnit(units, (int)cards[Random.Shared.Next(cards.Length)].Element("id"), Int(pool, "min_level"));
+                        && (int)c.Element("rarity") >= N(pool["min_rarity"]) && (int)c.Element("rarity") <= N(pool["max_rarity"])
+                        && (N(pool["set"]) == 0 || (int)c.Element("cardSet") == N(pool["set"]))).ToArray();
+                for (int n = Math.Max(N(item["num_units"]), 1); n > 0; n--)
+                    units.Add(AddUnit((int)cards[Random.Shared.Next(cards.Length)].Element("id"), N(pool["min_level"])).DeepClone());
             }
             if (item["card"] is JsonArray box)
             {
                 JsonObject received = item["cards_received"] as JsonObject;
-                if (received == null || box.All(c => Int(received, Int(c, "id").ToString()) >= Int(c, "count")))
+                if (received == null || box.All(c => N(received[N(c["id"]).ToString()]) >= N(c["count"])))
                     item["cards_received"] = received = new JsonObject();
-                int[] left = box.SelectMany(c => Enumerable.Repeat(Int(c, "id"), Int(c, "count") - Int(received, Int(c, "id").ToString()))).ToArray();
+                int[] left = box.SelectMany(c => Enumerable.Repeat(N(c["id"]), N(c["count"]) - N(received[N(c["id"]).ToString()]))).ToArray();
                 int drawn = left[Random.Shared.Next(left.Length)];
-                received[drawn.ToString()] = Int(received, drawn.ToString()) + 1;
-                AddUnit(units, drawn, 1);
-                With(reply, "store_items");
+                received[drawn.ToString()] = N(received[drawn.ToString()]) + 1;
+                units.Add(AddUnit(drawn, 1).DeepClone());
             }
             foreach (JsonNode card in item["cards"]?["card"]?.AsArray() ?? new JsonArray())
-                for (int n = Math.Max(Int(card, "number"), 1); n > 0; n--) AddUnit(units, Int(card, "id"), Int(card, "level"));
+                for (int n = Math.Max(N(card["number"]), 1); n > 0; n--) units.Add(AddUnit(N(card["id"]), N(card["level"])).DeepClone());
             JsonArray items = new JsonArray();
             foreach (JsonNode gift in item["item"]?.AsArray() ?? new JsonArray())
             {
-                AddItem(Int(gift, "id"), Int(gift, "quantity"));
-                items.Add(new JsonObject { ["id"] = Int(gift, "id"), ["number"] = Int(gift, "quantity") });
+                AddItem(N(gift["id"]), N(gift["quantity"]));
+                items.Add(new JsonObject { ["id"] = N(gift["id"]), ["number"] = N(gift["quantity"]) });
             }
-            Give(Int(item, "hc"), Int(item, "gold"), Int(item, "salvage"));
-            reply["new_hc"] = Int(item, "hc");
-            reply["new_sc"] = Int(item, "gold");
-            reply["new_salvage"] = Int(item, "salvage");
+            Give(N(item["hc"]), N(item["gold"]), N(item["salvage"]));
+            JsonObject reply = item["card"] is JsonArray ? Reply("store_items", "user_data", "user_units", "user_items") : Reply("user_data", "user_units", "user_items");
+            reply["new_hc"] = N(item["hc"]);
+            reply["new_sc"] = N(item["gold"]);
+            reply["new_salvage"] = N(item["salvage"]);
             reply["new_units"] = units;
             reply["new_items"] = items;
-            return With(reply, "user_data", "user_units", "user_items");
-        }
-
-        void AddUnit(JsonArray added, int cardID, int level)
-        {
-            JsonArray all = State["user_units"].AsArray();
-            JsonObject unit = new JsonObject
-            {
-                ["unit_index"] = all.Select(u => Int(u, "unit_index")).DefaultIfEmpty(0).Max() + 1,
-                ["unit_id"] = cardID,
-                ["level"] = Math.Max(level, 1)
-            };
-            all.Add(unit);
-            added.Add(unit.DeepClone());
-        }
-
-        void AddItem(int itemID, int number)
-        {
-            JsonArray all = State["user_items"].AsArray();
-            JsonNode owned = all.FirstOrDefault(i => Int(i, "id") == itemID);
-            if (owned == null) all.Add(owned = new JsonObject { ["id"] = itemID, ["number"] = 0 });
-            owned["number"] = Int(owned, "number") + number;
-            if (Int(owned, "number") <= 0) all.Remove(owned);
-        }
-
-        void Give(int gems, int gold, int salvage)
-        {
-            User["tokens"] = Int(User, "tokens") + gems;
-            User["money"] = Int(User, "money") + gold;
-            User["salvage"] = Int(User, "salvage") + salvage;
+            return reply;
         }
 
         static string Sign(string receipt)
@@ -172,7 +126,7 @@ namespace GameServer
             JsonObject item = State["store_items"].AsArray().FirstOrDefault(i => (string)i["product_id"] == product)?.AsObject();
             if (item == null) return Fail("That product is not sold here.");
             JsonObject reply = Open(item);
-            reply["opened_item"] = Int(item, "id");
+            reply["opened_item"] = N(item["id"]);
             reply["product_id"] = product;
             return reply;
         }
@@ -192,16 +146,16 @@ namespace GameServer
         JsonObject recordAdBoost(Call call)
         {
             JsonArray table = State["config_data"]["boost_reward"].AsArray();
-            int level = Math.Min(Int(User, "boost_level") + 1, table.Count);
+            int level = Math.Min(N(User["boost_level"]) + 1, table.Count);
             User["boost_level"] = level;
-            User["boost_end_time"] = (int)Now + Int(table.FirstOrDefault(b => Int(b, "level") == level), "duration");
-            return With(new JsonObject(), "user_data");
+            User["boost_end_time"] = (int)Now + N(Find(table, "level", level)?["duration"]);
+            return Reply("user_data");
         }
 
         JsonObject getBoostLevel(Call call)
         {
-            if (Int(User, "boost_end_time") <= Now) User["boost_level"] = 0;
-            return With(new JsonObject(), "user_data");
+            if (N(User["boost_end_time"]) <= Now) User["boost_level"] = 0;
+            return Reply("user_data");
         }
 
         JsonObject useItem(Call call)
@@ -217,36 +171,34 @@ namespace GameServer
         /// <summary>Uses owned items that give rewards; ad crates (ids 30001-30199) only through useAdLockedItem.</summary>
         JsonObject UseItem(int itemID, int number, bool adLocked)
         {
-            JsonNode rewards = State["item_data"].AsArray().FirstOrDefault(i => Int(i, "id") == itemID)?["rewards"];
-            JsonNode owned = State["user_items"].AsArray().FirstOrDefault(i => Int(i, "id") == itemID);
-            if (rewards == null || (itemID > 30000 && itemID < 30200) != adLocked || number < 1 || Int(owned, "number") < number)
+            JsonNode rewards = Find(State["item_data"], "id", itemID)?["rewards"];
+            JsonNode owned = Find(State["user_items"], "id", itemID);
+            if (rewards == null || (itemID > 30000 && itemID < 30200) != adLocked || number < 1 || N(owned?["number"]) < number)
                 return Fail("You can't use that item.");
             AddItem(itemID, -number);
-            Give(Int(rewards, "hc") * number, Int(rewards, "gold") * number, Int(rewards, "sp") * number);
-            JsonObject reply = new JsonObject
-            {
-                ["request"] = new JsonObject { ["item_id"] = itemID },
-                ["rewards"] = new JsonObject { ["hc"] = Int(rewards, "hc") * number, ["gold"] = Int(rewards, "gold") * number, ["sp"] = Int(rewards, "sp") * number }
-            };
-            return With(reply, "user_data", "user_items");
+            Give(N(rewards["hc"]) * number, N(rewards["gold"]) * number, N(rewards["sp"]) * number);
+            JsonObject reply = Reply("user_data", "user_items");
+            reply["request"] = new JsonObject { ["item_id"] = itemID };
+            reply["rewards"] = new JsonObject { ["hc"] = N(rewards["hc"]) * number, ["gold"] = N(rewards["gold"]) * number, ["sp"] = N(rewards["sp"]) * number };
+            return reply;
         }
 
         JsonObject getMailMessages(Call call)
         {
-            return With(new JsonObject(), "user_mail");
+            return Reply("user_mail");
         }
 
         JsonObject Mail(Call call)
         {
-            return State["user_mail"].AsArray().FirstOrDefault(m => Int(m, "mail_id") == call.Int("mail_id") && Int(m, "type") == call.Int("mail_type"))?.AsObject();
+            return State["user_mail"].AsArray().FirstOrDefault(m => N(m["mail_id"]) == call.Int("mail_id") && N(m["type"]) == call.Int("mail_type"))?.AsObject();
         }
 
         JsonObject markMessageAsRead(Call call)
         {
             JsonObject mail = Mail(call);
             if (mail == null) return Fail("That message is gone.");
-            if (Int(mail, "status") == 0) mail["status"] = 1;
-            return With(new JsonObject(), "user_mail");
+            if (N(mail["status"]) == 0) mail["status"] = 1;
+            return Reply("user_mail");
         }
 
         /// <summary>Gives a message's reward (gold, hc, sp) once.</summary>
@@ -254,11 +206,13 @@ namespace GameServer
         {
             JsonObject mail = Mail(call);
             if (mail?["reward"] == null) return Fail("That message holds no rewards.");
-            if (Int(mail, "status") == 2) return Fail("Those rewards have already been claimed.");
+            if (N(mail["status"]) == 2) return Fail("Those rewards have already been claimed.");
             JsonNode reward = mail["reward"];
-            Give(Int(reward, "hc"), Int(reward, "gold"), Int(reward, "sp"));
+            Give(N(reward["hc"]), N(reward["gold"]), N(reward["sp"]));
             mail["status"] = 2;
-            return With(new JsonObject { ["rewards"] = reward.DeepClone() }, "user_data", "user_mail");
+            JsonObject reply = Reply("user_data", "user_mail");
+            reply["rewards"] = reward.DeepClone();
+            return reply;
         }
 
         JsonObject deleteMessage(Call call)
@@ -266,7 +220,7 @@ namespace GameServer
             JsonObject mail = Mail(call);
             if (mail == null) return Fail("That message is gone.");
             State["user_mail"].AsArray().Remove(mail);
-            return With(new JsonObject(), "user_mail");
+            return Reply("user_mail");
         }
 
         /// <summary>
@@ -276,15 +230,15 @@ namespace GameServer
         /// </summary>
         void ClaimLoginBonus(JsonObject reply)
         {
-            if (Now < Int(State, "daily_bonus_reset_time")) return;
+            if (Now < N(State["daily_bonus_reset_time"])) return;
             State["daily_bonus_reset_time"] = (int)(Now / 86400 + 1) * 86400;
             foreach (string calendar in new[] { "weekly", "monthly" })
             {
                 JsonArray bonuses = State[calendar + "_daily_bonus_data"]?["bonus"]?.AsArray();
                 if (bonuses == null || bonuses.Count == 0) continue;
-                int day = Int(State[calendar + "_daily_bonus_data"], "num_bonuses_claimed") % bonuses.Count + 1;
-                JsonNode bonus = bonuses.First(b => Int(b, "day") == day);
-                Give(Int(bonus, "give_hc"), Int(bonus, "give_gold"), Int(bonus, "give_sp"));
+                int day = N(State[calendar + "_daily_bonus_data"]["num_bonuses_claimed"]) % bonuses.Count + 1;
+                JsonNode bonus = Find(bonuses, "day", day);
+                Give(N(bonus["give_hc"]), N(bonus["give_gold"]), N(bonus["give_sp"]));
                 State[calendar + "_daily_bonus_data"]["num_bonuses_claimed"] = day;
                 reply["claimed_" + calendar + "_daily_reward"] = day;
             }
