@@ -35,51 +35,31 @@ namespace GameServer
             if (stamina < 1) return Fail("Not enough stamina");
             State["user_data"]["stamina"] = stamina - 1;
             State["user_data"]["last_stam_update_time"] = Now;
-            return Battle(HuntingBattle, Opponent);
+            return NewBattle(new JsonObject { ["battle_type"] = HuntingBattle }, new JsonObject { ["enemy_id"] = Opponent["user_id"].DeepClone() }, Opponent);
         }
 
         /// <summary>A battle against a known player that costs nothing and gives nothing.</summary>
         JsonObject startPracticeBattle(Call call)
         {
-            JsonNode target = State["arena_opponents"].AsArray().FirstOrDefault(o => (int)o["user_id"] == call.Int("target_user_id"));
-            return target == null ? Fail("Unknown player") : Battle(PracticeBattle, target);
+            JsonNode target = Find(State["arena_opponents"], "user_id", call.Int("target_user_id"));
+            return target == null ? Fail("Unknown player") : NewBattle(new JsonObject { ["battle_type"] = PracticeBattle }, new JsonObject { ["enemy_id"] = target["user_id"].DeepClone() }, target);
         }
 
         /// <summary>
-        /// A new battle of the player's active deck against the enemy's commander and deck, kept as
-        /// the state's arena_battle with the rival's rewards.
+        /// The rival's gold_reward in gold and its points_reward in the pvp_data points, or in its
+        /// rating once the player's level is a platinum rank; a win more.
         /// </summary>
-        JsonObject Battle(int type, JsonNode enemy)
+        string[] ArenaWon(int rivalId, JsonObject rewards)
         {
-            JsonNode user = State["user_data"];
-            JsonNode deck = State["user_decks"].AsArray().First(d => (int)d["deck_id"] == (int)user["active_deck"]);
-            JsonArray units = deck["units"].AsArray(), enemyUnits = enemy["deck"].AsArray();
-            JsonObject cards = new JsonObject();
-            foreach (JsonNode unit in units.Concat(enemyUnits))
-                cards[(cards.Count + 1).ToString()] = new JsonObject { ["unit_id"] = unit["unit_id"].DeepClone(), ["level"] = unit["level"].DeepClone() };
-            JsonObject battle = new JsonObject
-            {
-                ["battle_id"] = ((long?)State["arena_battle"]?["battle_id"] ?? 0) + 1,
-                ["host_id"] = user["user_id"].DeepClone(),
-                ["host_is_attacker"] = true,
-                ["attack_commander"] = deck["commander"]["hero_id"].DeepClone(),
-                ["attack_commander_level"] = deck["commander"]["level"].DeepClone(),
-                ["defend_commander"] = enemy["commander"]["unit_id"].DeepClone(),
-                ["defend_commander_level"] = enemy["commander"]["level"].DeepClone(),
-                ["enemy_id"] = type == ChallengeBattle ? 0 : (int)enemy["user_id"],
-                ["enemy_name"] = enemy["name"].DeepClone(),
-                ["enemy_size"] = enemyUnits.Count,
-                ["attacker_deck_count"] = units.Count,
-                ["card_map"] = cards,
-                ["kv_store"] = new JsonObject { ["battle_type"] = type },
-            };
-            State["arena_battle"] = new JsonObject
-            {
-                ["battle_id"] = battle["battle_id"].DeepClone(),
-                ["gold_reward"] = type == HuntingBattle ? enemy["gold_reward"].DeepClone() : 0,
-                ["points_reward"] = type == HuntingBattle ? enemy["points_reward"].DeepClone() : 0,
-            };
-            return new JsonObject { ["battle_data"] = battle, ["user_data"] = Copy("user_data") };
+            JsonNode rival = Find(State["arena_opponents"], "user_id", rivalId), pvp = State["pvp_data"];
+            bool platinum = (bool?)Find(State["pvp_ranks"], "id", N(pvp["level"]))?["platinum"] == true;
+            int points = N(rival["points_reward"]);
+            pvp[platinum ? "rating" : "points"] = N(pvp[platinum ? "rating" : "points"]) + points;
+            pvp["win_count"] = N(pvp["win_count"]) + 1;
+            rewards["gold"] = rival["gold_reward"].DeepClone();
+            rewards[platinum ? "rating_change" : "points"] = points;
+            Give(0, N(rival["gold_reward"]), 0);
+            return new[] { "user_data", "pvp_data" };
         }
 
         /// <summary>The arena's global rankings by rating, or an event's by its points.</summary>
@@ -112,7 +92,7 @@ namespace GameServer
         /// <summary>The active event with this id, or its previous cycle when cycle names that one.</summary>
         JsonNode Event(int id, int cycle)
         {
-            JsonNode ev = State["active_events"].AsArray().FirstOrDefault(e => (int)e["id"] == id);
+            JsonNode ev = Find(State["active_events"], "id", id);
             if (ev == null || cycle == 0 || (int?)ev["cycle"] == cycle) return ev;
             return (int?)ev["previous_event"]?["cycle"] == cycle ? ev["previous_event"] : null;
         }
@@ -165,18 +145,12 @@ namespace GameServer
                 if (reward[key] != null) rewards[key] = ((int?)rewards[key] ?? 0) + (int)reward[key];
         }
 
-        /// <summary>Gives the rewards' gold and gems.</summary>
-        void Give(JsonNode rewards)
-        {
-            JsonNode user = State["user_data"];
-            user["money"] = (int)user["money"] + ((int?)rewards["gold"] ?? 0);
-            user["tokens"] = (int)user["tokens"] + ((int?)rewards["hc"] ?? 0);
-        }
-
         JsonObject Claimed(JsonObject rewards)
         {
-            Give(rewards);
-            return new JsonObject { ["rewards"] = rewards, ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+            Give(N(rewards["hc"]), N(rewards["gold"]), 0);
+            JsonObject reply = Reply("active_events", "user_data");
+            reply["rewards"] = rewards;
+            return reply;
         }
 
         JsonNode Challenge(int id)
@@ -193,9 +167,24 @@ namespace GameServer
             if ((int)energy["current_value"] < (int)energy["battle_cost"]) return Fail("Not enough " + energy["display_name"]);
             energy["current_value"] = (int)energy["current_value"] - (int)energy["battle_cost"];
             energy["last_recharge_time"] = Now;
-            JsonObject reply = Battle(ChallengeBattle, challenge);
+            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = ChallengeBattle, ["challenge_id"] = challenge["id"].DeepClone() }, new JsonObject(), challenge);
             reply["active_events"] = Copy("active_events");
             return reply;
+        }
+
+        /// <summary>The challenge's win_points in its event's points and its reward item (reward_item_amount, else one).</summary>
+        string[] ChallengeWon(int id, JsonObject rewards)
+        {
+            JsonNode ev = Challenge(id), challenge = ev["challenge_data"];
+            int points = (int?)challenge["battle_reward"]?["win_points"] ?? 1, item = (int?)challenge["reward_item_id"] ?? 0, amount = (int?)challenge["reward_item_amount"] ?? 1;
+            ev["points"] = (int)ev["points"] + points;
+            rewards["event"] = new JsonObject { ["event_id"] = ev["id"].DeepClone(), ["num"] = points };
+            if (item > 0)
+            {
+                AddItem(item, amount);
+                rewards["item"] = new JsonArray(new JsonObject { ["id"] = item, ["number"] = amount });
+            }
+            return new[] { "active_events", "user_items" };
         }
 
         /// <summary>Fills the challenge's energy for its recharge cost in gems.</summary>
@@ -206,44 +195,37 @@ namespace GameServer
             JsonNode energy = ev["challenge_data"]["energy"];
             if (!Pay("tokens", (int)energy["recharge_cost"])) return Fail("Not enough gems");
             energy["current_value"] = energy["max_value"].DeepClone();
-            return new JsonObject { ["active_events"] = Copy("active_events"), ["user_data"] = Copy("user_data") };
+            return Reply("active_events", "user_data");
         }
 
         /// <summary>A challenge reward of the store (item types 11-19), paid in the item its cost names.</summary>
         JsonObject buyChallengeReward(Call call)
         {
-            JsonNode item = State["store_items"].AsArray().FirstOrDefault(i => (int)i["id"] == call.Int("challenge_reward_id") && (int)i["item_type"] is >= 11 and <= 19);
-            if (item == null) return Fail("No such reward");
-            JsonNode owned = State["user_items"].AsArray().FirstOrDefault(i => (int)i["id"] == (int)item["cost"]["item"]);
+            JsonNode item = Find(State["store_items"], "id", call.Int("challenge_reward_id"));
+            if (item == null || N(item["item_type"]) is < 11 or > 19) return Fail("No such reward");
+            JsonNode owned = Find(State["user_items"], "id", N(item["cost"]["item"]));
             if (owned == null || (int)owned["number"] < (int)item["cost"]["num"]) return Fail("Not enough tickets");
             owned["number"] = (int)owned["number"] - (int)item["cost"]["num"];
-            Give(item);
-            return new JsonObject
-            {
-                ["new_sc"] = (int?)item["gold"] ?? 0,
-                ["new_hc"] = (int?)item["hc"] ?? 0,
-                ["user_items"] = Copy("user_items"),
-                ["user_data"] = Copy("user_data"),
-            };
+            Give(N(item["hc"]), N(item["gold"]), 0);
+            JsonObject reply = Reply("user_items", "user_data");
+            reply["new_sc"] = N(item["gold"]);
+            reply["new_hc"] = N(item["hc"]);
+            return reply;
         }
 
         /// <summary>Gives a finished quest's rewards and moves it to the completed ones.</summary>
         JsonObject completeAchievement(Call call)
         {
             JsonArray quests = State["user_achievements"].AsArray();
-            JsonNode quest = quests.FirstOrDefault(q => (int)q["id"] == call.Int("achievement_id"));
+            JsonNode quest = Find(quests, "id", call.Int("achievement_id"));
             if (quest == null || (int?)quest["status"] != 1) return Fail("This quest is not finished");
             quests.Remove(quest);
             quest["status"] = 2;
             State["completed_achievements"].AsArray().Add(quest);
-            Give(quest["rewards"]);
-            return new JsonObject
-            {
-                ["rewards"] = quest["rewards"].DeepClone(),
-                ["user_achievements"] = Copy("user_achievements"),
-                ["completed_achievements"] = Copy("completed_achievements"),
-                ["user_data"] = Copy("user_data"),
-            };
+            Give(N(quest["rewards"]["hc"]), N(quest["rewards"]["gold"]), 0);
+            JsonObject reply = Reply("user_achievements", "completed_achievements", "user_data");
+            reply["rewards"] = quest["rewards"].DeepClone();
+            return reply;
         }
     }
 }

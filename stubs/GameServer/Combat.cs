@@ -1,7 +1,6 @@
 // Stand-in for the game's server: campaign missions and their battles, played out from the game data.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
@@ -9,63 +8,89 @@ using System.Xml.Linq;
 namespace GameServer
 {
     /// <summary>
-    /// A battle is a plain simulation kept in the state as "active_battle_data", in the shape the
-    /// game resumes from. The player attacks on odd turns, the mission's enemy on even ones. The
-    /// player draws three cards on turn 1 and one on each later turn and plays one card a turn,
-    /// or a researched combo of a hand card with another hand card (playCard) or with a card of
-    /// the board (playBattlefieldCard); with an empty hand the turn passes. The enemy plays the
-    /// next card of its mission deck. From the turn after it is played, each card of the side
-    /// whose turn it is hits the living enemy card in its board slot, else the enemy commander,
-    /// for its attack. The side whose commander falls loses; the player also loses by forfeit or
-    /// when turn 50 ends. A victory pays the mission's gold and xp, raises its level and, the
-    /// first time, completes it and unlocks the next mission (or campaign).
+    /// Every battle (a mission's, the arena's, a challenge's, the guild war's and siege's) is a
+    /// plain simulation kept in the state as "active_battle_data", in the shape the game resumes
+    /// from. The player attacks on odd turns, the enemy on even ones. The player draws three
+    /// cards on turn 1 and one on each later turn and plays one card a turn, or a researched
+    /// combo of a hand card with another hand card (playCard) or with a card of the board
+    /// (playBattlefieldCard); with an empty hand the turn passes. The enemy plays the next card
+    /// of its deck. From the turn after it is played, each card of the side whose turn it is hits
+    /// the living enemy card in its board slot, else the enemy commander, for its attack. The
+    /// side whose commander falls loses; the player also loses by forfeit or when turn 50 ends.
+    /// A victory pays by the battle's kind: a mission's gold and xp, raising its level and, the
+    /// first time, completing it and unlocking the next mission (or campaign); the others' in
+    /// their area's file.
     /// </summary>
     public partial class Server
     {
-        const int TurnLimit = 50;
+        const int TurnLimit = 50, MissionBattle = 1;
+        long lastBattle;
 
         JsonObject startMission(Call call)
         {
             int id = call.Int("mission_id");
-            JsonObject user = State["user_data"].AsObject();
-            XElement mission = Asset("missions.xml", "mission", id);
+            XElement mission = GameData("missions.xml", "mission", id);
             if (Unlocked(id) == null)
                 return Fail("This mission is locked.");
             int cost = (int)mission.Element("energyReq");
-            if (Energy(user) < cost)
+            if (Energy() < cost)
                 return Fail("Not enough energy.");
-            user["energy"] = N(user["energy"]) - cost;
+            User["energy"] = N(User["energy"]) - cost;
+            return NewBattle(new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = MissionBattle }, new JsonObject(), (string)mission.Element("enemyName"),
+                ((int)mission.Element("commanderID"), (int)mission.Element("commanderLevel")), mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
+        }
 
-            JsonObject deck = State["user_decks"].AsArray().First(d => N(d["deck_id"]) == N(user["active_deck"])).AsObject();
-            JsonNode commander = deck["commander"];
+        /// <summary>
+        /// A new battle of the player's active deck against an enemy commander and deck, with the
+        /// health given or else the commander's; kv is its kv_store (battle_type and what its end
+        /// pays by), fields its kind's own battle fields. Plays on to the player's first choice; the
+        /// reply carries the user data.
+        /// </summary>
+        JsonObject NewBattle(JsonObject kv, JsonObject fields, string name, (int Id, int Level) commander, IEnumerable<(int Id, int Level)> cards, int health = 0)
+        {
+            JsonObject deck = ActiveDeck;
+            JsonNode leader = deck["commander"];
             JsonObject map = new JsonObject();
-            JsonObject attacker = Side(map, 1, deck["units"].AsArray().Select(u => (N(u["unit_id"]), N(u["level"]))), N(Card(N(commander["hero_id"]), N(commander["level"]))["health"]));
-            JsonObject defender = Side(map, 101, mission.Element("deck").Value.Split(',').Select(c => (int.Parse(c), 1)), (int)mission.Element("enemyHealth"));
+            JsonObject attacker = Side(map, 1, Lineup(deck["units"]), N(Card(N(leader["hero_id"]), N(leader["level"]))["health"]));
+            JsonObject defender = Side(map, 101, cards, health > 0 ? health : N(Card(commander.Id, commander.Level)["health"]));
             JsonObject battle = new JsonObject
             {
-                ["battle_id"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                ["host_id"] = user["user_id"].DeepClone(),
+                ["battle_id"] = lastBattle = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), lastBattle + 1),
+                ["host_id"] = User["user_id"].DeepClone(),
                 ["host_is_attacker"] = 1,
-                ["attack_commander"] = commander["hero_id"].DeepClone(),
-                ["attack_commander_level"] = commander["level"].DeepClone(),
-                ["defend_commander"] = (int)mission.Element("commanderID"),
-                ["defend_commander_level"] = (int)mission.Element("commanderLevel"),
-                ["enemy_name"] = (string)mission.Element("enemyName"),
+                ["attack_commander"] = leader["hero_id"].DeepClone(),
+                ["attack_commander_level"] = leader["level"].DeepClone(),
+                ["defend_commander"] = commander.Id,
+                ["defend_commander_level"] = commander.Level,
+                ["enemy_name"] = name,
                 ["enemy_size"] = defender["deck"].AsArray().Count,
                 ["attacker_deck_count"] = attacker["deck"].AsArray().Count,
                 ["defender_deck_count"] = defender["deck"].AsArray().Count,
                 ["player_maxhealth"] = attacker["health"].DeepClone(),
                 ["enemy_maxhealth"] = defender["health"].DeepClone(),
-                ["kv_store"] = new JsonObject { ["extra_battle_id"] = id, ["battle_type"] = 1 },
+                ["kv_store"] = kv,
                 ["card_map"] = map,
                 ["turn"] = new JsonObject(),
                 ["state_data"] = new JsonObject { ["attacker_state"] = attacker, ["defender_state"] = defender },
             };
+            foreach (var field in fields)
+                battle[field.Key] = field.Value?.DeepClone();
             NewTurn(battle, 0);
             NewTurn(battle, 1);
             JsonObject reply = Fight(battle, 0, 0, false, false);
             reply["user_data"] = Copy("user_data");
             return reply;
+        }
+
+        /// <summary>A battle against an enemy kept in the state: its name, commander (unit_id, level) and deck.</summary>
+        JsonObject NewBattle(JsonObject kv, JsonObject fields, JsonNode enemy)
+        {
+            return NewBattle(kv, fields, (string)enemy["name"], (N(enemy["commander"]["unit_id"]), N(enemy["commander"]["level"])), Lineup(enemy["deck"]));
+        }
+
+        static IEnumerable<(int Id, int Level)> Lineup(JsonNode units)
+        {
+            return units.AsArray().Select(u => (N(u["unit_id"]), N(u["level"])));
         }
 
         /// <summary>Plays a card or a combo of two on the player's turn; "skip" plays the rest of the battle on autopilot.</summary>
@@ -131,7 +156,7 @@ namespace GameServer
         /// <summary>Keeps the battle while the player chooses, with the autopilot's choice and the combos in reach.</summary>
         JsonObject Save(JsonObject battle)
         {
-            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            bool onField = N(User["battlefield_combos"]) > 0;
             JsonObject map = battle["card_map"].AsObject();
             battle[onField ? "available_combo_data" : "available_hand_combo_data"] = new JsonArray(Combos(battle, onField).Select(c => (JsonNode)new JsonObject
             {
@@ -150,31 +175,47 @@ namespace GameServer
             return new JsonObject { ["battle_data"] = data };
         }
 
+        /// <summary>Ends the battle; a victory pays what its kind pays.</summary>
         JsonObject End(JsonObject battle, bool won)
         {
             State.Remove("active_battle_data");
             battle.Remove("state_data");
             battle["winner"] = won;
-            JsonObject reply = new JsonObject { ["battle_data"] = battle };
-            if (!won)
-                return reply;
-            int id = N(battle["kv_store"]["extra_battle_id"]);
-            XElement mission = Asset("missions.xml", "mission", id);
-            int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
-            battle["rewards"] = new JsonArray(new JsonObject { ["gold"] = gold, ["xp"] = xp });
-            JsonObject user = State["user_data"].AsObject();
-            user["money"] = N(user["money"]) + gold;
-            user["xp"] = N(user["xp"]) + xp;
-            user["num_missions_won"] = N(user["num_missions_won"]) + 1;
-            JsonObject levels = State["player_levels"].AsObject();
-            int level = levels.Where(l => N(user["xp"]) >= N(l.Value["xp"])).Max(l => int.Parse(l.Key));
-            user["level"] = level;
-            user["base_xp"] = N(levels[level.ToString()]["xp"]);
-            user["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
-            Complete(id);
-            foreach (string key in new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" })
-                reply[key] = Copy(key);
+            JsonObject rewards = new JsonObject();
+            JsonNode kv = battle["kv_store"];
+            string[] keys = !won ? new string[0] : N(kv["battle_type"]) switch
+            {
+                MissionBattle => MissionWon(N(kv["extra_battle_id"]), rewards),
+                HuntingBattle => ArenaWon(N(battle["enemy_id"]), rewards),
+                ChallengeBattle => ChallengeWon(N(kv["challenge_id"]), rewards),
+                GuildWarBattle => GuildWarWon(rewards),
+                GuildSiegeBattle => GuildSiegeWon(rewards),
+                _ => new string[0],
+            };
+            if (rewards.Count > 0)
+                battle["rewards"] = new JsonArray(rewards);
+            JsonObject reply = Reply(keys);
+            reply["battle_data"] = battle;
             return reply;
+        }
+
+        /// <summary>Pays the mission's gold and xp and completes it.</summary>
+        string[] MissionWon(int id, JsonObject rewards)
+        {
+            XElement mission = GameData("missions.xml", "mission", id);
+            int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
+            rewards["gold"] = gold;
+            rewards["xp"] = xp;
+            Give(0, gold, 0);
+            User["xp"] = N(User["xp"]) + xp;
+            User["num_missions_won"] = N(User["num_missions_won"]) + 1;
+            JsonObject levels = State["player_levels"].AsObject();
+            int level = levels.Where(l => N(User["xp"]) >= N(l.Value["xp"])).Max(l => int.Parse(l.Key));
+            User["level"] = level;
+            User["base_xp"] = N(levels[level.ToString()]["xp"]);
+            User["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
+            Complete(id);
+            return new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" };
         }
 
         /// <summary>Raises the mission's level; the first time, records it and unlocks what follows it.</summary>
@@ -183,11 +224,11 @@ namespace GameServer
             JsonNode entry = Unlocked(id);
             entry["level"] = N(entry["level"]) + 1;
             JsonArray completions = State["mission_completions"].AsArray();
-            if (completions.Any(c => N(c["mission_id"]) == id))
+            if (Find(completions, "mission_id", id) != null)
                 return;
             int campaignId = N(entry["campaign_id"]);
             completions.Add(new JsonObject { ["mission_id"] = id, ["campaign_id"] = campaignId, ["complete"] = 1 });
-            XElement campaign = Asset("missions.xml", "campaign", campaignId);
+            XElement campaign = GameData("missions.xml", "campaign", campaignId);
             int next = campaign.Elements("mission").Select(m => (int)m).SkipWhile(m => m != id).Skip(1).FirstOrDefault();
             if (next > 0)
             {
@@ -195,7 +236,7 @@ namespace GameServer
                 return;
             }
             JsonArray campaigns = State["current_campaigns"].AsArray();
-            campaigns.First(c => N(c["id"]) == campaignId)["completed"] = 1;
+            Find(campaigns, "id", campaignId)["completed"] = 1;
             foreach (XElement following in campaign.Parent.Elements("campaign").Where(c => (int)c.Element("campaignReq") == campaignId))
             {
                 campaigns.Add(new JsonObject { ["id"] = (int)following.Element("id") });
@@ -205,7 +246,7 @@ namespace GameServer
 
         void Unlock(int id, int campaignId)
         {
-            XElement mission = Asset("missions.xml", "mission", id);
+            XElement mission = GameData("missions.xml", "mission", id);
             State["current_missions"].AsArray().Add(new JsonObject
             {
                 ["id"] = id,
@@ -219,20 +260,20 @@ namespace GameServer
 
         JsonNode Unlocked(int id)
         {
-            return State["current_missions"].AsArray().FirstOrDefault(m => N(m["id"]) == id);
+            return Find(State["current_missions"], "id", id);
         }
 
         /// <summary>
         /// Brings the energy up to date as the game counts it: a point per energy_recharge_time
         /// seconds since last_energy_update_time, up to max_energy; the clock restarts when full.
         /// </summary>
-        int Energy(JsonObject user)
+        int Energy()
         {
-            int energy = N(user["energy"]), max = N(user["max_energy"]), recharge = N(user["energy_recharge_time"] ?? 60);
-            long last = L(user["last_energy_update_time"]);
+            int energy = N(User["energy"]), max = N(User["max_energy"]), recharge = N(User["energy_recharge_time"] ?? 60);
+            long last = L(User["last_energy_update_time"]);
             int gained = (int)Math.Min((Now - last) / recharge, Math.Max(max - energy, 0));
-            user["energy"] = energy += gained;
-            user["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
+            User["energy"] = energy += gained;
+            User["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
             return energy;
         }
 
@@ -344,7 +385,7 @@ namespace GameServer
         /// <summary>The autopilot's choice: the first combo in reach, else the strongest card in hand.</summary>
         (int Uid, int Uid2, bool OnField) AutoPlay(JsonObject battle)
         {
-            bool onField = N(State["user_data"]["battlefield_combos"]) > 0;
+            bool onField = N(User["battlefield_combos"]) > 0;
             var combo = Combos(battle, onField).FirstOrDefault();
             JsonNode map = battle["card_map"];
             int best = Ints(Side(battle, true)["hand"]).OrderByDescending(u => N(map[u.ToString()]["attack"]) + N(map[u.ToString()]["health"])).FirstOrDefault();
@@ -397,25 +438,10 @@ namespace GameServer
             return list.AsArray().Select(N).ToList();
         }
 
-        static int N(JsonNode node)
-        {
-            return (int)L(node);
-        }
-
-        static long L(JsonNode node)
-        {
-            return node == null ? 0 : long.Parse(node.ToJsonString());
-        }
-
-        XElement Asset(string file, string kind, int id)
-        {
-            return XElement.Load(Path.Combine(dataFolder, "assets", file)).Elements(kind).FirstOrDefault(e => (int)e.Element("id") == id);
-        }
-
         /// <summary>A card's entry in the battle's card map: its attack and health at the level, from cards.xml.</summary>
         JsonObject Card(int id, int level)
         {
-            XElement stats = Asset("cards.xml", "card", id).Elements("stats").First(s => (int)s.Element("level") == level);
+            XElement stats = Card(id).Elements("stats").First(s => (int)s.Element("level") == level);
             return new JsonObject { ["unit_id"] = id, ["level"] = level, ["attack"] = (int)stats.Element("attack"), ["health"] = (int)stats.Element("health") };
         }
     }
