@@ -1,4 +1,4 @@
-// Stand-in for the game's server: campaign missions and their battles, played out from the game data.
+// Stand-in for the game's server: every battle (missions, arena, challenges, guild war and siege), played out from the game data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
