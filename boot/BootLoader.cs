@@ -11,10 +11,13 @@ namespace Boot
 {
     /// <summary>
     /// The settings file describes the scene: each object with its components and their serialized
-    /// fields (filled as Unity fills them), the prefabs its fields name, the prefabs Resources.Load
-    /// gives (a path with its components; their sprites have an empty collection, as no art is loaded),
-    /// and the AppInfo asset. A reference field left empty gets
-    /// the scene's component of that type, or a blank child object.
+    /// fields (filled as Unity fills them), the prefabs Resources.Load gives (a path with its
+    /// components), the prefabs fields name ("Type.Field" with its components, kept apart as prefab
+    /// assets are), and the AppInfo asset. A component written "Scale/Text/TMPro.TextMeshPro" goes on
+    /// that child; a prefab's sprites have an empty collection, as no art is loaded. A reference field
+    /// left empty gets the scene's component of that type, the child named as the field, or a blank
+    /// child object; "Type.Field": null leaves it empty; an array of references is empty, or holds as
+    /// many blank objects as "Type.Field" gives.
     /// </summary>
     public static class BootLoader
     {
@@ -54,7 +57,7 @@ namespace Boot
                         scene.Add(c);
                     }
                 }
-                Dictionary<string, string> prefabs = settings.GetProperty("Prefabs").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString());
+                Dictionary<string, JsonElement> prefabs = settings.GetProperty("Prefabs").EnumerateObject().ToDictionary(p => p.Name, p => p.Value);
                 foreach (Component c in scene.ToArray()) FillReferences(c, scene, prefabs, 0);
                 if (settings.TryGetProperty("Resources", out JsonElement assets))
                 {
@@ -62,14 +65,7 @@ namespace Boot
                     {
                         GameObject prefab = new GameObject(Path.GetFileName(asset.Name));
                         prefab.SetActive(false);
-                        foreach (JsonElement component in asset.Value.EnumerateArray())
-                        {
-                            string name = component.GetString();
-                            Type type = game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name, true);
-                            FillReferences(prefab.GetComponent(type) ?? prefab.AddComponent(type), scene, prefabs, 1);
-                        }
-                        foreach (tk2dBaseSprite sprite in prefab.GetComponentsInChildren<tk2dBaseSprite>(true))
-                            if (sprite.Collection == null) sprite.SetSprite(new tk2dSpriteCollectionData(), -1);
+                        AddComponents(prefab, asset.Value, scene, prefabs, 1);
                         Host.RegisterPrefab(asset.Name, prefab);
                     }
                 }
@@ -77,7 +73,7 @@ namespace Boot
             }
         }
 
-        static void FillReferences(Component component, List<Component> scene, Dictionary<string, string> prefabs, int depth)
+        static void FillReferences(Component component, List<Component> scene, Dictionary<string, JsonElement> prefabs, int depth)
         {
             if (depth > 2) return;
             for (Type t = component.GetType(); t != null && t.Namespace != "UnityEngine"; t = t.BaseType)
@@ -90,31 +86,70 @@ namespace Boot
                         if (f.GetValue(component) == null) f.SetValue(component, "");
                         continue;
                     }
-                    if (prefabs.TryGetValue(t.Name + "." + f.Name, out string prefabType))
+                    bool listed = prefabs.TryGetValue(t.Name + "." + f.Name, out JsonElement entry);
+                    if (listed && entry.ValueKind == JsonValueKind.Null) continue;
+                    if (f.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.GetElementType()))
                     {
-                        GameObject prefab = new GameObject(prefabType);
+                        if (f.GetValue(component) != null) continue;
+                        Array array = Array.CreateInstance(f.FieldType.GetElementType(), listed ? entry.GetInt32() : 0);
+                        for (int i = 0; i < array.Length; i++) array.SetValue(Blank(component, f.Name, f.FieldType.GetElementType(), scene, prefabs, depth), i);
+                        f.SetValue(component, array);
+                    }
+                    else if (listed)
+                    {
+                        GameObject prefab = new GameObject(f.Name);
                         prefab.SetActive(false);
-                        prefab.transform.SetParent(component.transform, false);
-                        FillReferences(prefab.AddComponent(game.GetType(prefabType, true)), scene, prefabs, depth + 1);
+                        AddComponents(prefab, entry, scene, prefabs, depth);
+                        Host.RegisterPrefab(t.Name + "." + f.Name + "#" + prefab.GetHashCode(), prefab);
                         f.SetValue(component, prefab);
                     }
-                    else if (f.FieldType == typeof(GameObject))
+                    else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))
                     {
-                        f.SetValue(component, Child(component, f.Name));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    {
-                        Component existing = scene.FirstOrDefault(c => f.FieldType.IsInstanceOfType(c));
-                        if (existing == null)
-                        {
-                            GameObject child = Child(component, f.Name);
-                            existing = child.GetComponent(f.FieldType) ?? child.AddComponent(f.FieldType);
-                            FillReferences(existing, scene, prefabs, depth + 1);
-                        }
-                        f.SetValue(component, existing);
+                        f.SetValue(component, Blank(component, f.Name, f.FieldType, scene, prefabs, depth));
                     }
                 }
             }
+        }
+
+        /// <summary>An object for an empty field of this type (GameObject or component); null for other types.</summary>
+        static object Blank(Component owner, string name, Type type, List<Component> scene, Dictionary<string, JsonElement> prefabs, int depth)
+        {
+            Transform named = owner.transform.Find(name);
+            if (type == typeof(GameObject)) return named != null ? named.gameObject : Child(owner, name);
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+            Component existing = named != null ? named.GetComponent(type) : scene.FirstOrDefault(c => type.IsInstanceOfType(c));
+            if (existing != null) return existing;
+            GameObject child = Child(owner, name);
+            existing = child.GetComponent(type) ?? child.AddComponent(type);
+            FillReferences(existing, scene, prefabs, depth + 1);
+            return existing;
+        }
+
+        /// <summary>Adds the components an entry names (one name or a list), then fills them.</summary>
+        static void AddComponents(GameObject prefab, JsonElement entry, List<Component> scene, Dictionary<string, JsonElement> prefabs, int depth)
+        {
+            List<Component> added = new List<Component>();
+            foreach (JsonElement component in entry.ValueKind == JsonValueKind.Array ? entry.EnumerateArray().ToArray() : new[] { entry })
+            {
+                string[] path = component.GetString().Split('/');
+                Transform parent = prefab.transform;
+                foreach (string part in path.Take(path.Length - 1))
+                {
+                    Transform child = parent.Find(part);
+                    if (child == null)
+                    {
+                        child = new GameObject(part).transform;
+                        child.SetParent(parent, false);
+                    }
+                    parent = child;
+                }
+                string name = path.Last();
+                Type type = game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name, true);
+                added.Add(parent.GetComponent(type) ?? parent.gameObject.AddComponent(type));
+            }
+            foreach (Component c in added) FillReferences(c, scene, prefabs, depth);
+            foreach (tk2dBaseSprite sprite in prefab.GetComponentsInChildren<tk2dBaseSprite>(true))
+                if (sprite.Collection == null) sprite.SetSprite(new tk2dSpriteCollectionData(), -1);
         }
 
         /// <summary>A blank object in a blank panel of its own, so that its parent is not the owner's object.</summary>

@@ -90,6 +90,7 @@ public class ArenaTests
 
 			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(11), "challenges_popup");
 			Assert.True(game.RunUntil(() => Managers.Items.GetNumItem(3) == 0));
+			Assert.Equal("+100", game.Shown<RewardPopup>(p => p.BuyContinueContainer.activeSelf).ScrollArea.contentContainer.GetComponentInChildren<TMPro.TextMeshPro>().text);
 			Assert.Equal(gold + 100, Managers.Player.SoftCurrency);
 			lock (game.Server.State)
 			{
@@ -107,9 +108,10 @@ public class ArenaTests
 			Assert.Equal(2, Assert.Single(Managers.Achievement.GetFinishedAchievements()).AchievementID);
 			int gold = Managers.Player.SoftCurrency;
 
-			CompleteAchievementResponse done = game.Call<CompleteAchievementResponse>(cb => Managers.Achievement.CompleteAchievement(2, cb));
-			Assert.Equal(50, done.Rewards.SoftCurrency);
-			Assert.Empty(Managers.Achievement.GetFinishedAchievements());
+			Managers.Achievement.AutoShowCompleted = true;
+			game.Shown<QuestCompletePopup>(p => Managers.Achievement.GetFinishedAchievements().Count == 0).Hide();
+			RewardPopup shown = game.Shown<RewardPopup>(p => p.ContinueContainer.activeSelf);
+			Assert.Equal(new[] { "+50", "+2" }, shown.ScrollArea.contentContainer.GetComponentsInChildren<TMPro.TextMeshPro>().Select(t => t.text));
 			Assert.Equal(gold + 50, Managers.Player.SoftCurrency);
 			lock (game.Server.State)
 				Assert.Equal(2, (int)game.Server.State["completed_achievements"].AsArray().Single()["status"]);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,22 @@ public class StoreTests
 		lock (game.Server.State) return (int?)game.Server.State[part][key] ?? 0;
 	}
 
+	/// <summary>The reward popup once it has dropped every reward and offers its buttons.</summary>
+	static RewardPopup Rewards(TestGame game)
+	{
+		return game.Shown<RewardPopup>(r => r.ContinueContainer.activeSelf || r.BuyContinueContainer.activeSelf || r.CloseContainer.activeSelf);
+	}
+
+	static IEnumerable<string> Texts(RewardPopup popup)
+	{
+		return popup.ScrollArea.contentContainer.GetComponentsInChildren<TextMeshPro>().Select(t => t.text);
+	}
+
+	static IEnumerable<int> Cards(RewardPopup popup)
+	{
+		return popup.GetComponentsInChildren<CardViewFull>().Select(c => c.cardID);
+	}
+
 	[Fact]
 	public void StoreDataAndACardPackGiveCardsFromItsPool()
 	{
@@ -19,9 +36,12 @@ public class StoreTests
 			lock (game.Server.State) game.Server.State["store_items"][0]["hc_cost"] = 15;
 			game.Call<GetStoreDataResponse>(cb => Managers.Store.Refresh(cb));
 			int cards = Managers.Deck.Inventory.Count;
-			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(1), "shop");
+			Assert.True(game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(1), "shop", cb)).Response.Result);
 
-			Assert.True(game.RunUntil(() => Managers.Deck.Inventory.Count == cards + 3));
+			RewardPopup shown = Rewards(game);
+			Assert.True(shown.BuyContinueContainer.activeSelf);
+			Assert.Equal(cards + 3, Managers.Deck.Inventory.Count);
+			Assert.Equal(Managers.Deck.Inventory.Skip(cards).Select(c => c.CardID).OrderBy(id => id), Cards(shown).OrderBy(id => id));
 			Assert.Equal(35, Managers.Player.HardCurrency);
 			Assert.Equal(35, State(game, "user_data", "tokens"));
 			Assert.All(Managers.Deck.Inventory.Skip(cards), c => Assert.InRange(c.CardID, 10001, 10004));
@@ -34,13 +54,19 @@ public class StoreTests
 	{
 		using (TestGame game = new TestGame())
 		{
-			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(2).BoxDiscount, "Box Discount");
-			Assert.True(game.RunUntil(() => Managers.Store.GetStoreItemByID(2).BoxProgress.Values.Sum() == 1));
+			game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(2).BoxDiscount, "Box Discount", cb));
+			RewardPopup box = Rewards(game);
+			Assert.True(box.CloseContainer.activeSelf);
+			Assert.Equal(new[] { Managers.Deck.Inventory.Last().CardID }, Cards(box));
+			Assert.Equal(1, Managers.Store.GetStoreItemByID(2).BoxProgress.Values.Sum());
 			Assert.Equal(400, Managers.Player.SoftCurrency);
 			Assert.Contains(Managers.Deck.Inventory.Last().CardID, new[] { 10001, 10003 });
 
-			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(3), "shop");
-			Assert.True(game.RunUntil(() => Managers.Player.SoftCurrency == 100));
+			game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(3), "shop", cb));
+			RewardPopup bundle = Rewards(game);
+			Assert.Equal(new[] { "+10", "+5", "+1" }, Texts(bundle).Take(3));
+			Assert.Equal(new[] { 10004 }, Cards(bundle));
+			Assert.Equal(100, Managers.Player.SoftCurrency);
 			Assert.Equal(60, Managers.Player.HardCurrency);
 			Assert.Equal(25, Managers.Player.SalvagePoints);
 			Assert.Equal(2, Managers.Items.GetNumItem(2));
@@ -72,15 +98,19 @@ public class StoreTests
 	[Fact]
 	public void TooLittleCurrencyTheStoreRefusesAndThePlayerIsUnchanged()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s => s["user_data"]["tokens"] = 5))
 		{
-			lock (game.Server.State) game.Server.State["user_data"]["tokens"] = 5;
+			lock (game.Server.State) game.Server.State["user_data"]["money"] = 50;
 			int cards = Managers.Deck.Inventory.Count;
-			PurchasableItemResponse bought = game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(1), "shop", cb));
+			Assert.False(game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(1), "shop", cb)).Response.Result);
+			Assert.Equal("Not Enough Gems", game.Shown<CallToActionPopup>(p => true).Title.text);
+			Assert.DoesNotContain("buyStoreItem", game.Server.Calls);
 
+			PurchasableItemResponse bought = game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(2).BoxDiscount, "Box Discount", cb));
 			Assert.False(bought.Response.Result);
-			Assert.Equal("Not enough gems.", bought.Response.ResultMessage);
+			Assert.Equal("Not enough gold.", bought.Response.ResultMessage);
 			Assert.Equal(5, State(game, "user_data", "tokens"));
+			Assert.Equal(50, State(game, "user_data", "money"));
 			Assert.Equal(cards, Managers.Deck.Inventory.Count);
 			lock (game.Server.State) Assert.Equal(cards, game.Server.State["user_units"].AsArray().Count);
 		}
@@ -95,6 +125,7 @@ public class StoreTests
 			Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(4), "shop");
 
 			Assert.True(game.RunUntil(() => Managers.Player.HardCurrency == 150));
+			Assert.Equal(new[] { "+100" }, Texts(Rewards(game)));
 			Assert.Equal(150, State(game, "user_data", "tokens"));
 			Assert.Contains("verifyPurchase", game.Server.Calls);
 		}
@@ -158,6 +189,7 @@ public class StoreTests
 			Supersonic.Agent.TestOfferAd();
 			Managers.Supersonic.StartRewardVideo("Ad Crate Popup", SupersonicManager.SS_VIDEO_AD_CHEST, () => Managers.Items.UseAdLockedItem(30001));
 			Assert.True(game.RunUntil(() => Managers.Items.GetNumItem(30001) == 0));
+			Assert.Equal(new[] { "+50", "+2" }, Texts(Rewards(game)));
 			Assert.Equal(550, Managers.Player.SoftCurrency);
 			Assert.Equal(52, State(game, "user_data", "tokens"));
 		}
@@ -186,8 +218,9 @@ public class StoreTests
 	{
 		using (TestGame game = new TestGame())
 		{
-			Managers.Items.UseItem(2);
-			Assert.True(game.RunUntil(() => Managers.Items.GetNumItem(2) == 0));
+			game.Call<UseItemResponse>(cb => Managers.Items.UseItem(2, 1, cb));
+			Assert.Equal(new[] { "+100" }, Texts(Rewards(game)));
+			Assert.Equal(0, Managers.Items.GetNumItem(2));
 			Assert.Equal(600, Managers.Player.SoftCurrency);
 			Assert.Equal(600, State(game, "user_data", "money"));
 		}
@@ -237,6 +270,15 @@ public class StoreTests
 			Assert.True(Managers.LoginBonus.DailyBonusResetTime > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 			Assert.Equal(650, Managers.Player.SoftCurrency);
 			Assert.Equal(650, State(game, "user_data", "money"));
+
+			Managers.LoginBonus.StartCoroutine(Managers.LoginBonus.ShowLoginBonus());
+			foreach (string gold in new[] { "+50", "+100" })
+			{
+				RewardPopup shown = Rewards(game);
+				Assert.Equal(new[] { gold }, Texts(shown));
+				shown.OnContinue();
+			}
+			Assert.Equal("+50", game.Shown<DailyRewardsPopup>(p => p.MonthlyRewards[0].ClaimedCheck.activeSelf).MonthlyRewards[0].QuantityText.text);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -66,6 +67,14 @@ public sealed class TestGame : IDisposable
 		call(r => result = r);
 		Assert.True(RunUntil(() => result != null), "no reply reached the callback");
 		return result;
+	}
+
+	/// <summary>Runs frames until a popup of this type is shown and the condition holds for it.</summary>
+	public T Shown<T>(Func<T, bool> condition) where T : Popup
+	{
+		T popup = null;
+		Assert.True(RunUntil(() => (popup = Managers.Popup.V2Container.GetComponentsInChildren<T>().FirstOrDefault(p => p.State == Popup.TState.Visible && condition(p))) != null), typeof(T).Name + " not shown");
+		return popup;
 	}
 
 	/// <summary>Shuts the managers down as a restart does, so none keeps listening into the next game.</summary>
