@@ -52,7 +52,7 @@ namespace Boot
                     if (obj.Value.TryGetProperty("tag", out JsonElement tag)) go.tag = tag.GetString();
                     foreach (JsonProperty component in obj.Value.GetProperty("components").EnumerateObject())
                     {
-                        Component c = go.AddComponent(game.GetType(component.Name, true));
+                        Component c = go.AddComponent(TypeNamed(component.Name));
                         JsonUtility.FromJsonOverwrite(component.Value.GetRawText(), c);
                         scene.Add(c);
                     }
@@ -144,12 +144,18 @@ namespace Boot
                     parent = child;
                 }
                 string name = path.Last();
-                Type type = game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name, true);
+                Type type = TypeNamed(name);
                 added.Add(parent.GetComponent(type) ?? parent.gameObject.AddComponent(type));
             }
             foreach (Component c in added) FillReferences(c, scene, prefabs, depth);
             foreach (tk2dBaseSprite sprite in prefab.GetComponentsInChildren<tk2dBaseSprite>(true))
                 if (sprite.Collection == null) sprite.SetSprite(new tk2dSpriteCollectionData(), -1);
+        }
+
+        /// <summary>A type of the game's, else of the stand-ins' (a bare name means UnityEngine's).</summary>
+        static Type TypeNamed(string name)
+        {
+            return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name, true);
         }
 
         /// <summary>A blank object in a blank panel of its own, so that its parent is not the owner's object.</summary>
