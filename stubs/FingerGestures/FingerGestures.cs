@@ -1,4 +1,4 @@
-// Stand-in for FingerGestures: the global gesture events and their delegate types; no touch input here, so a test or the host raises them through the Raise methods.
+// Stand-in for FingerGestures: the global gesture events and their delegate types; there is no touch input here, so none is raised.
 using UnityEngine;
 
 public static class FingerGestures
@@ -18,9 +18,4 @@ public static class FingerGestures
 	public static event DragEndEventHandler OnDragEnd;
 	public static event SwipeEventHandler OnSwipe;
 
-	public static void RaiseTap(Vector2 fingerPos) { OnTap?.Invoke(fingerPos); }
-	public static void RaiseDragBegin(Vector2 fingerPos, Vector2 startPos) { OnDragBegin?.Invoke(fingerPos, startPos); }
-	public static void RaiseDragMove(Vector2 fingerPos, Vector2 delta) { OnDragMove?.Invoke(fingerPos, delta); }
-	public static void RaiseDragEnd(Vector2 fingerPos) { OnDragEnd?.Invoke(fingerPos); }
-	public static void RaiseSwipe(Vector2 startPos, SwipeDirection direction, float velocity) { OnSwipe?.Invoke(startPos, direction, velocity); }
 }
