@@ -17,5 +17,4 @@ public static class FingerGestures
 	public static event DragMoveEventHandler OnDragMove;
 	public static event DragEndEventHandler OnDragEnd;
 	public static event SwipeEventHandler OnSwipe;
-
 }
