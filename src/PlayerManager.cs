@@ -494,6 +494,7 @@ public class PlayerManager : GameManager
 		// A missing key reads as 1, so notifications default to on.
 		_energyNotifSetting = PlayerPrefs.GetInt( "energy_notifications", 1 ) > 0;
 		_researchNotifSetting = PlayerPrefs.GetInt( "research_notifications", 1 ) > 0;
+		_guildWarMatchNotifSetting = PlayerPrefs.GetInt( "guild_war_match_notifications", 1 ) > 0;
 		
 		_autoPilotSetting 	= data.Flags.AutoPilotOn;
 		_soundSetting 		= data.Flags.SoundOn;

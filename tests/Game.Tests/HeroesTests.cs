@@ -127,6 +127,7 @@ public class HeroesTests
 			Managers.Player.CombatSpeedSetting = 2;
 			Managers.Player.AutoPilotSetting = true;
 			Managers.Player.EnergyNotifSetting = false;
+			Managers.Player.GuildWarMatchNotifSetting = false;
 			Assert.True(game.RunUntil(() => (string)Read(game, s => s["user_data"]["name"]) == "Commander Kay"
 				&& string.Join(",", new[] { "music", "sound", "speed", "autopilot" }.Select(f => Read(game, s => s["user_data"]["flags"][f]))) == "0,0,2,1", 100));
 			Assert.Equal(0, PlayerPrefs.GetInt("energy_notifications", 1));
@@ -141,6 +142,10 @@ public class HeroesTests
 			GetUserProfileResponse profile = game.Call<GetUserProfileResponse>(cb => Managers.Player.GetPlayerProfile(Managers.Player.UserID, cb));
 			Assert.Equal("Commander Kay", profile.UserData.Name);
 			Assert.Equal(2001, profile.CommanderData.CardID);
+
+			Startup.RestartGame();
+			Assert.True(game.RunUntil(AtHome));
+			Assert.False(Managers.Player.GuildWarMatchNotifSetting);
 		}
 	}
 
