@@ -299,7 +299,7 @@ public class ServiceAchievementData : ServiceData
             else if (Managers.Screen.CurrentScreen == TScreen.Home
                      && screenParams.ContainsKey("SHOW_CHALLENGES"))
             {
-                Messenger.Broadcast(GameEvent.SHOW_CHALLENGES);
+                Messenger<int>.Broadcast(GameEvent.SHOW_CHALLENGES, 0);
             }
         }
     }

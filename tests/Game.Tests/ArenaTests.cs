@@ -117,6 +117,16 @@ public class ArenaTests
 			Assert.Equal(gold + 50, Managers.Player.SoftCurrency);
 			lock (game.Server.State)
 				Assert.Equal(2, (int)game.Server.State["completed_achievements"].AsArray().Single()["status"]);
+
+			int opened = -1;
+			_MessengerCallbacks.Callback<int> showChallenges = id => opened = id;
+			Messenger<int>.AddListener("SHOW_CHALLENGES", showChallenges);
+			try
+			{
+				new ServiceAchievementData { Type = ServiceAchievementData.QUEST_TYPE_CHALLENGE }.GoToQuest();
+				Assert.Equal(0, opened);
+			}
+			finally { Messenger<int>.RemoveListener("SHOW_CHALLENGES", showChallenges); }
 		}
 	}
 
