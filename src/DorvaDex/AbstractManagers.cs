@@ -22,6 +22,10 @@ namespace DorvaDex
 
 		public static bool IsReady { get; private set; }
 
+		/// <summary>The scene a lost connection opens; its controller shuts the managers down and retries.</summary>
+		[SerializeField]
+		private string lostConnectionScene;
+
 		private static List<IManager> _managers = new List<IManager>();
 
 		protected virtual bool IsWaitingForLogins { get { return false; } }
@@ -31,6 +35,22 @@ namespace DorvaDex
 		protected virtual void BeginLogin_Android() {}
 
 		protected virtual void BeginLogin_Webplayer() {}
+
+		private void Awake()
+		{
+			Messenger<string>.AddListener(EngineEvents.CONNECTION_WWW_ERROR, OnConnectionError);
+		}
+
+		private void OnDestroy()
+		{
+			Messenger<string>.RemoveListener(EngineEvents.CONNECTION_WWW_ERROR, OnConnectionError);
+		}
+
+		private void OnConnectionError(string error)
+		{
+			Debug.LogWarning("Connection lost: " + error);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(lostConnectionScene);
+		}
 
 		private IEnumerator Start()
 		{

@@ -72,6 +72,7 @@ public class StartTests
 			game.RunUntil(() => called, 30);
 			Messenger<string>.RemoveListener("CONNECTION_WWW_ERROR", onError);
 			Assert.False(called);
+			Assert.Equal("LostConnection", SceneManager.GetActiveScene().name);
 		}
 	}
 }
