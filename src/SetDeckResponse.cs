@@ -5,11 +5,11 @@ using DorvaDex.Data;
 #endregion
 
 /// <summary>
-/// InvalidNameMessage is null unless the reply has a "name_message" field.
+/// InvalidNameMessage is empty unless the reply has a "name_message" field.
 /// </summary>
 public class SetDeckResponse : GameServiceResponse
 {
-	public string InvalidNameMessage;
+	public string InvalidNameMessage = string.Empty;
 
 	public SetDeckResponse (JSONObject json) : base(json)
 	{

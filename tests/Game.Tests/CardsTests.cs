@@ -146,6 +146,11 @@ public class CardsTests
 			Managers.Deck.RemoveCardFromDeck(1, 3);
 			Assert.False(game.Call<SetDeckResponse>(cb => Managers.Deck.SaveDeck(1, cb)).Response.Result);
 			Assert.Equal(3, Server(game, s => s["user_decks"][0]["units"]).AsArray().Count);
+
+			lock (game.Server.State) game.Server.State["user_decks"].AsArray().Clear();
+			Assert.False(game.Call<SetDeckResponse>(cb => Managers.Deck.SetDeckName(1, "Raiders", cb)).Response.Result);
+			Assert.Equal("Deck 1", Managers.Deck.GetDeckByID(1).Name);
+			game.Shown<MessagePopup>(p => p.Message.text == "Invalid squad.");
 		}
 	}
 
