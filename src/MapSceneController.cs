@@ -60,7 +60,7 @@ public class MapSceneController : MonoBehaviour{
             if (missionData != null) {
                 ShowMissionPopup(missionID);
             } else {
-                var message = Managers.Mission.IsCampaignLocked(campaignID) ? LanviMex.Utils.LocalizationUtil.getLocalizedString("Messages/Complete Mission Message") : LanviMex.Utils.LocalizationUtil.getLocalizedString("Messages/Complete Campaign Message");
+                var message = Managers.Mission.IsCampaignLocked(campaignID) ? LanviMex.Utils.LocalizationUtil.getLocalizedString("Messages/Complete Campaign Message") : LanviMex.Utils.LocalizationUtil.getLocalizedString("Messages/Complete Mission Message");
                 Managers.Popup.Message(message);
             }
         });
