@@ -21,6 +21,7 @@ namespace GameServer
         readonly HttpListener listener = new HttpListener();
         readonly string dataFolder;
         readonly Dictionary<string, MethodInfo> handlers;
+        readonly Dictionary<string, XElement> gameData = new Dictionary<string, XElement>();
 
         public Server(int port, string dataFolder = null)
         {
@@ -203,7 +204,9 @@ namespace GameServer
         /// <summary>The elements of a game-data file (data/assets).</summary>
         XElement[] GameData(string file, string element)
         {
-            return XDocument.Load(Path.Combine(dataFolder, "assets", file)).Root.Elements(element).ToArray();
+            if (!gameData.TryGetValue(file, out XElement root))
+                gameData[file] = root = XDocument.Load(Path.Combine(dataFolder, "assets", file)).Root;
+            return root.Elements(element).ToArray();
         }
 
         /// <summary>The element of a game-data file with this id, or null.</summary>
