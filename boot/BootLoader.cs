@@ -135,13 +135,7 @@ namespace Boot
                 Transform parent = prefab.transform;
                 foreach (string part in path.Take(path.Length - 1))
                 {
-                    Transform child = parent.Find(part);
-                    if (child == null)
-                    {
-                        child = new GameObject(part).transform;
-                        child.SetParent(parent, false);
-                    }
-                    parent = child;
+                    parent = parent.Find(part) ?? Under(parent, part).transform;
                 }
                 string name = path.Last();
                 Type type = TypeNamed(name);
@@ -161,13 +155,15 @@ namespace Boot
         /// <summary>A blank object in a blank panel of its own, so that its parent is not the owner's object.</summary>
         static GameObject Child(Component owner, string name)
         {
-            GameObject panel = new GameObject(name + "Panel");
-            panel.SetActive(false);
-            panel.transform.SetParent(owner.transform, false);
-            panel.SetActive(true);
+            return Under(Under(owner.transform, name + "Panel").transform, name);
+        }
+
+        /// <summary>A new object under the parent, woken only when its hierarchy becomes active.</summary>
+        static GameObject Under(Transform parent, string name)
+        {
             GameObject child = new GameObject(name);
             child.SetActive(false);
-            child.transform.SetParent(panel.transform, false);
+            child.transform.SetParent(parent, false);
             child.SetActive(true);
             return child;
         }
