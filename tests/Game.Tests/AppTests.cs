@@ -386,7 +386,6 @@ public class AppTests
 		{
 			using (TestGame game = new TestGame())
 			{
-				Managers.Popup.V2Camera.gameObject.AddComponent<tk2dUICamera>();
 				Navigate(game, TScreen.Transition);
 				MessagePopup popup = Managers.Popup.Message("Saved", null, null, 0);
 				Assert.True(game.RunUntil(() => popup.State == Popup.TState.Visible));
