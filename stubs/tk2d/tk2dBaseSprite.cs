@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit's sprites (tk2dBaseSprite, tk2dSprite, tk2dSlicedSprite, tk2dTiledSprite): nothing is drawn; keeps the sprite, colour, scale and size callers read back (local bounds at 100 pixels a unit).
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public enum Anchor { LowerLeft, MiddleLeft, MiddleRight }
