@@ -9,6 +9,11 @@ namespace GameServer
     {
         const int HuntingBattle = 5, PracticeBattle = 8, ChallengeBattle = 9;
 
+        int Stamina()
+        {
+            return Refill("stamina", "last_stam_update_time", 300);
+        }
+
         JsonNode Opponent { get { return State["arena_opponents"][(int)State["arena_opponent"]]; } }
 
         JsonObject getHuntingTargets(Call call)
@@ -31,10 +36,9 @@ namespace GameServer
         JsonObject startHuntingBattle(Call call)
         {
             if (call.Int("target_user_id") != (int)Opponent["user_id"]) return Fail("This rival is no longer available");
-            int stamina = (int)State["user_data"]["stamina"];
+            int stamina = Stamina();
             if (stamina < 1) return Fail("Not enough stamina");
             State["user_data"]["stamina"] = stamina - 1;
-            State["user_data"]["last_stam_update_time"] = Now;
             return NewBattle(new JsonObject { ["battle_type"] = HuntingBattle }, new JsonObject { ["enemy_id"] = Opponent["user_id"].DeepClone() }, Opponent);
         }
 

@@ -81,10 +81,17 @@ namespace GameServer
             return Reply("user_decks");
         }
 
+        /// <summary>Takes a squad name of 1 to 20 letters, digits and spaces; a refusal says so in name_message.</summary>
         JsonObject setDeckName(Call call)
         {
             JsonNode deck = Find(State["user_decks"], "deck_id", call.Int("deck_id"));
             if (deck == null) return Fail("Invalid squad.");
+            if (!Fits(call.Str("name"), 1))
+            {
+                JsonObject refused = Fail("That name can't be used.");
+                refused["name_message"] = "Use 1 to 20 letters, digits and spaces.";
+                return refused;
+            }
             deck["name"] = call.Str("name");
             return Reply("user_decks");
         }

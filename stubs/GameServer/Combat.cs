@@ -17,9 +17,9 @@ namespace GameServer
     /// of its deck. From the turn after it is played, each card of the side whose turn it is hits
     /// the living enemy card in its board slot, else the enemy commander, for its attack. The
     /// side whose commander falls loses; the player also loses by forfeit or when turn 50 ends.
-    /// A victory pays by the battle's kind: a mission's gold and xp, raising its level and, the
-    /// first time, completing it and unlocking the next mission (or campaign); the others' in
-    /// their area's file.
+    /// A victory pays by the battle's kind: a mission's gold and xp and the rewards its entry
+    /// lists for the level it reaches, raising its level and, the first time, completing it and
+    /// unlocking the next mission (or campaign); the others' in their area's file.
     /// </summary>
     public partial class Server
     {
@@ -199,11 +199,28 @@ namespace GameServer
             return reply;
         }
 
-        /// <summary>Pays the mission's gold and xp and completes it.</summary>
+        /// <summary>
+        /// Completes the mission and pays its gold and xp, and the cards and gold its entry's
+        /// rewards list for the level it reaches.
+        /// </summary>
         string[] MissionWon(int id, JsonObject rewards)
         {
             XElement mission = GameData("missions.xml", "mission", id);
-            int gold = (int)mission.Element("gold"), xp = (int)mission.Element("xp");
+            Complete(id);
+            JsonNode entry = Unlocked(id);
+            JsonNode[] listed = new[] { "card", "gold" }.SelectMany(kind => entry["rewards"]?[kind]?.AsArray() ?? new JsonArray())
+                .Where(r => N(r["min_level"]) == N(entry["level"])).ToArray();
+            int gold = (int)mission.Element("gold") + listed.Sum(r => N(r["gold"])), xp = (int)mission.Element("xp");
+            JsonArray cards = new JsonArray();
+            foreach (JsonNode card in listed.Where(r => r["gold"] == null))
+                for (int n = N(card["base"] ?? card["number"] ?? 1); n > 0; n--)
+                {
+                    AddUnit(N(card["id"]));
+                    cards.Add(N(card["id"]));
+                }
+            UnitsChanged();
+            if (cards.Count > 0)
+                rewards["card"] = cards;
             rewards["gold"] = gold;
             rewards["xp"] = xp;
             Give(0, gold, 0);
@@ -214,8 +231,7 @@ namespace GameServer
             User["level"] = level;
             User["base_xp"] = N(levels[level.ToString()]["xp"]);
             User["next_xp"] = N((levels[(level + 1).ToString()] ?? levels[level.ToString()])["xp"]);
-            Complete(id);
-            return new[] { "user_data", "current_missions", "current_campaigns", "mission_completions" };
+            return new[] { "user_data", "user_units", "current_missions", "current_campaigns", "mission_completions" };
         }
 
         /// <summary>Raises the mission's level; the first time, records it and unlocks what follows it.</summary>
@@ -264,17 +280,24 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Brings the energy up to date as the game counts it: a point per energy_recharge_time
-        /// seconds since last_energy_update_time, up to max_energy; the clock restarts when full.
+        /// Brings energy (or stamina) up to date as the game counts it: a point per
+        /// energy_recharge_time (stamina_recharge_time) seconds since its update time, up to
+        /// max_energy (max_stamina); the clock restarts when full.
         /// </summary>
+        int Refill(string kind, string timeKey, int recharge)
+        {
+            int value = N(User[kind]), max = N(User["max_" + kind]);
+            recharge = N(User[kind + "_recharge_time"] ?? recharge);
+            long last = L(User[timeKey]);
+            int gained = (int)Math.Min((Now - last) / recharge, Math.Max(max - value, 0));
+            User[kind] = value += gained;
+            User[timeKey] = value >= max ? Now : last + gained * recharge;
+            return value;
+        }
+
         int Energy()
         {
-            int energy = N(User["energy"]), max = N(User["max_energy"]), recharge = N(User["energy_recharge_time"] ?? 60);
-            long last = L(User["last_energy_update_time"]);
-            int gained = (int)Math.Min((Now - last) / recharge, Math.Max(max - energy, 0));
-            User["energy"] = energy += gained;
-            User["last_energy_update_time"] = energy >= max ? Now : last + gained * recharge;
-            return energy;
+            return Refill("energy", "last_energy_update_time", 60);
         }
 
         /// <summary>One side's state as the game resumes it, its cards given uids from the first one on; "deck" holds the cards not drawn.</summary>

@@ -1,4 +1,5 @@
 // Stand-in for the game's server: hero training and squad, the tutorial's calls, the player's name, age and profile.
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -31,12 +32,13 @@ namespace GameServer
             return Reply("user_tasks", "user_items");
         }
 
-        /// <summary>Ends the training now for the level's hc_cost in tokens.</summary>
+        /// <summary>Ends a training still running now, for the gems its time left costs to finish.</summary>
         JsonObject rushHeroTraining(Call call)
         {
             JsonObject task = Task(TrainingTask, "task_index", call.Int("task_index"));
             if (task == null) return Fail("No such training.");
-            if (!Pay("tokens", (int)Find(State["training_levels"], "id", (int)task["task_id_2"])["hc_cost"])) return Fail("Not enough gems.");
+            if ((long)task["end_time"] <= Now) return Fail("This training is already done.");
+            if (!Pay("tokens", FinishCost((long)task["end_time"] - Now))) return Fail("Not enough gems.");
             task["end_time"] = Now;
             return Reply("user_tasks", "user_data");
         }
@@ -111,6 +113,14 @@ namespace GameServer
             return reply;
         }
 
+        /// <summary>The player's hero with this id, added locked at level 1 when the player has none.</summary>
+        JsonObject Hero(int id)
+        {
+            JsonObject hero = Find(State["user_heroes"], "hero_id", id);
+            if (hero == null) State["user_heroes"].AsArray().Add(hero = new JsonObject { ["hero_id"] = id, ["level"] = 1, ["unlocked"] = 0 });
+            return hero;
+        }
+
         /// <summary>Unlocks a hero of the hero store for its sc_cost in money.</summary>
         JsonObject buyHero(Call call)
         {
@@ -118,8 +128,7 @@ namespace GameServer
             JsonObject hero = Find(State["user_heroes"], "hero_id", call.Int("hero_id"));
             if (offer == null || (int?)hero?["unlocked"] == 1) return Fail("This hero can't be bought.");
             if (!Pay("money", (int?)offer["sc_cost"] ?? 0)) return Fail("Not enough coins.");
-            if (hero == null) State["user_heroes"].AsArray().Add(new JsonObject { ["hero_id"] = call.Int("hero_id"), ["level"] = 1, ["unlocked"] = 1 });
-            else hero["unlocked"] = 1;
+            Hero(call.Int("hero_id"))["unlocked"] = 1;
             return Reply("user_heroes", "user_data");
         }
 
@@ -129,8 +138,7 @@ namespace GameServer
             JsonObject pack = Find(State["starter_packs"], "id", call.Int("pack_id"));
             if (pack == null) return Fail("No such starter pack.");
             int heroId = int.Parse((string)pack["commander_id"]);
-            JsonObject hero = Find(State["user_heroes"], "hero_id", heroId);
-            if (hero == null) State["user_heroes"].AsArray().Add(hero = new JsonObject { ["hero_id"] = heroId, ["level"] = 1 });
+            JsonObject hero = Hero(heroId);
             hero["unlocked"] = 1;
             State["user_decks"][0]["commander"] = hero.DeepClone();
             State["user_data"]["starter_hero_id"] = heroId;
@@ -153,11 +161,17 @@ namespace GameServer
             return reply;
         }
 
+        /// <summary>Whether a name (the player's, a squad's) of at least this length is up to 20 letters, digits and spaces.</summary>
+        static bool Fits(string name, int least)
+        {
+            return name.Length >= least && name.Length <= 20 && name.All(c => char.IsLetterOrDigit(c) || c == ' ');
+        }
+
         /// <summary>Takes a name of 6 to 20 letters, digits and spaces; a refusal sends the name kept back.</summary>
         JsonObject setUserName(Call call)
         {
             string name = call.Str("name");
-            if (name.Length < 6 || name.Length > 20 || !name.All(c => char.IsLetterOrDigit(c) || c == ' '))
+            if (!Fits(name, 6))
             {
                 JsonObject refused = Fail("That name can't be used.");
                 refused["user_data"] = Copy("user_data");
@@ -174,15 +188,47 @@ namespace GameServer
             return Reply("common_fields");
         }
 
-        /// <summary>The player's profile: user data, arena standing and the active deck's commander.</summary>
+        /// <summary>
+        /// A player's profile: the player's own user data, arena standing and the active deck's
+        /// commander; or, for another player the server holds (guild members, arena rivals, ranking
+        /// rows, war and siege foes), what their entries tell: name, level, rating, commander and
+        /// their deck's cards by rarity; with the guild they are a member of.
+        /// </summary>
         JsonObject getUserProfile(Call call)
         {
-            JsonObject profile = State["user_data"].DeepClone().AsObject();
-            if (call.Int("target_user_id") != (int)profile["user_id"]) return Fail("No such player.");
-            JsonNode commander = ActiveDeck["commander"];
-            profile["pvp_data"] = Copy("pvp_data");
-            profile["commander"] = new JsonObject { ["unit_id"] = (int)commander["hero_id"], ["level"] = (int)commander["level"] };
+            int id = call.Int("target_user_id");
+            JsonObject profile = new JsonObject { ["user_id"] = id };
+            if (id == (int)User["user_id"])
+            {
+                JsonNode commander = ActiveDeck["commander"];
+                profile = User.DeepClone().AsObject();
+                profile["pvp_data"] = Copy("pvp_data");
+                profile["commander"] = new JsonObject { ["unit_id"] = (int)commander["hero_id"], ["level"] = (int)commander["level"] };
+            }
+            else
+            {
+                JsonObject[] entries = State.Where(p => p.Key != "account").SelectMany(p => Players(p.Value)).Where(p => N(p["user_id"]) == id).ToArray();
+                if (entries.Length == 0) return Fail("No such player.");
+                foreach (string key in new[] { "name", "level", "commander", "deck" })
+                    profile[key] = entries.FirstOrDefault(e => e[key] != null)?[key].DeepClone();
+                profile["commander"] ??= new JsonObject { ["unit_id"] = entries.Max(e => N(e["commander_id"])) };
+                profile["pvp_data"] = new JsonObject { ["rating"] = entries.Max(e => N(e["pvp_rating"])) };
+                JsonNode[] deck = profile["deck"]?.AsArray().ToArray() ?? new JsonNode[0];
+                profile["discovered_cards"] = deck.Select(u => N(u["unit_id"])).Distinct().Count();
+                profile["cards_by_rarity"] = new JsonObject(deck.GroupBy(u => Rarity(N(u["unit_id"])))
+                    .Select(r => new KeyValuePair<string, JsonNode>(r.Key.ToString(), r.Count())));
+            }
+            JsonObject guild = Guilds.FirstOrDefault(g => Find(g["members"], "user_id", id) != null);
+            if (guild != null) profile["guild"] = guild.DeepClone();
             return new JsonObject { ["user_profile_info"] = profile };
+        }
+
+        /// <summary>Every entry under a part of the state that names a player (user_id).</summary>
+        static IEnumerable<JsonObject> Players(JsonNode node)
+        {
+            IEnumerable<JsonNode> children = node is JsonObject o ? o.Select(f => f.Value) : node is JsonArray a ? a : Enumerable.Empty<JsonNode>();
+            IEnumerable<JsonObject> found = children.SelectMany(Players);
+            return node is JsonObject entry && entry["user_id"] != null ? found.Prepend(entry) : found;
         }
     }
 }

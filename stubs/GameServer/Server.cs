@@ -125,13 +125,16 @@ namespace GameServer
             }
             else if (call.Name != "getUserAccount" && !SignsIn(call))
             {
-                reply = new JsonObject { ["result"] = false, ["invalid_credentials"] = 1 };
+                reply = Refused();
             }
             else
             {
                 reply = (JsonObject)handler.Invoke(this, new object[] { call }) ?? new JsonObject();
             }
             if (!reply.ContainsKey("result")) reply["result"] = true;
+            // The mailbox reads every message's reward, so one without a reward carries an empty one.
+            foreach (JsonNode mail in reply["user_mail"]?.AsArray() ?? new JsonArray())
+                mail["reward"] ??= new JsonObject();
             reply["time"] = Now;
             reply["version"] = State["version"]?.DeepClone();
             return reply;
@@ -143,6 +146,14 @@ namespace GameServer
         static JsonObject Fail(string message)
         {
             return new JsonObject { ["result"] = false, ["result_message"] = new JsonArray(message) };
+        }
+
+        /// <summary>The reply to credentials the server doesn't know, with the message the game shows.</summary>
+        static JsonObject Refused()
+        {
+            JsonObject reply = Fail("Your sign-in was refused.");
+            reply["invalid_credentials"] = 1;
+            return reply;
         }
 
         JsonObject User { get { return State["user_data"].AsObject(); } }

@@ -28,15 +28,16 @@ namespace GameServer
             if (SignsIn(call))
                 return new JsonObject();
             if (call.Str("user_id").Length > 0)
-                return new JsonObject { ["result"] = false, ["invalid_credentials"] = 1 };
+                return Refused();
             return new JsonObject { ["new_user"] = account["user_id"].DeepClone(), ["new_password"] = account["password"].DeepClone(), ["new_install"] = 1 };
         }
 
-        /// <summary>Every part of the player's state but the account; init first claims the day's login bonus.</summary>
+        /// <summary>Every part of the player's state but the account, its units with their salvage value; init first claims the day's login bonus.</summary>
         JsonObject init(Call call)
         {
             JsonObject reply = new JsonObject();
             if (call.Name == "init") ClaimLoginBonus(reply);
+            UnitsChanged();
             foreach (var part in State)
                 if (part.Key != "account") reply[part.Key] = part.Value.DeepClone();
             return reply;

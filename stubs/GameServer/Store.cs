@@ -47,17 +47,19 @@ namespace GameServer
 
         JsonObject rechargeEnergy(Call call)
         {
-            return Recharge("energy", "last_energy_update_time");
+            return Recharge("energy", "last_energy_update_time", Energy());
         }
 
         JsonObject rechargeStamina(Call call)
         {
-            return Recharge("stamina", "last_stam_update_time");
+            return Recharge("stamina", "last_stam_update_time", Stamina());
         }
 
-        JsonObject Recharge(string kind, string timeKey)
+        /// <summary>Fills energy or stamina for its refill cost per missing point.</summary>
+        JsonObject Recharge(string kind, string timeKey, int current)
         {
-            if (!Pay("tokens", N(State["config_data"][kind + "_recharge_cost"]))) return Fail("Not enough gems.");
+            int missing = Math.Max(N(User["max_" + kind]) - current, 0);
+            if (!Pay("tokens", N(State["config_data"][kind + "_recharge_cost"]) * missing)) return Fail("Not enough gems.");
             User[kind] = N(User["max_" + kind]);
             User[timeKey] = (int)Now;
             return Reply("user_data");
@@ -66,7 +68,8 @@ namespace GameServer
         /// <summary>
         /// Gives what a store item holds: cards drawn from its pack pool (units.unit: rarity range and set,
         /// num_units cards) or one from its box (card: id and count, refilled once every card is drawn),
-        /// its listed cards, items, gems, gold and salvage.
+        /// its listed cards, items, its heroes (hero_xp: a locked one is unlocked, an unlocked one gains
+        /// the token's xp), gems, gold and salvage.
         /// </summary>
         JsonObject Open(JsonObject item)
         {
@@ -99,8 +102,19 @@ namespace GameServer
                 AddItem(N(gift["id"]), N(gift["quantity"]));
                 items.Add(new JsonObject { ["id"] = N(gift["id"]), ["number"] = N(gift["quantity"]) });
             }
+            JsonArray heroes = new JsonArray();
+            foreach (JsonNode token in item["hero_xp"] is JsonArray tokens ? tokens.ToArray() : new[] { item["hero_xp"] }.Where(t => t != null))
+            {
+                string id = token["id"].ToString();
+                JsonArray offers = State["hero_store"].AsArray();
+                JsonObject hero = Hero(id == "random" ? N(offers[Random.Shared.Next(offers.Count)]["id"]) : int.Parse(id));
+                if (N(hero["unlocked"]) == 1) hero["xp"] = N(hero["xp"]) + N(token["num"]);
+                else hero["unlocked"] = 1;
+                heroes.Add(new JsonObject { ["hero_id"] = hero["hero_id"].DeepClone(), ["num"] = N(token["num"]) });
+            }
             Give(N(item["hc"]), N(item["gold"]), N(item["salvage"]));
-            JsonObject reply = item["card"] is JsonArray ? Reply("store_items", "user_data", "user_units", "user_items") : Reply("user_data", "user_units", "user_items");
+            JsonObject reply = item["card"] is JsonArray ? Reply("store_items", "user_data", "user_units", "user_items", "user_heroes") : Reply("user_data", "user_units", "user_items", "user_heroes");
+            if (heroes.Count > 0) reply["hero_xp"] = heroes;
             reply["new_hc"] = N(item["hc"]);
             reply["new_sc"] = N(item["gold"]);
             reply["new_salvage"] = N(item["salvage"]);

@@ -58,18 +58,21 @@ public class CardsTests
 	{
 		using (TestGame game = new TestGame(s => {
 			s["user_units"].AsArray().RemoveAt(5);
-			s["user_units"].AsArray().Add(new JsonObject { ["unit_index"] = 7, ["unit_id"] = 10001, ["level"] = 1 });
+			s["user_units"].AsArray().Add(new JsonObject { ["unit_index"] = 7, ["unit_id"] = 10001, ["level"] = 2 });
 			s["user_items"].AsArray().Add(new JsonObject { ["id"] = 10006, ["number"] = 10 });
 		}))
 		{
-			Assert.Equal(1, Ok<FuseCardResponse>(game, cb => Managers.Deck.FuseCard(10001, 1, 7, cb)).FusedUnitIndex);
-			Assert.Equal(2, Managers.Deck.GetCard(1).Level);
-			Assert.Null(Managers.Deck.GetCard(7));
-
+			Assert.Equal(15, Managers.Deck.GetCard(4).SalvageValue);
+			Assert.False(Managers.Deck.IsFusionAvailable(Managers.Deck.GetCard(7)));
 			Ok<UpgradeCardResponse>(game, cb => Managers.Deck.UpgradeCard(1, cb));
+			Assert.Equal(2, Managers.Deck.GetCard(1).Level);
+			Assert.Equal(10, Managers.Player.SalvagePoints);
+
+			Assert.Equal(7, Managers.Deck.GetFusionCardPair(Managers.Deck.GetCard(1)).UnitIndex);
+			Assert.Equal(1, Ok<FuseCardResponse>(game, cb => Managers.Deck.FuseCard(10001, 1, 7, cb)).FusedUnitIndex);
 			Assert.Equal(3, Managers.Deck.GetCard(1).Level);
 			Assert.Equal(3, Managers.Deck.GetCardsInDeck(1)[0].Level);
-			Assert.Equal(0, Managers.Player.SalvagePoints);
+			Assert.Null(Managers.Deck.GetCard(7));
 
 			Ok<UpgradeCardResponse>(game, cb => Managers.Deck.InstantUpgradeCard(2, cb));
 			Assert.Equal(2, Managers.Deck.GetCard(2).Level);
@@ -86,7 +89,7 @@ public class CardsTests
 			Ok<SalvageCardResponse>(game, cb => Managers.Deck.SalvageCard(4, cb));
 			Ok<SalvageCardResponse>(game, cb => Managers.Deck.SalvageCards(new[] { 5 }, cb));
 			Assert.Null(Managers.Deck.GetCard(4));
-			Assert.Equal(15 + 20, Managers.Player.SalvagePoints);
+			Assert.Equal(10 + 15 + 20, Managers.Player.SalvagePoints);
 
 			Ok<UnlockCommanderResponse>(game, cb => Managers.Deck.UnlockCommander(2002, cb));
 			Assert.True(Managers.Deck.GetCommander(2002).IsUnlocked);
@@ -94,7 +97,7 @@ public class CardsTests
 			Assert.Equal(100, Managers.Player.SoftCurrency);
 
 			JsonNode user = Server(game, s => s["user_data"]);
-			Assert.Equal(new[] { 100, 40, 35 }, new[] { (int)user["money"], (int)user["tokens"], (int)user["salvage"] });
+			Assert.Equal(new[] { 100, 40, 45 }, new[] { (int)user["money"], (int)user["tokens"], (int)user["salvage"] });
 			Assert.Equal(new[] { 3, 2, 1, 2 }, Server(game, s => s["user_units"]).AsArray().Select(u => (int)u["level"]));
 		}
 	}
@@ -139,13 +142,17 @@ public class CardsTests
 	}
 
 	[Fact]
-	public void ADeckUnderTheMinimumSizeIsNotSaved()
+	public void ADeckUnderTheMinimumSizeOrABadNameIsNotSaved()
 	{
 		using (TestGame game = new TestGame())
 		{
 			Managers.Deck.RemoveCardFromDeck(1, 3);
 			Assert.False(game.Call<SetDeckResponse>(cb => Managers.Deck.SaveDeck(1, cb)).Response.Result);
 			Assert.Equal(3, Server(game, s => s["user_decks"][0]["units"]).AsArray().Count);
+
+			Assert.False(game.Call<SetDeckResponse>(cb => Managers.Deck.SetDeckName(1, "", cb)).Response.Result);
+			game.Shown<MessagePopup>(p => p.Message.text == "That name can't be used. Use 1 to 20 letters, digits and spaces.");
+			Assert.Equal("Deck 1", (string)Server(game, s => s["user_decks"][0]["name"]));
 
 			lock (game.Server.State) game.Server.State["user_decks"].AsArray().Clear();
 			Assert.False(game.Call<SetDeckResponse>(cb => Managers.Deck.SetDeckName(1, "Raiders", cb)).Response.Result);

@@ -15,7 +15,8 @@ public class CombatTests
 			s["user_combos"] = JsonNode.Parse("[{\"card_id\":10101,\"cards\":{\"card1\":10001,\"card2\":10002}}]");
 		}))
 		{
-			int gold = Managers.Player.SoftCurrency, xp = Managers.Player.XP, energy = Managers.Player.Energy;
+			Assert.False(Managers.Mission.TutorialMissionsActive);
+			int gold = Managers.Player.SoftCurrency, xp = Managers.Player.XP, energy = Managers.Player.Energy, cards = Managers.Deck.Inventory.Count;
 			Assert.True(game.Call<StartMissionResponse>(cb => Managers.Mission.StartMission(101, cb)).Response.Result);
 			Assert.Equal(101, Managers.Combat.CombatData.MissionID);
 			Assert.Equal(energy - 1, Managers.Player.Energy);
@@ -34,6 +35,9 @@ public class CombatTests
 			Assert.True(Managers.Mission.CheckMissionCompletion(101));
 			Assert.Equal(102, Managers.Mission.UnlockedMissionID);
 			Assert.Equal(2, Managers.Mission.UnlockedMissionData(101).Level);
+			Assert.Equal(101, Managers.Mission.UnlockedMissionReward);
+			Assert.Equal(new[] { 10004 }, Managers.Combat.CombatData.Rewards.Single().Cards.Select(c => c.ID));
+			Assert.Equal(10004, Managers.Deck.Inventory.Skip(cards).Single().CardID);
 			lock (game.Server.State)
 			{
 				Assert.Null(game.Server.State["active_battle_data"]);

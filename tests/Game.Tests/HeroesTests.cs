@@ -47,9 +47,9 @@ public class HeroesTests
 	}
 
 	[Fact]
-	public void TrainingAlreadyRunningOrNotDoneYetIsRefused()
+	public void TrainingAlreadyRunningNotDoneYetOrAlreadyRushedIsRefused()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s => s["training_levels"][0]["time_required"] = 5400))
 		{
 			game.Call<GameServiceResponse>(cb => Managers.HeroTraining.StartHeroTraining(2001, cb));
 			GameServiceResponse again = game.Call<GameServiceResponse>(cb => Managers.HeroTraining.StartHeroTraining(2001, cb));
@@ -60,6 +60,13 @@ public class HeroesTests
 			Assert.Single(Managers.HeroTraining.GetCurrentTrainingTasks());
 			Assert.Equal(1, Managers.Items.GetNumItem(1));
 			Assert.Null(Read(game, s => s["user_heroes"][0]["training_level"]));
+
+			int cost = Managers.Store.GetFinishNowCost(task.EndTime - AbstractManagers.GameTime.seconds);
+			Assert.True(Ok(game.Call<GameServiceResponse>(cb => Managers.HeroTraining.RushHeroTraining(task.Index, cb))));
+			Assert.False(Ok(game.Call<GameServiceResponse>(cb => Managers.HeroTraining.RushHeroTraining(task.Index, cb))));
+			Assert.Equal(15, cost);
+			Assert.Equal(50 - cost, Managers.Player.HardCurrency);
+			Assert.Equal(50 - cost, (int)Read(game, s => s["user_data"]["tokens"]));
 		}
 	}
 
@@ -139,9 +146,12 @@ public class HeroesTests
 			Assert.Equal(2, Managers.Player.CombatSpeedSetting);
 			Assert.True(Managers.Player.AutoPilotSetting);
 
-			GetUserProfileResponse profile = game.Call<GetUserProfileResponse>(cb => Managers.Player.GetPlayerProfile(Managers.Player.UserID, cb));
-			Assert.Equal("Commander Kay", profile.UserData.Name);
-			Assert.Equal(2001, profile.CommanderData.CardID);
+			GetUserProfileResponse profile = game.Call<GetUserProfileResponse>(cb => Managers.Player.GetPlayerProfile(4001, cb));
+			Assert.Equal("Vex", profile.UserData.Name);
+			Assert.Equal(9, profile.UserData.Level);
+			Assert.Equal(2002, profile.CommanderData.CardID);
+			Assert.Equal(2, profile.UserData.CardsByRarity[1]);
+			Assert.Equal("Red Fang", profile.GuildData.Name);
 
 			Startup.RestartGame();
 			Assert.True(game.RunUntil(AtHome));

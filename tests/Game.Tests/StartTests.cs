@@ -44,6 +44,20 @@ public class StartTests
 	}
 
 	[Fact]
+	public void CredentialsTheServerRefusesShowItsMessageAndGoNoFurther()
+	{
+		using (TestGame game = new TestGame())
+		{
+			lock (game.Server.State) game.Server.State["account"]["password"] = "changed";
+			Startup.RestartGame();
+			Assert.True(game.RunUntil(() => Object.FindObjectOfType<MessagePopup>() != null && Object.FindObjectOfType<MessagePopup>().Message.text == "Your sign-in was refused."));
+			game.RunUntil(() => Managers.Screen.CurrentScreen == TScreen.Home, 300);
+			Assert.NotEqual(TScreen.Home, Managers.Screen.CurrentScreen);
+			Assert.NotEqual(TManagerStatus.Started, Managers.Initialization.Status);
+		}
+	}
+
+	[Fact]
 	public void AnotherServerVersionShowsTheRefreshMessageAndRestarts()
 	{
 		using (TestGame game = new TestGame())

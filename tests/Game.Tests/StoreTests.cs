@@ -46,6 +46,14 @@ public class StoreTests
 			Assert.Equal(35, State(game, "user_data", "tokens"));
 			Assert.All(Managers.Deck.Inventory.Skip(cards), c => Assert.InRange(c.CardID, 10001, 10004));
 			lock (game.Server.State) Assert.Equal(cards + 3, game.Server.State["user_units"].AsArray().Count);
+
+			foreach (int xp in new[] { 0, 10 })
+			{
+				Assert.True(game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(5), "shop", cb)).Response.Result);
+				Assert.True(Managers.Deck.GetCommander(2002).IsUnlocked);
+				Assert.Equal(xp, Managers.Deck.GetCommander(2002).XP);
+			}
+			Assert.Equal(500 - 2 * 150, Managers.Player.SoftCurrency);
 		}
 	}
 
@@ -80,18 +88,18 @@ public class StoreTests
 		int now = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		using (TestGame game = new TestGame(s =>
 		{
-			s["user_data"]["energy"] = 0;
-			s["user_data"]["stamina"] = 0;
+			s["user_data"]["energy"] = 7;
+			s["user_data"]["stamina"] = 3;
 			s["user_data"]["last_energy_update_time"] = now;
-			s["user_data"]["last_stam_update_time"] = now;
+			s["user_data"]["last_stam_update_time"] = now - 300;
 		}))
 		{
 			Managers.Store.RechargeEnergy();
 			Assert.True(game.RunUntil(() => Managers.Player.Energy == 10));
 			Managers.Store.RechargeStamina();
 			Assert.True(game.RunUntil(() => Managers.Player.Stamina == 5));
-			Assert.Equal(30, Managers.Player.HardCurrency);
-			Assert.Equal(30, State(game, "user_data", "tokens"));
+			Assert.Equal(50 - 3 * 10 - 1 * 10, Managers.Player.HardCurrency);
+			Assert.Equal(10, State(game, "user_data", "tokens"));
 		}
 	}
 
@@ -235,6 +243,7 @@ public class StoreTests
 			Assert.Equal(2, Managers.Mailbox.GetAllMail().Count);
 			game.Call<MailboxResponse>(cb => Managers.Mailbox.MarkMessageRead(1, 0, cb));
 			Assert.Equal(ServiceMailData.STATUS_READ, Managers.Mailbox.GetMail(1, 0).Status);
+			Assert.True(Managers.Mailbox.GetMail(1, 0).Reward.IsEmpty);
 
 			MailboxRewardsResponse claimed = game.Call<MailboxRewardsResponse>(cb => Managers.Mailbox.ClaimMessageRewards(2, 0, cb));
 			Assert.Equal(100, claimed.Rewards.SoftCurrency);
