@@ -50,8 +50,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The rival's gold_reward in gold and its points_reward in the pvp_data points, or in its
-        /// rating once the player's level is a platinum rank; a win more.
+        /// The rival's gold_reward in gold and its points_reward in the pvp_data points (raising the
+        /// level to the rank they reach), or in its rating once the player's level is a platinum
+        /// rank; a win more.
         /// </summary>
         string[] ArenaWon(int rivalId, JsonObject rewards)
         {
@@ -59,6 +60,11 @@ namespace GameServer
             bool platinum = (bool?)Find(State["pvp_ranks"], "id", N(pvp["level"]))?["platinum"] == true;
             int points = N(rival["points_reward"]);
             pvp[platinum ? "rating" : "points"] = N(pvp[platinum ? "rating" : "points"]) + points;
+            if (!platinum)
+            {
+                pvp["level"] = RankLevel(N(pvp["points"]));
+                pvp["next_level_points"] = N(Find(State["pvp_ranks"], "id", N(pvp["level"]))["points"]);
+            }
             pvp["win_count"] = N(pvp["win_count"]) + 1;
             rewards["gold"] = rival["gold_reward"].DeepClone();
             rewards[platinum ? "rating_change" : "points"] = points;
@@ -66,26 +72,54 @@ namespace GameServer
             return new[] { "user_data", "pvp_data" };
         }
 
-        /// <summary>The arena's global rankings by rating, or an event's by its points.</summary>
+        /// <summary>The arena level (pvp_ranks id) whose points these points have not yet reached; the last one past them all.</summary>
+        int RankLevel(long points)
+        {
+            JsonNode[] ranks = State["pvp_ranks"].AsArray().OrderBy(r => N(r["id"])).ToArray();
+            return N((ranks.FirstOrDefault(r => N(r["points"]) > points) ?? ranks.Last())["id"]);
+        }
+
+        /// <summary>
+        /// The arena's global rankings by rating; an event's by its points; the guild war event's by
+        /// the points of both sides' leaders.
+        /// </summary>
         JsonObject getRankings(Call call)
         {
-            JsonNode user = State["user_data"];
+            JsonNode user = State["user_data"], war = State["guild_war_event_data"], match = State["guild_war_current_match"];
+            int index = call.Int("ranking_index");
             if (call.Str("ranking_id").StartsWith("event_guild"))
-                return GuildEventRankings(call.Str("ranking_id"), call.Int("ranking_index"));
+                return GuildEventRankings(call.Str("ranking_id"), index);
             if (call.Str("ranking_id") == "pvpGlobal")
                 return Rankings("rating", State["arena_opponents"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["pvp_rating"]))
                     .Append((user["user_id"], user["name"], (int)State["pvp_data"]["rating"])), 0);
-            JsonNode ev = Event(call.Int("ranking_index"), 0);
+            if (call.Str("ranking_id") == "event" && Event(index, 0) == null && N(war?["id"]) == index)
+                return Rankings("pvp_points", new[] { "us_leaders", "them_leaders" }.SelectMany(side => match[side].AsArray()).Where(l => N(l["user_id"]) != MyId)
+                    .Select(l => (l["user_id"], l["name"], N(l["rating"]))).Append((user["user_id"], user["name"], N(war["points"]))), index);
+            JsonNode ev = Event(index, 0);
             if (call.Str("ranking_id") != "event" || ev == null) return Fail("No such rankings");
-            return Rankings("pvp_points", ev["rankings"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["points"]))
-                .Append((user["user_id"], user["name"], (int)ev["points"])), call.Int("ranking_index"));
+            return Rankings("pvp_points", EventRows(ev), index);
         }
 
+        /// <summary>Each event with rankings has the player's rank in them (after those with as many points).</summary>
+        void RankEvents()
+        {
+            foreach (JsonNode ev in State["active_events"]?.AsArray().Where(e => e["rankings"] != null) ?? Enumerable.Empty<JsonNode>())
+                ev["rank"] = 1 + ev["rankings"].AsArray().Count(o => N(o["points"]) >= N(ev["points"]));
+        }
+
+        /// <summary>An event's ranking rows: the others', then the player's.</summary>
+        IEnumerable<(JsonNode id, JsonNode name, int score)> EventRows(JsonNode ev)
+        {
+            return ev["rankings"].AsArray().Select(o => (o["user_id"], o["name"], (int)o["points"])).Append((User["user_id"], User["name"], (int)ev["points"]));
+        }
+
+        /// <summary>The rows by score, highest first, each with its rank, the score as the stat it shows and the arena level the score reaches.</summary>
         JsonObject Rankings(string scoreKey, IEnumerable<(JsonNode id, JsonNode name, int score)> rows, int index)
         {
             JsonArray data = new JsonArray();
             foreach (var row in rows.OrderByDescending(r => r.score))
-                data.Add(new JsonObject { ["user_id"] = row.id.DeepClone(), ["name"] = row.name.DeepClone(), ["rank"] = data.Count + 1, [scoreKey] = row.score });
+                data.Add(new JsonObject { ["user_id"] = row.id.DeepClone(), ["name"] = row.name.DeepClone(), ["rank"] = data.Count + 1, [scoreKey] = row.score,
+                    ["stat"] = row.score.ToString(), ["level"] = RankLevel(row.score) });
             return new JsonObject
             {
                 ["rankings"] = new JsonObject { ["next_update_time"] = Now + 300, ["data"] = data },
@@ -171,7 +205,7 @@ namespace GameServer
             if ((int)energy["current_value"] < (int)energy["battle_cost"]) return Fail("Not enough " + energy["display_name"]);
             energy["current_value"] = (int)energy["current_value"] - (int)energy["battle_cost"];
             energy["last_recharge_time"] = Now;
-            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = ChallengeBattle, ["challenge_id"] = challenge["id"].DeepClone() }, new JsonObject(), challenge);
+            JsonObject reply = NewBattle(new JsonObject { ["battle_type"] = ChallengeBattle, ["extra_battle_id"] = challenge["id"].DeepClone() }, new JsonObject(), challenge);
             reply["active_events"] = Copy("active_events");
             return reply;
         }
@@ -182,6 +216,7 @@ namespace GameServer
             JsonNode ev = Challenge(id), challenge = ev["challenge_data"];
             int points = (int?)challenge["battle_reward"]?["win_points"] ?? 1, item = (int?)challenge["reward_item_id"] ?? 0, amount = (int?)challenge["reward_item_amount"] ?? 1;
             ev["points"] = (int)ev["points"] + points;
+            RankEvents();
             rewards["event"] = new JsonObject { ["event_id"] = ev["id"].DeepClone(), ["num"] = points };
             if (item > 0)
             {

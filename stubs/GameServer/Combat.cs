@@ -187,7 +187,7 @@ namespace GameServer
             {
                 MissionBattle => MissionWon(N(kv["extra_battle_id"]), rewards),
                 HuntingBattle => ArenaWon(N(battle["enemy_id"]), rewards),
-                ChallengeBattle => ChallengeWon(N(kv["challenge_id"]), rewards),
+                ChallengeBattle => ChallengeWon(N(kv["extra_battle_id"]), rewards),
                 GuildWarBattle => GuildWarWon(rewards),
                 GuildSiegeBattle => GuildSiegeWon(rewards),
                 _ => new string[0],

@@ -42,6 +42,7 @@ namespace GameServer
             JsonArray members = guild["members"].AsArray();
             OtherGuilds.Remove(guild);
             DropUser(guild["invites"], MyId);
+            State["faction_invites"].AsArray().Remove(Find(State["faction_invites"], "faction_id", L(guild["faction_id"])));
             members.Add(new JsonObject { ["user_id"] = MyId, ["name"] = User["name"].DeepClone(), ["level"] = User["level"].DeepClone(), ["member_role"] = role });
             guild["num_members"] = members.Count;
             State["faction"] = guild;
@@ -77,11 +78,13 @@ namespace GameServer
             return Reply("faction", "faction_invites");
         }
 
+        /// <summary>An open guild takes anyone; an invite-only one the players it invited.</summary>
         JsonObject joinGuild(Call call)
         {
             JsonObject guild = Guild(call.Int("faction_id"));
             if (MyGuild != null) return Fail(InGuild);
-            if (guild == null || L(guild["recruitment_status"]) != 0) return Fail("This guild is not open to join.");
+            bool invited = guild != null && L(guild["recruitment_status"]) == 1 && Find(guild["invites"], "user_id", MyId) != null;
+            if (guild == null || L(guild["recruitment_status"]) != 0 && !invited) return Fail("This guild is not open to join.");
             return EnterGuild(guild, 0);
         }
 
@@ -92,7 +95,6 @@ namespace GameServer
             JsonNode invite = Find(invites, "faction_id", call.Int("faction_id"));
             if (MyGuild != null) return Fail(InGuild);
             if (invite == null || guild == null) return Fail("This invite is no longer valid.");
-            invites.Remove(invite);
             return EnterGuild(guild, 0);
         }
 
@@ -260,16 +262,27 @@ namespace GameServer
         string[] GuildWarWon(JsonObject rewards)
         {
             JsonNode war = State["guild_war_event_data"], match = State["guild_war_current_match"], me = Find(match["us_leaders"], "user_id", MyId);
-            foreach (var (holder, key) in new[] { (war, "personal_points"), (war, "guild_points"), (match, "us_kills"), (MyGuild, "war_points"), (me, "rating") })
+            foreach (var (holder, key) in new[] { (war, "points"), (war, "personal_points"), (war, "guild_points"), (match, "us_kills"), (MyGuild, "war_points"), (me, "rating") })
                 if (holder != null) holder[key] = L(holder[key]) + 1;
             rewards["guild_war_points"] = 1;
             return new[] { "guild_war_event_data", "guild_war_current_match", "faction" };
         }
 
-        static JsonObject GuildRankings(JsonNode name, IEnumerable<JsonNode> rows)
+        /// <summary>
+        /// Rows ranked by their score (under scoreKey), highest first, or kept in order as a log is
+        /// (no scoreKey; the score is its rating); each with its rank, the score as the stat it shows
+        /// and the arena level the score reaches.
+        /// </summary>
+        JsonObject GuildRankings(JsonNode name, IEnumerable<JsonNode> rows, string scoreKey = "rating")
         {
-            JsonArray data = new JsonArray(rows.Select(r => r.DeepClone()).ToArray());
-            for (int i = 0; i < data.Count; i++) data[i]["rank"] = i + 1;
+            JsonArray data = new JsonArray((scoreKey == null ? rows : rows.OrderByDescending(r => L(r[scoreKey]))).Select(r => r.DeepClone()).ToArray());
+            for (int i = 0; i < data.Count; i++)
+            {
+                long score = L(data[i][scoreKey ?? "rating"]);
+                data[i]["rank"] = i + 1;
+                data[i]["stat"] = score.ToString();
+                data[i]["level"] = RankLevel(score);
+            }
             return new JsonObject { ["rankings"] = new JsonObject { ["name"] = name?.DeepClone(), ["note"] = "", ["data"] = data } };
         }
 
@@ -282,7 +295,6 @@ namespace GameServer
         /// The guild rankings: a war's or siege's current match (index 0 the player's guild, 1 the
         /// opponent's), the war's past matches and the siege's guilds (2), a war event's guilds.
         /// </summary>
-        /// <summary>The guild war and guild siege rankings that getRankings asks for.</summary>
         JsonObject GuildEventRankings(string id, int index)
         {
             JsonNode match = State["guild_war_current_match"], siege = State["guild_siege_status"];
@@ -290,16 +302,16 @@ namespace GameServer
             if (id == "event_guild_war" && index < 2)
                 return GuildRankings(match[side + "name"], match[side + "leaders"].AsArray());
             if (id == "event_guild_war")
-                return GuildRankings("History", State["guild_war_matches"].AsArray().Select(m => GuildRow(m["them_name"], null, m["them_icon"], m["us_kills"])));
+                return GuildRankings("History", State["guild_war_matches"].AsArray().Select(m => GuildRow(m["them_name"], null, m["them_icon"], m["us_kills"])), null);
             if (id == "event_guild")
-                return GuildRankings(State["guild_war_event_data"]["name"], Guilds.OrderByDescending(g => L(g["war_points"])).Select(g => GuildRow(g["name"], g["faction_id"], g["guild_icon"], g["war_points"])));
+                return GuildRankings(State["guild_war_event_data"]["name"], Guilds.Select(g => GuildRow(g["name"], g["faction_id"], g["guild_icon"], g["war_points"])));
             if (id == "event_guild_siege" && index == 0)
-                return GuildRankings(MyGuild?["name"], MyGuild?["members"].AsArray() ?? new JsonArray());
+                return GuildRankings(MyGuild?["name"], MyGuild?["members"].AsArray() ?? new JsonArray(), "siege_points");
             if (id == "event_guild_siege" && index == 1)
-                return GuildRankings(siege["enemy_faction_name"], siege["enemy_locations"].AsArray().SelectMany(l => l["users"].AsArray()));
+                return GuildRankings(siege["enemy_faction_name"], siege["enemy_locations"].AsArray().SelectMany(l => l["users"].AsArray()), "siege_points");
             if (id == "event_guild_siege")
                 return GuildRankings("Guild Siege", new[] { GuildRow(MyGuild?["name"], MyGuild?["faction_id"], MyGuild?["guild_icon"], siege["points"]),
-                    GuildRow(siege["enemy_faction_name"], siege["enemy_faction_id"], siege["enemy_faction_icon"], siege["enemy_points"]) }.OrderByDescending(r => L(r["rating"])));
+                    GuildRow(siege["enemy_faction_name"], siege["enemy_faction_id"], siege["enemy_faction_icon"], siege["enemy_points"]) });
             return Fail("Unknown ranking " + id);
         }
 
@@ -353,7 +365,9 @@ namespace GameServer
             if (location == null || GuildMember(MyId) == null || SiegePhase() == null) return Fail("Your guild holds no such island.");
             foreach (JsonNode l in Siege["locations"].AsArray())
                 DropUser(l["users"], MyId);
-            location["users"].AsArray().Add(GuildMember(MyId).DeepClone());
+            JsonNode defender = GuildMember(MyId).DeepClone();
+            defender["commander_id"] = ActiveDeck["commander"]["hero_id"].DeepClone();
+            location["users"].AsArray().Add(defender);
             return Reply("guild_siege_status");
         }
 
@@ -378,10 +392,11 @@ namespace GameServer
             return reply;
         }
 
-        /// <summary>A win is a point for the guild in the siege.</summary>
+        /// <summary>A win is a point for the guild in the siege and for the player among its members.</summary>
         string[] GuildSiegeWon(JsonObject rewards)
         {
             Siege["points"] = L(Siege["points"]) + 1;
+            GuildMember(MyId)["siege_points"] = L(GuildMember(MyId)["siege_points"]) + 1;
             return new[] { "guild_siege_status" };
         }
 

@@ -129,6 +129,7 @@ namespace GameServer
             }
             else
             {
+                RankEvents();
                 reply = (JsonObject)handler.Invoke(this, new object[] { call }) ?? new JsonObject();
             }
             if (!reply.ContainsKey("result")) reply["result"] = true;

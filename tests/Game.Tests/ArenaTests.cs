@@ -6,7 +6,12 @@ public class ArenaTests
 	[Fact]
 	public void ArenaRivalRefreshBattlesRankingsAndTiers()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s =>
+		{
+			s["pvp_data"]["points"] = 95;
+			s["user_data"]["stamina"] = 0;
+			s["user_data"]["last_stam_update_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 300;
+		}))
 		{
 			Assert.Equal(3, Managers.Arena.GetPlatinumRank().Id);
 			Assert.False(Managers.Arena.PlayerPvPLevelData.IsPlatinum);
@@ -23,7 +28,8 @@ public class ArenaTests
 			Assert.Equal(5002, Managers.Combat.CombatData.EnemyID);
 			Assert.Equal(ServiceCombatData.BATTLE_HUNTING, Managers.Combat.CombatData.BattleType);
 			Assert.Equal(stamina - 1, Managers.Player.Stamina);
-			Assert.Equal((true, 52, gold + 20), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.Arena.PlayerPvPData.Points, Managers.Player.SoftCurrency));
+			Assert.Equal((true, 107, gold + 20), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.Arena.PlayerPvPData.Points, Managers.Player.SoftCurrency));
+			Assert.Equal((2, 300), (Managers.Arena.PlayerPvPData.Level, Managers.Arena.PlayerPvPData.NextLevelPoints));
 
 			game.Call<StartArenaBattleResponse>(cb => Managers.Arena.StartPracticeBattle(cb));
 			Assert.Equal(ServiceCombatData.BATTLE_PRACTICE, Managers.Combat.CombatData.BattleType);
@@ -31,6 +37,7 @@ public class ArenaTests
 
 			GetRankingsResponse rankings = game.Call<GetRankingsResponse>(cb => Managers.Arena.GetGlobalRankings(cb));
 			Assert.Equal(new[] { "Challenger", "Rival", "Player" }, rankings.Rankings.Select(r => r.Name));
+			Assert.Equal(new[] { ("150", 2), ("60", 1), ("40", 1) }, rankings.Rankings.Select(r => (r.Stat, r.Level)));
 			lock (game.Server.State)
 			{
 				Assert.Equal(stamina - 1, (int)game.Server.State["user_data"]["stamina"]);
@@ -42,7 +49,7 @@ public class ArenaTests
 	[Fact]
 	public void EventsRankingsMilestonesRewardsCyclesAndEventMap()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s => s["active_events"][0]["rank"] = 5))
 		{
 			Assert.Equal(new[] { 1, 2, 3 }, Managers.Events.ActiveEvents.Select(e => e.EventID).Where(id => id < 800));
 			ServiceEventData raid = Managers.Events.CurrentPVEEvent;
@@ -50,7 +57,8 @@ public class ArenaTests
 			Assert.NotNull(Managers.Mission.UnlockedMissionData(1001));
 
 			GetRankingsResponse rankings = game.Call<GetRankingsResponse>(cb => Managers.Events.GetEventRankings(1, cb));
-			Assert.Equal(2, rankings.Rankings.Single(r => r.UserId == Managers.Player.UserID).Rank);
+			Assert.Equal((2, "150"), rankings.Rankings.Where(r => r.UserId == Managers.Player.UserID).Select(r => (r.Rank, r.Stat)).Single());
+			Assert.Equal(2, Managers.Events.GetEvent(1).Rank);
 
 			int gold = Managers.Player.SoftCurrency;
 			Assert.Equal(1, Managers.Events.EventWithUnclaimedMilestoneRewards());
@@ -81,7 +89,7 @@ public class ArenaTests
 		using (TestGame game = new TestGame())
 		{
 			Assert.True(game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb)).Response.Result);
-			Assert.Equal(ServiceCombatData.BATTLE_CHALLENGE, Managers.Combat.CombatData.BattleType);
+			Assert.Equal((ServiceCombatData.BATTLE_CHALLENGE, 1), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.MissionID));
 			Assert.Equal(2, Managers.Challenge.GetChallenge(1).ChallengeData.Energy);
 
 			int gems = Managers.Player.HardCurrency, gold = Managers.Player.SoftCurrency;

@@ -81,6 +81,10 @@ public class GuildsTests
 
 			game.Call<LeaveGuildResponse>(cb => Managers.Guild.LeaveGuild(cb));
 			Assert.False(Managers.Guild.PlayerHasGuild);
+			lock (game.Server.State) game.Server.State["guild_list"].AsArray().Single(g => (int)g["faction_id"] == 3)["invites"].AsArray().Add(new JsonObject { ["user_id"] = 1001 });
+			Assert.True(Ok(game.Call<JoinGuildResponse>(cb => Managers.Guild.JoinGuild(3, cb))));
+			Assert.Equal("Iron Tide", Managers.Guild.Guild.Name);
+			game.Call<LeaveGuildResponse>(cb => Managers.Guild.LeaveGuild(cb));
 			game.Call<JoinGuildResponse>(cb => Managers.Guild.JoinGuild(2, cb));
 			Assert.Equal(2, Managers.Guild.Guild.MemberCount);
 			game.Call<LeaveGuildResponse>(cb => Managers.Guild.LeaveGuild(cb));
@@ -107,10 +111,13 @@ public class GuildsTests
 			Assert.Equal((ServiceCombatData.BATTLE_GUILD_WAR, "Vex"), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.EnemyName));
 			Assert.Equal(2, Managers.GuildWar.CurrentGuildWar.GuildWarData.Energy);
 			Assert.Equal(2, Read(game, s => (long)s["guild_war_event_data"]["energy"]["current_value"]));
-			Assert.Equal((true, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.GuildWar.CurrentGuildWar.GuildWarData.PersonalPoints));
+			Assert.Equal((true, 1, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.GuildWar.CurrentGuildWar.GuildWarData.PersonalPoints, Managers.GuildWar.CurrentGuildWar.Points));
+			GetRankingsResponse players = game.Call<GetRankingsResponse>(cb => Managers.Events.GetEventRankings(Managers.GuildWar.CurrentGuildWar.EventID, cb));
+			Assert.Equal(new[] { ("Ada", "3"), ("Vex", "2"), ("Player", "1") }, players.Rankings.Select(r => (r.Name, r.Stat)));
 
+			lock (game.Server.State) game.Server.State["guild_war_current_match"]["us_leaders"][1]["rating"] = 4;
 			GetRankingsResponse own = game.Call<GetRankingsResponse>(cb => Managers.GuildWar.GetCurrentMatchRankings(false, cb));
-			Assert.Equal(("Vanguard", "Ada"), (own.Name, own.Rankings[0].Name));
+			Assert.Equal(("Vanguard", "Player", "4"), (own.Name, own.Rankings[0].Name, own.Rankings[0].Stat));
 			Assert.Equal("Vex", game.Call<GetRankingsResponse>(cb => Managers.GuildWar.GetCurrentMatchRankings(true, cb)).Rankings.Single().Name);
 			Assert.Equal("Open Road", game.Call<GetRankingsResponse>(cb => Managers.GuildWar.GetGuildWarHistory(cb)).Rankings.Single().Name);
 			Assert.Equal(new[] { "Vanguard", "Red Fang", "Open Road", "Iron Tide" }, game.Call<GetRankingsResponse>(cb => Managers.GuildWar.GetGuildEventRankings(cb)).Rankings.Select(r => r.Name));
@@ -131,7 +138,7 @@ public class GuildsTests
 			game.Call<GameServiceResponse>(cb => Managers.GuildSiege.SetGuildSiegeDefenseDeck(1, cb));
 			Assert.True(Ok(game.Call<GameServiceResponse>(cb => Managers.GuildSiege.GetGuildSiegeStatus(cb))));
 			ServiceSiegeStatusData siege = Managers.GuildSiege.SiegeStatus;
-			Assert.Equal(("Ember Isle", 1001, 1), (siege.Locations[0].Island.Name, siege.Locations[1].Defenders.Single().UserID, siege.DefenseDeckID));
+			Assert.Equal(("Ember Isle", 1001, 2001, 1), (siege.Locations[0].Island.Name, siege.Locations[1].Defenders.Single().UserID, siege.Locations[1].Defenders.Single().CommanderID, siege.DefenseDeckID));
 
 			game.Call<GameServiceResponse>(cb => Managers.GuildSiege.GetGuildSiegeHistory(cb));
 			Assert.Equal("Open Road", Managers.GuildSiege.SiegeHistory.Single().OpponentGuildName);
@@ -146,6 +153,8 @@ public class GuildsTests
 			Assert.Equal((ServiceCombatData.BATTLE_GUILD_SIEGE, "Vex", 2), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.EnemyName, Managers.GuildSiege.SiegeStatus.NumAttacks));
 			Assert.Equal((2L, 1001L, 16L), Read(game, s => ((long)s["guild_siege_status"]["num_attacks"], (long)s["guild_siege_status"]["locations"][1]["users"][0]["user_id"], (long)s["guild_siege_status"]["locations"][0]["location_id"])));
 			Assert.Equal((true, 1), (game.Call<PlayCardResponse>(cb => Managers.Combat.SkipPlayCard(cb)).BattleData.IsWinner, Managers.GuildSiege.SiegeStatus.Points));
+			ServiceRankLeaderboardData first = game.Call<GetRankingsResponse>(cb => Managers.GuildSiege.GetGuildSiegeCurrentMatchRankings(false, cb)).Rankings[0];
+			Assert.Equal((1001, 1, "1"), (first.UserId, first.Rank, first.Stat));
 		}
 	}
 
@@ -181,7 +190,7 @@ public class GuildsTests
 		{
 			Assert.False(Ok(game.Call<GetGuildFeedResponse>(cb => Managers.Guild.StartCoroutine(Managers.Guild.GetGuildFeed(cb)))));
 			Assert.False(Ok(game.Call<LeaveGuildResponse>(cb => Managers.Guild.LeaveGuild(cb))));
-			Assert.False(Ok(game.Call<JoinGuildResponse>(cb => Managers.Guild.JoinGuild(3, cb))));
+			Assert.False(Ok(game.Call<JoinGuildResponse>(cb => Managers.Guild.JoinGuild(4, cb))));
 			Assert.False(Ok(game.Call<FightGuildWarResponse>(cb => Managers.GuildWar.FightGuildWar(cb))));
 			Assert.False(Ok(game.Call<GameServiceResponse>(cb => Managers.GuildSiege.JoinGuildSiege(cb))));
 			Assert.False(Managers.Guild.PlayerHasGuild);
