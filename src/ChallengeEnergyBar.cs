@@ -100,7 +100,7 @@ public class ChallengeEnergyBar : tk2dUIProgressBar
 			return;
 
 		int maxEnergy = model.MaxEnergy;
-		int currentEnergy = (GameTime.seconds - model.EnergyUpdateTime >= model.EnergyUpdateTime) ? maxEnergy : model.Energy;
+		int currentEnergy = (GameTime.seconds - model.EnergyUpdateTime >= model.EnergyRechargeTime) ? maxEnergy : model.Energy;
 		if (currentEnergy != Value)
 		{
 			if (gameObject.activeInHierarchy)

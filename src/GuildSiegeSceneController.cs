@@ -262,8 +262,8 @@ public class GuildSiegeSceneController : MonoBehaviour
 				}
 			}
 			EnergyBar.gameObject.SetActive(true);
-			EnergyBar.Value = _siegeData.NumAttacks;
 			EnergyBar.MaxValue = _siegeData.MaxAttacks;
+			EnergyBar.Value = _siegeData.NumAttacks;
 			DeckButton.gameObject.SetActive(true);
 
 			if (_siegeData.IsMatched)

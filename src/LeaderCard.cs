@@ -180,6 +180,14 @@ public class LeaderCard : MonoBehaviour
 			_OnSelect();
 		}
     }
+
+	public void OnPurchase()
+	{
+		if (_OnPurchase != null)
+		{
+			_OnPurchase();
+		}
+	}
     #endregion
 
     #region Locked methods

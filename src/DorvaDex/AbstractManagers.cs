@@ -39,11 +39,13 @@ namespace DorvaDex
 		private void Awake()
 		{
 			Messenger<string>.AddListener(EngineEvents.CONNECTION_WWW_ERROR, OnConnectionError);
+			Messenger<string>.AddListener(EngineEvents.CONNECTION_BAD_RESPONSE, OnConnectionError);
 		}
 
 		private void OnDestroy()
 		{
 			Messenger<string>.RemoveListener(EngineEvents.CONNECTION_WWW_ERROR, OnConnectionError);
+			Messenger<string>.RemoveListener(EngineEvents.CONNECTION_BAD_RESPONSE, OnConnectionError);
 		}
 
 		private void OnConnectionError(string error)

@@ -94,6 +94,8 @@ public class CardsTests
 			Ok<UnlockCommanderResponse>(game, cb => Managers.Deck.UnlockCommander(2002, cb));
 			Assert.True(Managers.Deck.GetCommander(2002).IsUnlocked);
 			Assert.Equal(2002, Managers.Deck.UnlockedCommanderID);
+			Managers.Deck.ShowLeaderUnlockAndWait(null);
+			Assert.Equal("Bandit King", game.Shown<LeaderUnlockPopup>(p => true).Island.model.Name);
 			Assert.Equal(100, Managers.Player.SoftCurrency);
 
 			JsonNode user = Server(game, s => s["user_data"]);

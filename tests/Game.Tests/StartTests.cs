@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using DorvaDex;
 using UnityEngine;
@@ -87,6 +88,23 @@ public class StartTests
 			Messenger<string>.RemoveListener("CONNECTION_WWW_ERROR", onError);
 			Assert.False(called);
 			Assert.Equal("LostConnection", SceneManager.GetActiveScene().name);
+		}
+	}
+
+	[Fact]
+	public void AnUnreadableReplyOpensTheLostConnectionSceneAndNoCallback()
+	{
+		using (TestGame game = new TestGame())
+		using (HttpListener empty = new HttpListener())
+		{
+			game.Server.Stop();
+			empty.Prefixes.Add(game.Server.Url);
+			empty.Start();
+			empty.BeginGetContext(r => { try { empty.EndGetContext(r).Response.Close(); } catch (System.Exception) { } }, null);
+			bool called = false;
+			Managers.Mailbox.GetMailMessages(r => called = true);
+			Assert.True(game.RunUntil(() => SceneManager.GetActiveScene().name == "LostConnection"));
+			Assert.False(called);
 		}
 	}
 }
