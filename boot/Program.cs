@@ -9,12 +9,11 @@ namespace Boot
 {
     public static class Program
     {
-        /// <summary>Usage: Boot [seconds to run, default 600] [settings file, default settings.json].</summary>
+        /// <summary>Usage: Boot [seconds to run, default 600].</summary>
         public static int Main(string[] args)
         {
             double seconds = args.Length > 0 ? double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture) : 600;
-            string settings = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "settings.json");
-            BootLoader.Register(File.ReadAllText(settings));
+            BootLoader.Register(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "settings.json")));
             Messenger.AddListener(EngineEvents.MANAGERS_BECAME_READY, () => UnityEngine.Debug.Log(EngineEvents.MANAGERS_BECAME_READY));
             SceneManager.LoadScene("BootLoader");
             Stopwatch clock = Stopwatch.StartNew();

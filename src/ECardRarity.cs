@@ -3,9 +3,9 @@
 /// </summary>
 public enum ECardRarity
 {
-    common = 1,
-    rare,
-    epic,
-    legendary,
-    mythic,
+	common = 1,
+	rare,
+	epic,
+	legendary,
+	mythic,
 }

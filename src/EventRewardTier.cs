@@ -4,14 +4,12 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// One row of an event's reward tiers or milestones: its title and its rank and points
-/// requirements, highlighted when the player qualifies and framed when selected.
+/// One row of an event's reward tiers or milestones: its title, highlighted when the player
+/// qualifies and framed when selected.
 /// </summary>
 public class EventRewardTier : MonoBehaviour
 {
 	public TextMeshPro TitleText;
-	public TextMeshPro RankText;
-	public TextMeshPro PointsText;
 	public GameObject HighlightFrame;
 	public GameObject SelectedFrame;
 	public tk2dUIItem Button;
@@ -44,19 +42,6 @@ public class EventRewardTier : MonoBehaviour
 	{
 		model = data;
 		TitleText.text = LocalizationUtil.LocalizeUI(isMilestone ? "Milestone" : "Tier") + " " + data.Tier;
-
-		if (RankText != null)
-		{
-			RankText.gameObject.SetActive(data.MinRank > 0);
-			// A tier for ranks 6 to 10 reads "#6-10"; with no upper rank it reads "#10".
-			RankText.text = data.MaxRank > 0 && data.MaxRank < data.MinRank ? string.Format("#{0}-{1}", data.MaxRank, data.MinRank) : "#" + data.MinRank;
-		}
-		if (PointsText != null)
-		{
-			PointsText.gameObject.SetActive(data.MinPoints > 0);
-			PointsText.text = data.MinPoints.ToString();
-		}
-
 		IsHighlighted = false;
 		IsSelected = false;
 	}

@@ -2,12 +2,11 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Home screen guild button showing the player's guild badge; a tap runs the guild action, or the
-/// no-guild action when the player has no guild.
+/// Home screen guild button: a tap runs the guild action, or the no-guild action when the player
+/// has no guild.
 /// </summary>
 public class GuildButton : MonoBehaviour
 {
-	public tk2dSprite GuildIcon;
 	public tk2dUIItem Button;
 
 	private Action _onAction;
@@ -18,25 +17,6 @@ public class GuildButton : MonoBehaviour
 		if (Button != null)
 		{
 			Button.OnClick += OnTap;
-		}
-	}
-
-	void OnEnable()
-	{
-		Messenger.AddListener("MY_GUILD_UPDATED", OnGuildUpdated);
-		OnGuildUpdated();
-	}
-
-	void OnDisable()
-	{
-		Messenger.RemoveListener("MY_GUILD_UPDATED", OnGuildUpdated);
-	}
-
-	void OnGuildUpdated()
-	{
-		if (GuildIcon != null)
-		{
-			GuildIcon.SetSprite(Managers.Guild.PlayerHasGuild ? Managers.Guild.GetIcon(Managers.Guild.Guild.Icon).Name : "guildNone");
 		}
 	}
 

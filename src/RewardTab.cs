@@ -3,7 +3,7 @@
 /// </summary>
 public enum RewardTab
 {
-    Rewards,
-    Milestones,
-    Battles,
+	Rewards,
+	Milestones,
+	Battles,
 }

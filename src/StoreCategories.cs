@@ -3,5 +3,5 @@
 /// </summary>
 public static class StoreCategories
 {
-    public const int HARDCURRENCY = 2;
+	public const int HARDCURRENCY = 2;
 }

@@ -64,13 +64,17 @@ namespace DorvaDex
 				{
 					ManagerAttribute attribute = (ManagerAttribute)Attribute.GetCustomAttribute(property, typeof(ManagerAttribute));
 					if (attribute == null)
+					{
 						continue;
+					}
 					object manager = attribute.CustomHookup == null
 						? GetComponent(property.PropertyType)
 						: GetType().GetMethod(attribute.CustomHookup, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null);
 					property.SetValue(null, manager);
 					if (manager != null)
+					{
 						staged.Add(new KeyValuePair<int?, IManager>(attribute.InitStage, (IManager)manager));
+					}
 				}
 			}
 			staged = staged.OrderBy(x => x.Key ?? int.MaxValue).ToList();
@@ -91,7 +95,9 @@ namespace DorvaDex
 				managers.ForEach(x => x.PreInit());
 				managers.ForEach(x => x.Startup());
 				while (managers.Any(x => x.Status != TManagerStatus.Started))
+				{
 					yield return null;
+				}
 				started += managers.Count;
 				Debug.Log("Started " + string.Join(", ", managers.Select(x => x.GetType().Name)));
 				Messenger<int>.Broadcast(EngineEvents.INIT_PROGRESS, 100 * started / staged.Count);
@@ -99,7 +105,9 @@ namespace DorvaDex
 
 			// KongGameObject takes the first login only while the managers are not ready.
 			while (IsWaitingForLogins)
+			{
 				yield return null;
+			}
 
 			IsReady = true;
 			Messenger.Broadcast(EngineEvents.MANAGERS_BECAME_READY);
@@ -108,9 +116,13 @@ namespace DorvaDex
 		public static void DispatchAPIResponse(JSONObject json)
 		{
 			if (json.HasField("time"))
+			{
 				GameTime.Set(json.ToJSONLong("time"));
+			}
 			foreach (IManager manager in _managers)
+			{
 				manager.OnAPIResponse(json);
+			}
 		}
 
 		/// <summary>
@@ -120,7 +132,9 @@ namespace DorvaDex
 		public void DestroyAllManagers()
 		{
 			foreach (IManager manager in _managers)
+			{
 				manager.Shutdown();
+			}
 			_managers = new List<IManager>();
 			Destroy(gameObject);
 			Messenger.Broadcast(EngineEvents.MANAGERS_SHUTDOWN);

@@ -21,12 +21,16 @@ namespace DorvaDex
 				case JSONObject.Type.OBJECT:
 					Hashtable table = new Hashtable();
 					for (int i = 0; i < node.list.Count; i++)
+					{
 						table[node.keys[i]] = Decode(node.list[i]);
+					}
 					return table;
 				case JSONObject.Type.ARRAY:
 					ArrayList array = new ArrayList();
 					foreach (JSONObject item in node.list)
+					{
 						array.Add(Decode(item));
+					}
 					return array;
 				case JSONObject.Type.STRING:
 					return node.baseString;

@@ -45,10 +45,14 @@ namespace DorvaDex
 			if (args != null)
 			{
 				foreach (DictionaryEntry arg in args)
+				{
 					form.AddField(arg.Key.ToString(), arg.Value is bool ? ((bool)arg.Value ? "1" : "0") : Convert.ToString(arg.Value, CultureInfo.InvariantCulture));
+				}
 			}
 			foreach (Action<WWWForm> addFields in _commonFields)
+			{
 				addFields(form);
+			}
 			form.AddField("user_id", _userID);
 			form.AddField("password", _password);
 			return new WWW(_serverUrl + "api.php?message=" + apiName, form);

@@ -6,11 +6,11 @@ namespace GameServer
 {
     public static class Program
     {
-        /// <summary>Usage: GameServer [port] [data folder]; the port defaults to 8080.</summary>
+        /// <summary>Usage: GameServer [port]; the port defaults to 8080.</summary>
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-            Server server = new Server(port, args.Length > 1 ? args[1] : null);
+            Server server = new Server(port);
             server.Start();
             Console.WriteLine("Game server stand-in listening on " + server.Url);
             using (ManualResetEvent stop = new ManualResetEvent(false))

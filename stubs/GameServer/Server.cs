@@ -13,26 +13,26 @@ using System.Xml.Linq;
 namespace GameServer
 {
     /// <summary>
-    /// Each API call is a method of this class named as the call, taking a Call and returning the
-    /// reply's fields; the handlers of each area stand in their own file.
+    /// Each API call is a method of this class named as the call (lower case first, as the calls
+    /// are), taking a Call and returning the reply's fields; the handlers of each area stand in
+    /// their own file.
     /// </summary>
     public partial class Server
     {
         readonly HttpListener listener = new HttpListener();
-        readonly string dataFolder;
+        readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
         readonly Dictionary<string, MethodInfo> handlers;
         readonly Dictionary<string, XElement> gameData = new Dictionary<string, XElement>();
 
-        public Server(int port, string dataFolder = null)
+        public Server(int port)
         {
             Port = port;
-            this.dataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data");
             State = new JsonObject();
-            foreach (string file in Directory.GetFiles(this.dataFolder, "player*.json").OrderBy(f => Path.GetFileName(f) != "player.json").ThenBy(f => f))
+            foreach (string file in Directory.GetFiles(dataFolder, "player*.json").OrderBy(f => Path.GetFileName(f) != "player.json").ThenBy(f => f))
                 foreach (var part in JsonNode.Parse(File.ReadAllText(file)).AsObject())
                     State[part.Key] = part.Value?.DeepClone();
             handlers = typeof(Server).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
-                .Where(m => m.ReturnType == typeof(JsonObject) && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(Call))
+                .Where(m => char.IsLower(m.Name[0]) && m.ReturnType == typeof(JsonObject) && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(Call))
                 .ToDictionary(m => m.Name);
             listener.Prefixes.Add(Url);
         }

@@ -202,14 +202,15 @@ namespace GameServer
             return Reply("user_mail");
         }
 
-        JsonObject Mail(Call call)
+        /// <summary>The message with this id and type, or null.</summary>
+        JsonObject Mail(int id, int type)
         {
-            return State["user_mail"].AsArray().FirstOrDefault(m => N(m["mail_id"]) == call.Int("mail_id") && N(m["type"]) == call.Int("mail_type"))?.AsObject();
+            return State["user_mail"].AsArray().FirstOrDefault(m => N(m["mail_id"]) == id && N(m["type"]) == type)?.AsObject();
         }
 
         JsonObject markMessageAsRead(Call call)
         {
-            JsonObject mail = Mail(call);
+            JsonObject mail = Mail(call.Int("mail_id"), call.Int("mail_type"));
             if (mail == null) return Fail("That message is gone.");
             if (N(mail["status"]) == 0) mail["status"] = 1;
             return Reply("user_mail");
@@ -218,7 +219,7 @@ namespace GameServer
         /// <summary>Gives a message's reward (gold, hc, sp) once.</summary>
         JsonObject claimMessageRewards(Call call)
         {
-            JsonObject mail = Mail(call);
+            JsonObject mail = Mail(call.Int("mail_id"), call.Int("mail_type"));
             if (mail?["reward"] == null) return Fail("That message holds no rewards.");
             if (N(mail["status"]) == 2) return Fail("Those rewards have already been claimed.");
             JsonNode reward = mail["reward"];
@@ -231,7 +232,7 @@ namespace GameServer
 
         JsonObject deleteMessage(Call call)
         {
-            JsonObject mail = Mail(call);
+            JsonObject mail = Mail(call.Int("mail_id"), call.Int("mail_type"));
             if (mail == null) return Fail("That message is gone.");
             State["user_mail"].AsArray().Remove(mail);
             return Reply("user_mail");

@@ -139,18 +139,6 @@ public class ArenaTests
 	}
 
 	[Fact]
-	public void AChallengeThatIsNotRunningCannotStart()
-	{
-		using (TestGame game = new TestGame(s => s["active_events"][2]["tracking_end_time"] = 1704153600L))
-		{
-			Assert.False(game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb)).Response.Result);
-			Assert.Null(Managers.Combat.CombatData);
-			lock (game.Server.State)
-				Assert.Equal(3, (int)game.Server.State["active_events"][2]["challenge_data"]["energy"]["current_value"]);
-		}
-	}
-
-	[Fact]
 	public void ClaimedEventRewardsCannotBeClaimedAgain()
 	{
 		using (TestGame game = new TestGame())

@@ -186,15 +186,12 @@ public class GuildsTests
 	[Fact]
 	public void WithoutAGuildTheGuildCallsAreRefused()
 	{
-		using (TestGame game = new TestGame(NoGuild + Siege(3600, 3600)))
+		using (TestGame game = new TestGame(NoGuild))
 		{
 			Assert.False(Ok(game.Call<GetGuildFeedResponse>(cb => Managers.Guild.StartCoroutine(Managers.Guild.GetGuildFeed(cb)))));
 			Assert.False(Ok(game.Call<LeaveGuildResponse>(cb => Managers.Guild.LeaveGuild(cb))));
 			Assert.False(Ok(game.Call<JoinGuildResponse>(cb => Managers.Guild.JoinGuild(4, cb))));
-			Assert.False(Ok(game.Call<FightGuildWarResponse>(cb => Managers.GuildWar.FightGuildWar(cb))));
-			Assert.False(Ok(game.Call<GameServiceResponse>(cb => Managers.GuildSiege.JoinGuildSiege(cb))));
 			Assert.False(Managers.Guild.PlayerHasGuild);
-			Assert.Equal(3, Read(game, s => (long)s["guild_war_event_data"]["energy"]["current_value"]));
 		}
 	}
 

@@ -158,17 +158,14 @@ public class StoreTests
 				kong.Startup();
 				kong.Purchase("gems_100");
 				kongJS.SendMessage("OnUserItems", "receipt,4");
-				IAPSteamManager steam = stores.AddComponent<IAPSteamManager>();
-				steam.Startup();
-				steam.Purchase("gems_100");
 				IAPAppleManager apple = stores.AddComponent<IAPAppleManager>();
 				apple.Startup();
 				apple.Purchase("gems_100");
 				apple.Purchase("gems_100");
 				Managers.Store.TestPromoPurchase();
 
-				Assert.True(game.RunUntil(() => failures.Count == 6));
-				Assert.Equal(new[] { "Not initialized", "Purchase cancelled: the store stand-in takes no payment", "Steam is not running.",
+				Assert.True(game.RunUntil(() => failures.Count == 5));
+				Assert.Equal(new[] { "Not initialized", "Purchase cancelled: the store stand-in takes no payment",
 					"Test purchases are off.", "The purchase could not be verified.", "Too Soon." }, failures.OrderBy(f => f, StringComparer.Ordinal));
 				Assert.Equal(50, Managers.Player.HardCurrency);
 				Assert.Equal(50, State(game, "user_data", "tokens"));

@@ -44,7 +44,9 @@ namespace DorvaDex.Data
 				Parse(text, ref i);
 				SkipSpace(text, ref i);
 				if (i < text.Length)
+				{
 					throw new FormatException();
+				}
 			}
 			catch (Exception)
 			{
@@ -133,7 +135,9 @@ namespace DorvaDex.Data
 					for (int i = 0; i < list.Count; i++)
 					{
 						if (i > 0)
+						{
 							sb.Append(',');
+						}
 						if (isObject)
 						{
 							PrintString(sb, keys[i]);
@@ -152,11 +156,17 @@ namespace DorvaDex.Data
 			foreach (char c in s)
 			{
 				if (c == '"' || c == '\\')
+				{
 					sb.Append('\\').Append(c);
+				}
 				else if (c < ' ')
+				{
 					sb.Append("\\u").Append(((int)c).ToString("x4"));
+				}
 				else
+				{
 					sb.Append(c);
+				}
 			}
 			sb.Append('"');
 		}
@@ -164,7 +174,9 @@ namespace DorvaDex.Data
 		private static void SkipSpace(string text, ref int i)
 		{
 			while (i < text.Length && char.IsWhiteSpace(text[i]))
+			{
 				i++;
+			}
 		}
 
 		private void Parse(string text, ref int i)
@@ -187,16 +199,22 @@ namespace DorvaDex.Data
 						child.Key = ParseString(text, ref i);
 						SkipSpace(text, ref i);
 						if (text[i++] != ':')
+						{
 							throw new FormatException();
+						}
 						keys.Add(child.Key);
 					}
 					child.Parse(text, ref i);
 					list.Add(child);
 					SkipSpace(text, ref i);
 					if (text[i] == ',')
+					{
 						i++;
+					}
 					else if (text[i] != end)
+					{
 						throw new FormatException();
+					}
 				}
 				i++;
 				baseString = text.Substring(start, i - start);
@@ -220,7 +238,9 @@ namespace DorvaDex.Data
 			else
 			{
 				while (i < text.Length && "+-.eE0123456789".IndexOf(text[i]) >= 0)
+				{
 					i++;
+				}
 				type = Type.NUMBER;
 				baseString = text.Substring(start, i - start);
 				n = double.Parse(baseString, NumberStyles.Float, CultureInfo.InvariantCulture);
@@ -230,7 +250,9 @@ namespace DorvaDex.Data
 		private static string ParseString(string text, ref int i)
 		{
 			if (text[i++] != '"')
+			{
 				throw new FormatException();
+			}
 			StringBuilder sb = new StringBuilder();
 			while (text[i] != '"')
 			{

@@ -32,7 +32,9 @@ namespace DorvaDex.Data
 		{
 			JSONObject field = json == null ? null : json.GetField(key);
 			if (field == null || field.type == JSONObject.Type.NULL)
+			{
 				return defaultValue;
+			}
 			T data = new T();
 			data.Map(field);
 			return data;

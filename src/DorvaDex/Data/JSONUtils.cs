@@ -19,13 +19,21 @@ namespace DorvaDex.Data
 		{
 			value = 0;
 			if (json == null)
+			{
 				return false;
+			}
 			if (json.type == JSONObject.Type.NUMBER)
+			{
 				value = json.n;
+			}
 			else if (json.type == JSONObject.Type.BOOL)
+			{
 				value = json.b ? 1 : 0;
+			}
 			else
+			{
 				return json.type == JSONObject.Type.STRING && double.TryParse(json.baseString, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+			}
 			return true;
 		}
 
@@ -50,7 +58,9 @@ namespace DorvaDex.Data
 			JSONObject field = Field(json, key);
 			long value;
 			if (field != null && long.TryParse(field.baseString, out value))
+			{
 				return value;
+			}
 			double d;
 			return ToDouble(field, out d) ? (long)d : defaultValue;
 		}
@@ -65,7 +75,9 @@ namespace DorvaDex.Data
 		{
 			JSONObject field = Field(json, key);
 			if (field != null && field.type == JSONObject.Type.STRING && bool.TryParse(field.baseString, out bool b))
+			{
 				return b;
+			}
 			double value;
 			return ToDouble(field, out value) ? value != 0 : defaultValue;
 		}
@@ -83,8 +95,12 @@ namespace DorvaDex.Data
 			List<int> result = new List<int>();
 			JSONObject field = Field(json, key);
 			if (field != null)
+			{
 				foreach (JSONObject item in field.list)
+				{
 					result.Add(OwnToJSONInt(item));
+				}
+			}
 			return result;
 		}
 
@@ -93,8 +109,12 @@ namespace DorvaDex.Data
 			List<string> result = new List<string>();
 			JSONObject field = Field(json, key);
 			if (field != null)
+			{
 				foreach (JSONObject item in field.list)
+				{
 					result.Add(OwnToJSONString(item));
+				}
+			}
 			return result;
 		}
 
@@ -105,10 +125,14 @@ namespace DorvaDex.Data
 		public static Dictionary<string, string> ToDictionary(this JSONObject json)
 		{
 			if (json == null)
+			{
 				return null;
+			}
 			Dictionary<string, string> result = new Dictionary<string, string>();
 			for (int i = 0; i < json.list.Count; i++)
+			{
 				result[json.type == JSONObject.Type.OBJECT ? json.keys[i] : i.ToString()] = OwnToJSONString(json.list[i]);
+			}
 			return result;
 		}
 	}
