@@ -23,7 +23,7 @@ public class GuildChatButton : MonoBehaviour
 		_onAction = callback;
 	}
 
-	void OnTap()
+	protected virtual void OnTap()
 	{
 		if (_onAction != null)
 		{

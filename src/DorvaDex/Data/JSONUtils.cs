@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace DorvaDex.Data
 {
@@ -92,30 +93,18 @@ namespace DorvaDex.Data
 		/// </summary>
 		public static List<int> ToJSONIntList(this JSONObject json, string key)
 		{
-			List<int> result = new List<int>();
-			JSONObject field = Field(json, key);
-			if (field != null)
-			{
-				foreach (JSONObject item in field.list)
-				{
-					result.Add(OwnToJSONInt(item));
-				}
-			}
-			return result;
+			return Items(json, key).Select(item => item.OwnToJSONInt()).ToList();
 		}
 
 		public static List<string> ToJSONStringList(this JSONObject json, string key)
 		{
-			List<string> result = new List<string>();
+			return Items(json, key).Select(item => item.OwnToJSONString()).ToList();
+		}
+
+		private static List<JSONObject> Items(JSONObject json, string key)
+		{
 			JSONObject field = Field(json, key);
-			if (field != null)
-			{
-				foreach (JSONObject item in field.list)
-				{
-					result.Add(OwnToJSONString(item));
-				}
-			}
-			return result;
+			return field == null ? new List<JSONObject>() : field.list;
 		}
 
 		/// <summary>
