@@ -4,7 +4,7 @@ using UnityEngine;
 public static class FingerGestures
 {
 	[System.Flags]
-	public enum SwipeDirection { None = 0, Right = 1, Left = 2, Up = 4, Down = 8 }
+	public enum SwipeDirection { None = 0, Up = 4, Down = 8 }
 
 	public delegate void TapEventHandler(Vector2 fingerPos);
 	public delegate void DragBeginEventHandler(Vector2 fingerPos, Vector2 startPos);

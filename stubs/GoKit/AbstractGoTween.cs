@@ -3,7 +3,7 @@ using System;
 
 public enum GoTweenState { Running, Paused, Complete, Destroyed }
 
-public enum GoLoopType { RestartFromBeginning, PingPong }
+public enum GoLoopType { PingPong }
 
 public enum GoLookAtType { None, NextNode, NextPathNode }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Input, touches and on-screen keyboard (Unity engine): no input device; nothing is pressed, no touch is down and nothing is typed.
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 

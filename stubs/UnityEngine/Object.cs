@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontUnloadUnusedAsset = 32, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -100,22 +100,6 @@ namespace UnityEngine
             }
             clone.ActivateTree();
             return map[original];
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object o = Instantiate(original);
-            Transform t = (o as GameObject)?.transform ?? (o as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return o;
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            Object o = Instantiate(original);
-            Transform t = (o as GameObject)?.transform ?? (o as Component)?.transform;
-            if (t != null) t.SetParent(parent, false);
-            return o;
         }
 
         void CopyId()

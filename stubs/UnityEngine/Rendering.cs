@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC2_RGB = 45, ETC2_RGBA8 = 47 }
+    public enum TextureFormat { Alpha8 = 1, RGBA32 = 4, ARGB32 = 5, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC2_RGB = 45, ETC2_RGBA8 = 47 }
 
     /// <summary>An orthographic camera 5 units high at half height, filling the screen.</summary>
     public class Camera : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch: no input is read; Press/Release/Exit and SimulateClick raise the item's events and click message.
+// Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch: no input is read; Press/Release/Exit raise the item's events and click message.
 using System;
 using UnityEngine;
 
@@ -47,12 +47,6 @@ public class tk2dUIItem : MonoBehaviour
 		}
 		if (OnRelease != null) OnRelease();
 		if (OnReleaseUIItem != null) OnReleaseUIItem(this);
-	}
-
-	public void SimulateClick()
-	{
-		Press(Touch);
-		Release();
 	}
 }
 
