@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Home screen guild button: a tap runs the guild action, or the no-guild action when the player

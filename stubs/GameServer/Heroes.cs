@@ -197,7 +197,7 @@ namespace GameServer
         JsonObject getUserProfile(Call call)
         {
             int id = call.Int("target_user_id");
-            JsonObject profile = new JsonObject { ["user_id"] = id };
+            JsonObject profile;
             if (id == (int)User["user_id"])
             {
                 JsonNode commander = ActiveDeck["commander"];
@@ -209,6 +209,7 @@ namespace GameServer
             {
                 JsonObject[] entries = State.Where(p => p.Key != "account").SelectMany(p => Players(p.Value)).Where(p => N(p["user_id"]) == id).ToArray();
                 if (entries.Length == 0) return Fail("No such player.");
+                profile = new JsonObject { ["user_id"] = id };
                 foreach (string key in new[] { "name", "level", "commander", "deck" })
                     profile[key] = entries.FirstOrDefault(e => e[key] != null)?[key].DeepClone();
                 profile["commander"] ??= new JsonObject { ["unit_id"] = entries.Max(e => N(e["commander_id"])) };
