@@ -38,6 +38,9 @@ public class CombatTests
 			Assert.Equal(101, Managers.Mission.UnlockedMissionReward);
 			Assert.Equal(new[] { 10004 }, Managers.Combat.CombatData.Rewards.Single().Cards.Select(c => c.ID));
 			Assert.Equal(10004, Managers.Deck.Inventory.Skip(cards).Single().CardID);
+			// The rewards open as the board scene opens them, from the boot's prefabs.
+			Managers.Popup.Load<RewardPopup>().Init(Managers.Combat.CombatData.Rewards[0], null, true, "UI/lanvimex_crate_open", "Battle Rewards").ShowOrQueue();
+			Assert.Equal("+20", game.Shown<RewardPopup>(p => p.ContinueContainer.activeSelf).GetComponentInChildren<XPReward>().Text.text);
 			lock (game.Server.State)
 			{
 				Assert.Null(game.Server.State["active_battle_data"]);
