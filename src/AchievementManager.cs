@@ -46,6 +46,7 @@ public class AchievementManager : GameManager
 	private int achievementToDisplay;
 	private bool _paused;
 	private bool _showing;
+	private int _showRun;
 	private bool _autoShowCompleted;
 	public bool AutoShowCompleted
 	{
@@ -86,6 +87,8 @@ public class AchievementManager : GameManager
 		// is already running. Resetting _showing below is what lets a later AutoShow start a fresh
 		// one.
 		base.StopCoroutine(ShowCompletedAchievements());
+		// Advancing _showRun makes the running loop end at its next step.
+		_showRun++;
 		_paused = false;
 		_showing = false;
 		if (Managers.Screen != null)
@@ -396,9 +399,14 @@ public class AchievementManager : GameManager
 			yield break;
 		}
 		_showing = true;
+		int run = _showRun;
 		while (_paused)
 		{
 			yield return null;
+			if (run != _showRun)
+			{
+				yield break;
+			}
 		}
 		bool autoComplete = PlayerPrefs.GetInt("autoCompleteQuests", 0) > 0;
 		while (true)
@@ -424,6 +432,10 @@ public class AchievementManager : GameManager
 			while (!done)
 			{
 				yield return null;
+				if (run != _showRun)
+				{
+					yield break;
+				}
 			}
 		}
 		_showing = false;
