@@ -33,8 +33,8 @@ public class AnalyticsManager : GameManager
     {
         get
         {
-            // This throws when there are no common fields yet, because CommonFields is null then.
-            if (CommonFields.HasField("player_age"))
+            // This returns 0 when there are no common fields yet, because CommonFields is null then.
+            if (CommonFields != null && CommonFields.HasField("player_age"))
             {
                 return CommonFields.ToJSONInt("player_age", 0);
             }
