@@ -95,12 +95,13 @@ public class AudioManager : GameManager
         // if not explicitly set, sync up with player settings
         if(!_soundSet)
         {
-            SoundMuted = (Managers.Player.SoundSetting == false);
+            soundfxSource.mute = (Managers.Player.SoundSetting == false);
         }
 
         if(!_musicSet)
         {
-            MusicMuted = (Managers.Player.MusicSetting == false);
+            musicSource.mute = (Managers.Player.MusicSetting == false);
+            musicSource2.mute = (Managers.Player.MusicSetting == false);
         }
     }
 
@@ -214,6 +215,13 @@ public class AudioManager : GameManager
 			return;
 		}
 
+		// A playing inactive source means a crossfade is still running; finish it at once.
+		if(_inactiveMusicSource.isPlaying)
+		{
+			iTween.StopByName(gameObject, "MusicCrossFade");
+			FadeComplete();
+		}
+
 		// The new clip always starts on the inactive source; FadeComplete later makes it the
 		// active one.
 		_inactiveMusicSource.clip = clip;
@@ -243,6 +251,7 @@ public class AudioManager : GameManager
 		args.Add("from", 0.1f);
 		args.Add("to", 1.0f);
 		args.Add("time", MusicCrossFadeTime);
+		args.Add("name", "MusicCrossFade");
 		args.Add("onupdate", "FadeCallBack");
 		args.Add("oncomplete", "FadeComplete");
 		

@@ -1,4 +1,4 @@
-// Stand-in for iTween: ValueTo runs on the target as a component, from "from" to "to" over "time" after "delay", sending "onupdate" with each value and "oncomplete" at the end.
+// Stand-in for iTween: ValueTo runs on the target as a component, from "from" to "to" over "time" after "delay", sending "onupdate" with each value and "oncomplete" at the end; StopByName ends the target's tweens of that "name".
 using System.Collections;
 using UnityEngine;
 
@@ -10,6 +10,12 @@ public class iTween : MonoBehaviour
 	public static void ValueTo(GameObject target, Hashtable args)
 	{
 		target.AddComponent<iTween>().args = args;
+	}
+
+	public static void StopByName(GameObject target, string name)
+	{
+		foreach (iTween tween in target.GetComponents<iTween>())
+			if (Equals(tween.args["name"], name)) DestroyImmediate(tween);
 	}
 
 	static float Get(Hashtable args, string key) { return args.ContainsKey(key) ? System.Convert.ToSingle(args[key]) : 0f; }

@@ -126,7 +126,7 @@ public class AppTests
 				Assert.True(Managers.Assets.isBundleCached(2));
 
 				AudioManager audio = Managers.Audio;
-				AudioClip click = new AudioClip(), beep = new AudioClip(), theme = new AudioClip(), battle = new AudioClip();
+				AudioClip click = new AudioClip(), beep = new AudioClip(), theme = new AudioClip(), battle = new AudioClip(), boss = new AudioClip();
 				audio.SoundBank["UI/click"] = click;
 				audio.DefaultSound = beep;
 				audio.PlaySound("UI/click");
@@ -139,11 +139,19 @@ public class AppTests
 				game.RunUntil(() => false, (int)(audio.MusicCrossFadeTime * 30) + 5);
 				AudioSource music = new[] { audio.musicSource, audio.musicSource2 }.Single(s => s.isPlaying);
 				Assert.True(music.clip == battle && music.volume == 1f);
+				audio.PlayMusic(theme);
+				game.RunUntil(() => false, 10);
+				audio.PlayMusic(boss);
+				game.RunUntil(() => false, (int)(audio.MusicCrossFadeTime * 30) + 5);
+				music = new[] { audio.musicSource, audio.musicSource2 }.Single(s => s.isPlaying);
+				Assert.True(music.clip == boss && music.volume == 1f);
 
 				audio.SoundMuted = true;
 				Managers.Player.SoundSetting = false;
 				Assert.False(audio.MusicMuted);
 				Assert.True(game.RunUntil(() => { lock (game.Server.State) return (int?)game.Server.State["user_data"]["flags"]["sound"] == 0; }));
+				Managers.Player.MusicSetting = false;
+				Assert.True(audio.MusicMuted);
 				audio.soundfxSource.Stop();
 				audio.PlaySound("UI/click");
 				Assert.False(audio.soundfxSource.isPlaying);
