@@ -733,8 +733,8 @@ public class BoardSceneController : MonoBehaviour
 		//preload audio files for actions of cards on the board (attack etc):
 		foreach (ServiceCombatDrawData draw in CurrentTurn.Draws)
 		{
-			//get card from player hand
-			ServiceCombatCardMapData entity = PlayerHand.Find(x => x.CardUID == draw.CardUID);
+			//get card data for the drawn card
+			ServiceCombatCardMapData entity = Managers.Combat.GetCombatCardData(draw.CardUID);
 			
 			//preload audio
 			foreach (ServiceSkillData skill in entity.Stats.Skills)
