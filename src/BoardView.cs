@@ -333,6 +333,7 @@ public class BoardView : MonoBehaviour
         // on duplicate keys.
         allCards.Remove(OpponentUID);
         allCards.Remove(PlayerUID);
+        allCards.Remove(0);
         allCards.Add(OpponentUID, OpponentPortrait);
         allCards.Add(PlayerUID, PlayerPortrait);
         // Key 0 maps to the battleground effect container, so effects targeting UID 0 have an
@@ -3094,7 +3095,7 @@ public class BoardView : MonoBehaviour
 
                 // update any other status and health values
                 // card isn't surviving hit so don't update our health (for animation reasons)
-                if (action.CardStatus(CardUID, "health").StatusValue > 0)
+                if (status == null || status.StatusValue > 0)
                 {
                     // Nothing is destroyed yet so animate it by some amount
                     Vector3 cardSettleTargetPos = card.transform.localPosition;
@@ -3249,10 +3250,13 @@ public class BoardView : MonoBehaviour
         }
 
         onAnimationStarted();
+        Dictionary<int, GameObject> board = forOpponent ? oppBoard : playerBoard;
+        board.Clear();
         for (int i = 0; i < cardList.Count; i++)
         {
             // Indexes follow the board map's enumeration order.
             cardList[i].GetComponent<CardView>().index = i;
+            board.Add(i, cardList[i]);
         }
 
         // assign positions
