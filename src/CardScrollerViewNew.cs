@@ -690,7 +690,11 @@ public class CardScrollerViewNew : MonoBehaviour
 		this._scrollSpeed = 0f;
 		// The speed is the change since the previous move event, capped at ±_maxSpeed. Update uses
 		// it as the release speed.
-		this._scrollSpeed = Mathf.Clamp((this._scrollX - scrollX) / (Time.time - this._lastDragTime), -this._maxSpeed, this._maxSpeed);
+		float num = Time.time - this._lastDragTime;
+		if (num > 0f)
+		{
+			this._scrollSpeed = Mathf.Clamp((this._scrollX - scrollX) / num, -this._maxSpeed, this._maxSpeed);
+		}
 		this._lastDragTime = Time.time;
 		this._totalHorizontalDragDistance += Mathf.Abs(delta.x);
 		// A drag-out needs three things: less than 20% of screen height in total horizontal
