@@ -237,7 +237,7 @@ public class CharacterSpeechPopup : Popup
 
                 // The previous bubble is hidden only after the newcomer has arrived. When the same
                 // speaker continues, their bubble is reused instead.
-                if (CurrentSpeechBubble != null)
+                if (CurrentSpeechBubble != null && CurrentSpeechBubble != NextSpeechBubble)
                 {
                     CurrentSpeechBubble.gameObject.SetActive(false);
                 }
