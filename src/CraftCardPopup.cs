@@ -64,6 +64,14 @@ public class CraftCardPopup : Popup
 		Card.initialize(_cardData, CardView.CardStatus.offScreen, 0);
 		FragmentIcon.initialize(_cardData.BaseCard);
 
+		Transform oldRarity = Card.transform.FindChild("RarityEffect");
+
+		if (oldRarity != null)
+		{
+			oldRarity.SetParent(null, false);
+			Destroy(oldRarity.gameObject);
+		}
+
 		// Rarity indexes CardRarityPrefabs directly, so the array must cover every rarity value; a
 		// null slot means no effect.
 		if (CardRarityPrefabs[_cardData.Stats.Rarity] != null)
