@@ -21,6 +21,7 @@ public class DataManager : AbstractManager
 
 
 	private int _itemsLoaded;
+	private int _itemsToLoad;
 	private bool _isLoading;
 	private Dictionary<string, string> dataMap;
 	
@@ -128,6 +129,13 @@ public class DataManager : AbstractManager
 				}
 			}
 		}
+		// The whole count is taken before any load starts, so files that load at once, or extra
+		// files added during the load, cannot change when loading completes.
+		_itemsToLoad = dataFiles.Length;
+		if (extraDataFiles != null) {
+			foreach (var filelist in extraDataFiles.Values)
+				_itemsToLoad += filelist.Count;
+		}
 		foreach (Pair pair in dataFiles) {
 			StartCoroutine(LoadData(pair.xmlUrl, pair.key));
 		}
@@ -170,13 +178,8 @@ public class DataManager : AbstractManager
 
 	private void OnLoaded() {
 		_itemsLoaded++;
-		int xtraSize = 0;
-		if (extraDataFiles != null) {
-			foreach (var filelist in extraDataFiles.Values)
-				xtraSize += filelist.Count;
-		}
 		// E.g. 5 dataFiles plus 2 extra files complete on the 7th load.
-		if (_itemsLoaded >= dataFiles.Length + xtraSize) {
+		if (_itemsLoaded >= _itemsToLoad) {
 			OnComplete();
 		}
 	}
@@ -250,7 +253,7 @@ public class DataManager : AbstractManager
 		{
 			if (!current.TryGetField(keys[ki], out current))
             {
-				continue;
+				return null;
 			}
 		}
 		return current;
