@@ -46,7 +46,7 @@ public class DeckEntry : MonoBehaviour {
         // Reloads this row's deck by ID so renames and leader changes show; it relies on Model
         // being set first.
         int deckID = Model.DeckID;
-        initialize(Managers.Deck.GetDeckByID(deckID));
+        initialize(Managers.Deck.GetDeckByID(deckID), RenameButton.activeSelf);
     }
 
 
