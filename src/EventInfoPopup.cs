@@ -1048,8 +1048,8 @@ public class EventInfoPopup : Popup
 
     private void StartChallenge()
     {
-        // Touch is locked both here and screen-wide while the request is pending. On failure only
-        // the screen-wide lock is lifted, and this popup's IsTouchEnabled stays false.
+        // Touch is locked both here and screen-wide while the request is pending. On failure both
+        // locks are lifted.
         IsTouchEnabled = false;
         Managers.Screen.TouchEnabled = false;
         LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.LocalizeUI("Loading...", "Loading..."));
@@ -1064,6 +1064,7 @@ public class EventInfoPopup : Popup
             else
             {
                 Managers.Screen.TouchEnabled = true;
+                IsTouchEnabled = true;
             }
         });
     }
