@@ -227,8 +227,8 @@ public class EventMapSceneController : MonoBehaviour
 			}
 		}
 		// This prefers the last mission the player visited and falls back to the latest unlocked
-		// node. If lastMissionID is 0 and no node has that ID, the indexer throws.
-		MapNodeView highlightedNode = nodeDict.ContainsKey(Managers.Mission.LastMissionID) ? nodeDict[Managers.Mission.LastMissionID] : nodeDict[lastMissionID];
+		// node. If neither is on the map, no node is highlighted.
+		MapNodeView highlightedNode = nodeDict.ContainsKey(Managers.Mission.LastMissionID) ? nodeDict[Managers.Mission.LastMissionID] : (nodeDict.ContainsKey(lastMissionID) ? nodeDict[lastMissionID] : null);
 
 		if (nodeDict.ContainsKey(Managers.Mission.UnlockedMissionID))
 		{
