@@ -53,7 +53,7 @@ public static class FingerGesturesHelper
         var cameras = Camera.allCameras.ToList();
         cameras.Sort(delegate (Camera a, Camera b)
         {
-            return a.transform.localPosition.z.CompareTo(b.transform.localScale.z);
+            return a.transform.localPosition.z.CompareTo(b.transform.localPosition.z);
         });
         cameras.Reverse();
 
