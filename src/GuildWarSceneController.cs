@@ -360,11 +360,16 @@ public class GuildWarSceneController : MonoBehaviour
 		ServiceEventData currentEvent = Managers.GuildWar.CurrentGuildWar;
 		ServiceGuildWarData data = currentEvent.GuildWarData;
 
-		// Without war data there is nothing to draw, so the server's message is shown instead.
+		// Without war data there is nothing to draw, so the server's message, if there was a reply,
+		// is shown instead.
 		if (data == null)
 		{
-			Managers.Popup.Message(response.Response.ResultMessage);
+			if (response != null)
+			{
+				Managers.Popup.Message(response.Response.ResultMessage);
+			}
 			touchEnabled = true;
+			_isAnimating = false;
 			yield break;
 		}
 
