@@ -36,7 +36,7 @@ public class HeroTrainingCompleteNotification : MonoBehaviour
     /// </summary>
     public void Refresh()
     {
-        gameObject.SetActive(false);
+        SetVisible(false);
         List<ServiceUserTaskData> trainings = Managers.HeroTraining.GetCurrentTrainingTasks();
 
         if(trainings.Count > 0)
@@ -46,8 +46,16 @@ public class HeroTrainingCompleteNotification : MonoBehaviour
 
             if(_trainingPending && _trainingTimeRemaining <= 0)
             {
-                gameObject.SetActive(true);
+                SetVisible(true);
             }
+        }
+    }
+
+    private void SetVisible(bool visible)
+    {
+        foreach(Transform child in transform)
+        {
+            child.gameObject.SetActive(visible);
         }
     }
 }
