@@ -70,7 +70,7 @@ public class HeroXPProgressBar : MonoBehaviour {
         // Fills to the end of the current level's range on each level-up step; if already at
         // MaxLevel, it uses the target XP instead.
         int valueToNum = this.Level == MaxLevel ? XP : (int)Progress.MaxValue;
-        while (Level > this.Level)
+        while (Level > this.Level && this.Level < MaxLevel)
         {
             yield return StartCoroutine(Progress.ValueTo(valueToNum, 1, 0.1f));
 
