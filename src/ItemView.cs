@@ -27,13 +27,13 @@ public class ItemView : MonoBehaviour
 	
 	#region MonoBehaviour
 	/// <summary>
-	/// The first test returns before model is read while timeRemaining is zero or below, as it is
-	/// before any item with a decay time is shown. The second skips redrawing until
-	/// GameTime.seconds moves on.
+	/// The first tests return before model is read while no item is shown or timeRemaining is zero
+	/// or below, as it is before any item with a decay time is shown. The last skips redrawing
+	/// until GameTime.seconds moves on.
 	/// </summary>
 	private void Update()
 	{
-		if (timeRemaining <= 0 || timeRemaining == (model.DecayTime - GameTime.seconds))
+		if (model == null || timeRemaining <= 0 || timeRemaining == (model.DecayTime - GameTime.seconds))
 			return;
 		
 		timeRemaining = model.DecayTime - GameTime.seconds;
