@@ -50,11 +50,15 @@ public class JoinGuildPopup : Popup
 
         for (var i = 0; i < perkEntryCount; i++)
         {
-            var perkEntry = i < PerkListContainer.ItemCount ? PerkListContainer.layoutItems[i].gameObj : (Instantiate(GuildPerkEntryPrefab) as GameObject);
+            var reused = i < PerkListContainer.ItemCount;
+            var perkEntry = reused ? PerkListContainer.layoutItems[i].gameObj : (Instantiate(GuildPerkEntryPrefab) as GameObject);
             perkEntry.SetActive(true);
             var entry = perkEntry.GetComponent<GuildPerkEntry>();
             entry.init(Managers.Guild.GuildBonus[i]);
-            PerkListContainer.AddLayout(entry.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
+            if (!reused)
+            {
+                PerkListContainer.AddLayout(entry.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
+            }
         }
 
         PerkListScroller.ContentLength = PerkListContainer.GetInnerSize().y;
