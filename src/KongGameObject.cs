@@ -24,7 +24,7 @@ public class KongGameObject : MonoBehaviour
 	bool mInventory;
 	bool mKongregateWindowOpen;
 
-	Dictionary<string,object> mTransactionsInVerification;
+	Dictionary<string,object> mTransactionsInVerification = new Dictionary<string,object>();
 	
 	Stopwatch mPlayTimer;
 	
