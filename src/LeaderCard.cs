@@ -242,7 +242,7 @@ public class LeaderCard : MonoBehaviour
 			return;
 
 		// Show the skills in reverse order, as many as there are slots.
-		List<ServiceSkillData> skills = stats.Skills;
+		List<ServiceSkillData> skills = new List<ServiceSkillData>(stats.Skills);
 		skills.Reverse();
 		int numSkills = Mathf.Min(skills.Count, Skills.Length);
 		for (int i = 0, len = numSkills; i < len; i++)
