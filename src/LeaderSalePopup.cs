@@ -348,8 +348,8 @@ public class LeaderSalePopup : Popup
         }
 
         // Level switching buttons
-        PreviousLevelButton.SetActive(_cardData.Level > 1);
-        NextLevelButton.SetActive( _cardData.Level < _cardData.MaxLevel );
+        if (PreviousLevelButton != null) PreviousLevelButton.SetActive(_cardData.Level > 1);
+        if (NextLevelButton != null) NextLevelButton.SetActive( _cardData.Level < _cardData.MaxLevel );
     }
 
     public void NextLevel()
