@@ -217,6 +217,7 @@ public class LeaderIsland : MonoBehaviour
 		if (imageNames[0] == Portrait.CurrentSprite.name)
 			yield break;
 
+		bool restorePose = ShowFightPose == true && FightPose.gameObject.activeSelf;
 		if (ShowFightPose == true)
 		{
 			Portrait.gameObject.SetActive(true);
@@ -229,12 +230,17 @@ public class LeaderIsland : MonoBehaviour
 		if (duration > 0)
 		{
 			yield return new WaitForSeconds(duration);
-			ScreenUtil.SetSprite(Portrait, model.LeaderPictureDialog, model.BundleID, "LeadersBosses", (x) =>
+			List<string> revertPictures = new List<string>();
+			if (Flipped)
+				revertPictures.Add(model.LeaderPictureDialogFlipped);
+			revertPictures.Add(model.LeaderPictureDialog);
+			ScreenUtil.SetSprite(Portrait, revertPictures, model.BundleID, "LeadersBosses", (x) =>
 			{
+				Portrait.FlipX = Flipped && x.CurrentSprite.name != model.LeaderPictureDialogFlipped;
 				if (IsLocked == true)
 					ScreenUtil.SetGreyShader(Portrait.GetComponent<MeshRenderer>());
 			});
-			if (ShowFightPose == true)
+			if (restorePose)
 			{
 				Portrait.gameObject.SetActive(false);
 				FightPose.gameObject.SetActive(true);
