@@ -41,8 +41,8 @@ public class LeaderPortrait : MonoBehaviour, ICombatEntity {
             _health = value;
             if (healthBar != null)
             {
-                // Each assignment starts a new tween coroutine; playAnimation's StopAllCoroutines
-                // also stops any tween still running.
+                // Each assignment starts a new tween coroutine; playAnimation stops only its own
+                // animation coroutine and leaves the tween running.
                 StartCoroutine(healthBar.ValueTo(_health, 1f, 0.1f));
             }
         }
@@ -60,6 +60,8 @@ public class LeaderPortrait : MonoBehaviour, ICombatEntity {
     private tk2dSpriteCollectionData fallbackSpriteCollection;
     private string fallbackImageName; 
 
+    private Coroutine animationCoroutine;
+
     private void Awake() {
         if (portrait == null) {
             portrait = GetComponent<tk2dSprite>();
@@ -76,9 +78,11 @@ public class LeaderPortrait : MonoBehaviour, ICombatEntity {
 
     public void playAnimation(string animName, float duration = 0) {
         // overlapping animations are not allowed
-        StopAllCoroutines(); 
+        if (animationCoroutine != null) {
+            StopCoroutine(animationCoroutine);
+        }
 
-        StartCoroutine(showAnimation(animName, duration));
+        animationCoroutine = StartCoroutine(showAnimation(animName, duration));
     }
 
     /// <summary>
