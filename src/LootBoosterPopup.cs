@@ -96,9 +96,9 @@ public class LootBoosterPopup : Popup
 	{
 		var timeSpan = System.TimeSpan.FromSeconds(boostTimeRemaining);
 
-		TimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-		// Under 1 hour red, under 4 hours yellow, otherwise white. Only the Hours field is used,
-		// so 26 hours shows as 02:00:00 and turns yellow.
-		TimerText.color = timeSpan.Hours < 4 ? ( timeSpan.Hours < 1 ? Color.red : Color.yellow ) : Color.white;
+		TimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
+		// Under 1 hour red, under 4 hours yellow, otherwise white. Whole days count towards the
+		// hours, so 26 hours shows as 26:00:00 and stays white.
+		TimerText.color = timeSpan.TotalHours < 4 ? ( timeSpan.TotalHours < 1 ? Color.red : Color.yellow ) : Color.white;
 	}
 }

@@ -118,9 +118,9 @@ public class WatchAdsPopup : Popup {
 	private void showTimeRemaining()
 	{
 		TimeSpan timeSpan = TimeSpan.FromSeconds(boostTimeRemaining);
-		TimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-		// Under 1 hour is red, under 4 hours yellow, otherwise white. Hours wraps at 24, so 25
-		// hours shows as 01 and red.
-		TimerText.color = timeSpan.Hours < 4 ? (timeSpan.Hours < 1 ? Color.red : Color.yellow) : Color.white;
+		TimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
+		// Under 1 hour is red, under 4 hours yellow, otherwise white. Whole days count towards the
+		// hours, so 25 hours shows as 25:00:00 and stays white.
+		TimerText.color = timeSpan.TotalHours < 4 ? (timeSpan.TotalHours < 1 ? Color.red : Color.yellow) : Color.white;
 	}
 }
