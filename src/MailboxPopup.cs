@@ -101,7 +101,7 @@ public class MailboxPopup : Popup
 
 		// handle auto selecting the first item
 		if( _selectedMail != null )
-			_selectedMail = Managers.Mailbox.GetMail( _selectedMail.MailID, _selectedMail.Type );
+			_selectedMail = mail.Count > 0 ? Managers.Mailbox.GetMail( _selectedMail.MailID, _selectedMail.Type ) : null;
 
 		if( _selectedMail == null && _items.Count > 0 )
 			_selectedMail = _items[0].model;
