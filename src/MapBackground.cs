@@ -51,7 +51,7 @@ public class MapBackground : MonoBehaviour
 				{
 					// A slow load may finish after Init was called again; only the result matching
 					// the latest name and bundle is kept, others are destroyed.
-					if (Background != null && name == assetName && BundleID == _bundleID)
+					if (Background != null && name == assetName && BackgroundImage == _backgroundImage && BundleID == _bundleID)
 					{
                         SetBackground(BGPrefab);
 					}
