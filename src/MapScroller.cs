@@ -339,9 +339,9 @@ public class MapScroller : MonoBehaviour
 
 		// The background fades over a narrower band than the sky: alpha goes from 0 at weight 0.5
 		// to 1 at 0.75.
-		OddBackgroundContainer.alpha = swapAlpha ? 4f * oddWeight - 2f : 4f * oddWeight - 2f;
+		OddBackgroundContainer.alpha = swapAlpha ? 4f * oddWeight - 2f : 1f;
 		OddBackgroundContainer.transform.localPosition = new Vector3(0f, 0f, swapAlpha ? -3f : CURRENT_BG_POS_Z);
-		EvenBackgroundContainer.alpha = swapAlpha ? 4f * evenWeight - 2f : 4f * evenWeight - 2f;
+		EvenBackgroundContainer.alpha = swapAlpha ? 1f : 4f * evenWeight - 2f;
 		EvenBackgroundContainer.transform.localPosition = new Vector3(0f, 0f, swapAlpha ? CURRENT_BG_POS_Z : -3f);
 	}
 
