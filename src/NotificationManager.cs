@@ -22,7 +22,7 @@ public class NotificationManager : GameManager
 	}
 	
 	/// <summary>
-	/// Takes a delay in seconds. A trigger falling between 01:00 and 06:59 local time is moved to
+	/// Takes a delay in seconds. A trigger falling between 01:00 and 05:59 local time is moved to
 	/// 06:00 that same day. For example, a delay that lands at 03:30 becomes 06:00, 2.5 hours
 	/// later.
 	/// </summary>
@@ -32,7 +32,7 @@ public class NotificationManager : GameManager
 		if (notifTime > 0)	//Don't bother going back in time shifting if its expired.
 		{
 			DateTime triggetTime = System.DateTime.Now.AddSeconds(notifTime);
-      		if (triggetTime.Hour >= 1 && triggetTime.Hour <= 6){
+      		if (triggetTime.Hour >= 1 && triggetTime.Hour < 6){
       	    	triggetTime = new System.DateTime(triggetTime.Year, triggetTime.Month, triggetTime.Day, 6, 0, 0);
       			notifTime = (long) (triggetTime - System.DateTime.Now).TotalSeconds;
 	    	}
