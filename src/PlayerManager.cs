@@ -142,7 +142,7 @@ public class PlayerManager : GameManager
 	{
 		// Unknown levels, including any before the level table has loaded, yield 0 instead of
 		// throwing.
-		if( !_XPLevels.ContainsKey( Level ) ) 
+		if( _XPLevels == null || !_XPLevels.ContainsKey( Level ) ) 
 			return 0;
 
 		return _XPLevels[ Level ];
@@ -152,7 +152,7 @@ public class PlayerManager : GameManager
 	{
 		// At the top level there is no next entry, so the maximum falls back to this level's own
 		// base XP.
-		if( !_XPLevels.ContainsKey( Level+1 ) ) return LevelBaseXP( Level );
+		if( _XPLevels == null || !_XPLevels.ContainsKey( Level+1 ) ) return LevelBaseXP( Level );
 		
 		return _XPLevels[ Level+1 ];
 	}
