@@ -79,6 +79,8 @@ public class PopupManager : GameManager {
         DontDestroyOnLoad(V2Container);
         DontDestroyOnLoad(V2Camera);
 
+        _currentCamera = V2Camera;
+
         V2Container.AddComponent<PopupCoroutineRunner>(); // needed for showing and hiding popups on a separate camera
 
         // Every screen change wipes all popups, queued or visible, before the new scene loads.
