@@ -108,6 +108,7 @@ public class PvPSceneController : MonoBehaviour
 	bool _isNavigatingToCombat;
 	bool _isPlatinumRank;
 	Coroutine _showVSRoutine;
+	Coroutine _highlightRoutine;
 
 	LeaderSelectPopup leaderSelectPopupForTutorial;
 
@@ -276,10 +277,10 @@ public class PvPSceneController : MonoBehaviour
 				leaderSelectPopupForTutorial.SelectLeader(1);
 				break;
 			case "highlightBattleRewards":
-				StartCoroutine(HighlightBattleRewards());
+				_highlightRoutine = StartCoroutine(HighlightBattleRewards());
 				break;
 			case "unhighlightBattleRewards":
-				StartCoroutine(UnhighlightBattleRewards());
+				_highlightRoutine = StartCoroutine(UnhighlightBattleRewards());
 				break;
 		}
 	}
@@ -299,9 +300,9 @@ public class PvPSceneController : MonoBehaviour
 
 	IEnumerator HighlightBattleRewards()
 	{
-		// StopAllCoroutines also ends TimerLoop, any win-streak timer and a running ShowVS. After
-		// a highlight these must be started again elsewhere, or the event countdown freezes.
-		StopAllCoroutines();
+		// Only an earlier highlight or unhighlight is stopped here; TimerLoop, any win-streak
+		// timer and a running ShowVS keep going.
+		if (_highlightRoutine != null) StopCoroutine(_highlightRoutine);
 
 		Managers.Audio.PlaySound("UI/lanvimex_swipe");
 
@@ -315,7 +316,7 @@ public class PvPSceneController : MonoBehaviour
 
 	IEnumerator UnhighlightBattleRewards()
 	{
-		StopAllCoroutines();
+		if (_highlightRoutine != null) StopCoroutine(_highlightRoutine);
 
 		Managers.Audio.PlaySound("UI/lanvimex_swipe");
 
