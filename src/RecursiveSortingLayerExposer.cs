@@ -37,7 +37,7 @@ public class RecursiveSortingLayerExposer : MonoBehaviour
 					// Only a change in descendant count triggers a rebuild, so swapping one child
 					// for another leaves stale entries, which then show up as null and are
 					// skipped.
-					if (transform.GetComponentsInChildren<Transform> (true).Length != transforms.Count) {
+					if (Recursive && transform.GetComponentsInChildren<Transform> (true).Length != transforms.Count) {
 						initialize ();
 					}
 				}
@@ -61,7 +61,7 @@ public class RecursiveSortingLayerExposer : MonoBehaviour
 				initialize ();
 			} else {
 				if (AutoUpdateTransformList) {
-					if (transform.GetComponentsInChildren<Transform> (true).Length != transforms.Count) {
+					if (Recursive && transform.GetComponentsInChildren<Transform> (true).Length != transforms.Count) {
 						initialize ();
 					}
 				}
