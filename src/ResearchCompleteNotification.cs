@@ -31,8 +31,9 @@ public class ResearchCompleteNotification : MonoBehaviour
 
     public void Refresh()
     {
-        // Hidden first so it stays off unless a slot is found with no time left.
-        gameObject.SetActive(false);
+        // Hidden first so it stays off unless a slot is found with no time left. Only the children
+        // are hidden, so Update keeps counting down.
+        SetVisible(false);
 
         if (Managers.Combo.GetResearchedCombo(1) != null)
         {
@@ -40,7 +41,7 @@ public class ResearchCompleteNotification : MonoBehaviour
             researchTimeRemaining = Managers.Combo.GetResearchTimeLeft(1);
             if (researchPending && researchTimeRemaining == 0)
             {
-                gameObject.SetActive(true);
+                SetVisible(true);
                 return;
             }
         }
@@ -50,13 +51,22 @@ public class ResearchCompleteNotification : MonoBehaviour
             researchPending = true;
             // With both slots busy, the shorter of the two times is kept, so the badge reappears
             // when the first one finishes.
-            researchTimeRemaining = Mathf.Min(researchTimeRemaining, Managers.Combo.GetResearchTimeLeft(2));
+            researchTimeRemaining = Managers.Combo.GetResearchedCombo(1) != null
+                ? Mathf.Min(researchTimeRemaining, Managers.Combo.GetResearchTimeLeft(2))
+                : Managers.Combo.GetResearchTimeLeft(2);
             if (researchPending && researchTimeRemaining == 0)
             {
-                gameObject.SetActive(true);
+                SetVisible(true);
                 return;
             }
         }
     }
 
+    private void SetVisible(bool visible)
+    {
+        foreach(Transform child in transform)
+        {
+            child.gameObject.SetActive(visible);
+        }
+    }
 }
