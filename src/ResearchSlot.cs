@@ -72,6 +72,10 @@ public class ResearchSlot : MonoBehaviour
             researchTimeRemaining -= Time.deltaTime;
 
         }
+        else if (Status == ResearchStatus.inProgress)
+        {
+            Refresh();
+        }
     }
 
     public void Refresh()
