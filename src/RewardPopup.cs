@@ -605,7 +605,7 @@ public class RewardPopup : Popup
         }
 
         // The title is shown only when no banner is active, matching SetBanner.
-        if (!BannerAsset.gameObject.activeSelf)
+        if (BannerAsset == null || !BannerAsset.gameObject.activeSelf)
         {
             Title.gameObject.SetActive(true);
         }
