@@ -217,7 +217,7 @@ public class SaleItemPopup : Popup
         base.OnShow();
         // The cycle and rotation timers start on show, not in Init. Both use data Init has to fill
         // first.
-        if (model.Feature != null) 
+        if (model.IsDisplayV2 && model.Feature != null) 
         {
             StartCoroutine(FeatureCycle());
         }
