@@ -11,13 +11,13 @@ public class SaleItemThumbnail : MonoBehaviour
 
     private int storeItemID;
 
-    void OnEnable()
+    void Awake()
     {
         Messenger.AddListener("STORE_ITEMS_UPDATED", Refresh);
         Messenger.AddListener("EVENTS_UPDATED", Refresh);
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         Messenger.RemoveListener("STORE_ITEMS_UPDATED", Refresh);
         Messenger.RemoveListener("EVENTS_UPDATED", Refresh);
@@ -45,6 +45,7 @@ public class SaleItemThumbnail : MonoBehaviour
         }
 
         storeItemID = eventData.StoreItem;
+        gameObject.SetActive(true);
         if (storeData.AssetPrefab != null)
         {
             prefab.LoadAsset(storeData.AssetPrefab, "Prefabs/", "Prefabs/LoadWheel");
