@@ -289,7 +289,7 @@ public class ServiceCombatData : ServiceData
 
             // This guarantees at least two turns, so resumeTurn below is never negative. A
             // placeholder turn 0 is put at the front.
-            if(Turns.Count < 2)
+            while(Turns.Count < 2)
             {
                 ServiceCombatTurnData resumeTurn = new ServiceCombatTurnData();
                 resumeTurn.Turn = 0;
