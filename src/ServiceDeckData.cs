@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using DorvaDex.Data;
 
 /// <summary>
@@ -41,9 +42,9 @@ public class ServiceDeckData : ServiceData
 		Name = json.ToJSONString("name", string.Empty);
 		RepairStartTime = json.ToJSONLong("repair_start_time", 0);
 		RepairEndTime = json.ToJSONLong("repair_end_time", 0);
-		// Read as a string and parsed with the current culture, so a missing key gives 1; a
-		// non-numeric value throws, and a culture with comma decimals reads "1.5" differently.
-		PowerLevel = float.Parse(json.ToJSONString ("power_level", "1"));
+		// Read as a string and parsed with the invariant culture, so a missing key gives 1; a
+		// non-numeric value throws.
+		PowerLevel = float.Parse(json.ToJSONString ("power_level", "1"), CultureInfo.InvariantCulture);
 		SquadDamage = json.ToJSONInt ("squad_damage", 0);
 		MaxDamage = json.ToJSONInt ("max_damage", 0);
 		RepairSpeed = json.ToJSONInt ("repair_speed", 0);
