@@ -176,12 +176,20 @@ namespace Synodex
 
 			if (asset == null) 
 			{
-				// The fallback looks T up as a component on a prefab, so only component types can
-				// be found there.
+				// The fallback gives a copy of a prefab, which callers own as they would a loaded
+				// asset, or looks T up as a component on it, so only GameObject and component types
+				// can be found there.
 				GameObject prefab = Resources.Load<GameObject>(name);
 				if (prefab != null)
 				{
-					asset = prefab.GetComponent<T>();
+					if (typeof(T) == typeof(GameObject))
+					{
+						asset = UnityEngine.Object.Instantiate(prefab) as T;
+					}
+					else if (typeof(Component).IsAssignableFrom(typeof(T)))
+					{
+						asset = prefab.GetComponent(typeof(T)) as T;
+					}
 				}
 				if (asset != null)
 				{
