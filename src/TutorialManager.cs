@@ -41,13 +41,13 @@ public class TutorialManager : GameManager
 	{
 		get
 		{
-			if(!IsActive)
+			if(!IsActive || !_Tutorials.ContainsKey(ActiveTutorialID))
 			{
 				return false;
 			}
 
-			// Uses the next-step index's neighbour stored in ActiveTutorialStep, which stays valid
-			// after a tutorial's entry is removed only until Deactivate clears the ID.
+			// Uses the next-step index's neighbour stored in ActiveTutorialStep; the tutorial's entry
+			// may be removed before Deactivate clears the ID.
 			TutorialStep tutorialStep = _Tutorials[ActiveTutorialID].Steps[ActiveTutorialStep];
 
 			if(tutorialStep.Message != null)
@@ -225,6 +225,10 @@ public class TutorialManager : GameManager
 			}
 
 			// don't trigger a tutorial more than once, i.e. until the progress is incremented
+			if(_TutorialProgress[tutorial.ID] >= tutorial.Steps.Count)
+			{
+				continue;
+			}
 			trigger = tutorial.Steps[_TutorialProgress[tutorial.ID]].Trigger;
 			// if the event matches the trigger for this step, go ahead and trigger
 			if(TriggerMatch(trigger, name, value))
@@ -751,9 +755,9 @@ public class TutorialManager : GameManager
 	{
 		if(!IsTutorialComplete(TutorialID))
 		{
-			// When any tutorial is active the completion goes through CompleteTutorial, which also
-			// closes the overlay if this is the active one.
-			if(IsActive)
+			// When this tutorial is the active one the completion goes through CompleteTutorial,
+			// which also closes the overlay.
+			if(IsActive && TutorialID == ActiveTutorialID)
 			{
 				StartCoroutine(CompleteTutorial(TutorialID));
 			}

@@ -92,6 +92,8 @@ public class HeroesTests
 			NameInputView input = Object.FindObjectOfType<NameInputView>();
 			input.TextInput.Text = " Commander Kay ";
 			input.ConfirmAndClose(null);
+			Assert.True(game.RunUntil(() => Managers.Tutorial.IsTutorialComplete(5), 100));
+			Assert.False(Managers.Tutorial.IsVisible);
 
 			Assert.True(game.RunUntil(() => !Managers.Tutorial.IsActive, 100));
 			Assert.True(Managers.Tutorial.IsTutorialComplete(5));
