@@ -18,7 +18,7 @@ public class tk2dAnimationAdapter : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes its starting color from the component, so animation begins from the current look. The
+	/// Takes its starting color and scale from the component, so animation begins from the current look. The
 	/// text mesh color wins when both components exist.
 	/// </summary>
 	void Start ()
@@ -28,10 +28,12 @@ public class tk2dAnimationAdapter : MonoBehaviour
 
 		if (sprite != null) {
 			color = sprite.color;
+			scale = sprite.scale;
 		}
 
 		if (textMesh != null) {
 			color = textMesh.color;
+			scale = textMesh.scale;
 		}
 	}
 
