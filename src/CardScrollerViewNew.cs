@@ -184,8 +184,8 @@ public class CardScrollerViewNew : MonoBehaviour
 		{
 			// CardIndexAt(0) looks at the container's center. Past the last card it reports the
 			// last index, so an empty list gives -1.
-			int num = this.CardIndexAt(0f);
-			return (num < 0) ? (this._filteredCardData.Count - 1) : num;
+			int centerIndex = this.CardIndexAt(0f);
+			return (centerIndex < 0) ? (this._filteredCardData.Count - 1) : centerIndex;
 		}
 	}
 
@@ -221,38 +221,38 @@ public class CardScrollerViewNew : MonoBehaviour
 		// visible count plus two, but never below the number of child views already present. For
 		// example, a 1000-wide container with 103-wide cards gives ceil(9.7) + 2 = 12 views.
 		CardViewFull[] componentsInChildren = base.transform.GetComponentsInChildren<CardViewFull>(true);
-		int num = Mathf.Max(10, componentsInChildren.Length);
-		for (int i = 0; i < num; i++)
+		int viewCount = Mathf.Max(10, componentsInChildren.Length);
+		for (int i = 0; i < viewCount; i++)
 		{
-			GameObject gameObject;
+			GameObject cardObject;
 			if (i < componentsInChildren.Length)
 			{
-				gameObject = componentsInChildren[i].gameObject;
+				cardObject = componentsInChildren[i].gameObject;
 			}
 			else if (this.CardPrefab == null)
 			{
-				gameObject = CardViewFull.instantiateCard();
+				cardObject = CardViewFull.instantiateCard();
 			}
 			else
 			{
-				gameObject = UnityEngine.Object.Instantiate<GameObject>(this.CardPrefab);
+				cardObject = UnityEngine.Object.Instantiate<GameObject>(this.CardPrefab);
 			}
-			gameObject.GetComponent<CardViewFull>().V2 = true;
-			gameObject.GetComponent<CardViewFull>().fragmentsVisible = this.ShowFragments;
-			ScreenUtil.SetLayer(gameObject, base.gameObject.layer, true);
-			gameObject.transform.SetParent(base.transform, false);
-			gameObject.SetActive(false);
-			gameObject.transform.localScale = Vector3.one;
-			this._cards.Add(gameObject.GetComponent<CardViewFull>());
+			cardObject.GetComponent<CardViewFull>().V2 = true;
+			cardObject.GetComponent<CardViewFull>().fragmentsVisible = this.ShowFragments;
+			ScreenUtil.SetLayer(cardObject, base.gameObject.layer, true);
+			cardObject.transform.SetParent(base.transform, false);
+			cardObject.SetActive(false);
+			cardObject.transform.localScale = Vector3.one;
+			this._cards.Add(cardObject.GetComponent<CardViewFull>());
 			if (i == 0)
 			{
 				// Scaling to fit uses the card's collider height. Without it cards are drawn at
 				// half size.
-				this._cardScale = ((!this.ScaleCardsToFit) ? 0.5f : (this._containerHeight / gameObject.GetComponent<BoxCollider>().size.y));
+				this._cardScale = ((!this.ScaleCardsToFit) ? 0.5f : (this._containerHeight / cardObject.GetComponent<BoxCollider>().size.y));
 				// The extra 3% is the gap between neighbouring cards. Every position and index
 				// calculation uses this padded width.
-				this._cardWidth = gameObject.GetComponent<BoxCollider>().size.x * this._cardScale * 1.03f;
-				num = Mathf.Max(Mathf.CeilToInt(this._containerWidth / this._cardWidth) + 2, componentsInChildren.Length);
+				this._cardWidth = cardObject.GetComponent<BoxCollider>().size.x * this._cardScale * 1.03f;
+				viewCount = Mathf.Max(Mathf.CeilToInt(this._containerWidth / this._cardWidth) + 2, componentsInChildren.Length);
 			}
 		}
 		if (base.GetComponent<tk2dUIItem>() != null)
@@ -494,9 +494,9 @@ public class CardScrollerViewNew : MonoBehaviour
 		{
 			// If the view was scrolled to the end, it stays pinned to the end when the count
 			// changes.
-			bool flag = this._scrollX >= this._maxScrollX;
-			this._maxScrollX = Mathf.Max(0f, this._cardWidth * (float)this._filteredCardData.Count - this._containerWidth);
-			if (this._scrollX > this._maxScrollX || flag)
+			bool wasAtEnd = this._scrollX >= this._maxScrollX;
+			this._maxScrollX = Mathf.Max(0f, this._cardWidth * this._filteredCardData.Count - this._containerWidth);
+			if (this._scrollX > this._maxScrollX || wasAtEnd)
 			{
 				this._scrollX = this._maxScrollX;
 			}
@@ -509,17 +509,17 @@ public class CardScrollerViewNew : MonoBehaviour
 			});
 			this._needsReload = false;
 		}
-		float num = -this._containerWidth / 2f;
-		int num2 = Mathf.FloorToInt(this._scrollX / this._cardWidth);
-		int num3 = Mathf.Min(this._filteredCardData.Count, Mathf.CeilToInt((this._scrollX + this._containerWidth) / this._cardWidth)) - 1;
-		for (int i = Mathf.Max(0, num2 - 1); i <= Mathf.Min(this._filteredCardData.Count - 1, num3 + 1); i++)
+		float leftEdge = -this._containerWidth / 2f;
+		int firstVisibleIndex = Mathf.FloorToInt(this._scrollX / this._cardWidth);
+		int lastVisibleIndex = Mathf.Min(this._filteredCardData.Count, Mathf.CeilToInt((this._scrollX + this._containerWidth) / this._cardWidth)) - 1;
+		for (int i = Mathf.Max(0, firstVisibleIndex - 1); i <= Mathf.Min(this._filteredCardData.Count - 1, lastVisibleIndex + 1); i++)
 		{
 			CardViewFull cardViewFull = this.CardAtIndex(i);
-			// num4 is the card center measured from the container's left edge, and num5 is its
-			// distance to the nearer edge. At -cardWidth/2 or below, the card lies wholly outside.
-			float num4 = this._cardWidth / 2f + (float)i * this._cardWidth - this._scrollX;
-			float num5 = Mathf.Min(num4, this._containerWidth - num4);
-			if (num5 <= -this._cardWidth / 2f)
+			// center is the card center measured from the container's left edge, and edgeDistance is
+			// its distance to the nearer edge. At -cardWidth/2 or below, the card lies wholly outside.
+			float center = this._cardWidth / 2f + i * this._cardWidth - this._scrollX;
+			float edgeDistance = Mathf.Min(center, this._containerWidth - center);
+			if (edgeDistance <= -this._cardWidth / 2f)
 			{
 				cardViewFull.gameObject.SetActive(false);
 			}
@@ -560,33 +560,33 @@ public class CardScrollerViewNew : MonoBehaviour
 						cardViewFull.banner = CardView.Banner.none;
 					}
 				}
-				float num6;
+				float scale;
 				// A card overlapping an edge is pulled inward by 90% of its overhang and shrunk in
 				// proportion. For example, with a width of 100 and a center at 20: the overhang is
 				// 30, the center moves to 47 and the scale becomes 0.94.
-				if (num5 < this._cardWidth / 2f)
+				if (edgeDistance < this._cardWidth / 2f)
 				{
-					if (num4 < -num)
+					if (center < -leftEdge)
 					{
-						num4 += (this._cardWidth / 2f - num5) * 0.9f;
-						num6 = num4 / this._cardWidth * 2f;
+						center += (this._cardWidth / 2f - edgeDistance) * 0.9f;
+						scale = center / this._cardWidth * 2f;
 					}
 					else
 					{
-						num4 -= (this._cardWidth / 2f - num5) * 0.9f;
-						num6 = (this._containerWidth - num4) / this._cardWidth * 2f;
+						center -= (this._cardWidth / 2f - edgeDistance) * 0.9f;
+						scale = (this._containerWidth - center) / this._cardWidth * 2f;
 					}
 				}
 				else
 				{
-					num6 = 1f;
+					scale = 1f;
 				}
 				// Depth rank is 0 at the ends and grows toward the middle, capped at 4. Each step
 				// moves the card -0.05 on z.
-				cardViewFull.index = Mathf.Clamp(Mathf.Min(i - num2, num3 - i), 0, 4);
+				cardViewFull.index = Mathf.Clamp(Mathf.Min(i - firstVisibleIndex, lastVisibleIndex - i), 0, 4);
 				cardViewFull.gameObject.SetActive(true);
-				cardViewFull.transform.localPosition = new Vector3(num + num4, 0f, (float)cardViewFull.index * -0.05f);
-				cardViewFull.transform.localScale = Vector3.one * (num6 * this._cardScale);
+				cardViewFull.transform.localPosition = new Vector3(leftEdge + center, 0f, cardViewFull.index * -0.05f);
+				cardViewFull.transform.localScale = Vector3.one * (scale * this._cardScale);
 			}
 		}
 	}
@@ -601,10 +601,10 @@ public class CardScrollerViewNew : MonoBehaviour
 	{
 		// x is local, measured from the container's center. The result is -1 outside the data
 		// range.
-		int num = Mathf.FloorToInt((this._scrollX + x + this._containerWidth / 2f) / this._cardWidth);
-		if (num < this._filteredCardData.Count && num >= 0)
+		int index = Mathf.FloorToInt((this._scrollX + x + this._containerWidth / 2f) / this._cardWidth);
+		if (index < this._filteredCardData.Count && index >= 0)
 		{
-			return num;
+			return index;
 		}
 		return -1;
 	}
@@ -619,13 +619,13 @@ public class CardScrollerViewNew : MonoBehaviour
 		else
 		{
 			Vector3 vector = ScreenUtil.ScreenToLocalPos(base.transform, fingerPos, tk2dUIManager.Instance.GetUICameraForControl(base.gameObject));
-			int num = this.CardIndexAt(vector.x);
-			if (num >= 0)
+			int index = this.CardIndexAt(vector.x);
+			if (index >= 0)
 			{
-				CardViewFull component = base.transform.FindChild(base.name + " Card " + num).GetComponent<CardViewFull>();
+				CardViewFull component = base.transform.FindChild(base.name + " Card " + index).GetComponent<CardViewFull>();
 				if (this.touchEnabled)
 				{
-					this.InfoPopup.Init(this._filteredCardData[num], component, null, null).Show();
+					this.InfoPopup.Init(this._filteredCardData[index], component, null, null).Show();
 				}
 			}
 		}
@@ -690,20 +690,20 @@ public class CardScrollerViewNew : MonoBehaviour
 		this._scrollSpeed = 0f;
 		// The speed is the change since the previous move event, capped at ±_maxSpeed. Update uses
 		// it as the release speed.
-		float num = Time.time - this._lastDragTime;
-		if (num > 0f)
+		float elapsed = Time.time - this._lastDragTime;
+		if (elapsed > 0f)
 		{
-			this._scrollSpeed = Mathf.Clamp((this._scrollX - scrollX) / num, -this._maxSpeed, this._maxSpeed);
+			this._scrollSpeed = Mathf.Clamp((this._scrollX - scrollX) / elapsed, -this._maxSpeed, this._maxSpeed);
 		}
 		this._lastDragTime = Time.time;
 		this._totalHorizontalDragDistance += Mathf.Abs(delta.x);
 		// A drag-out needs three things: less than 20% of screen height in total horizontal
 		// travel, mostly vertical motion, and more than 2% of screen height vertically. On a
 		// 1000-pixel-tall screen that is 200 horizontal and 20 vertical.
-		bool flag = this._totalHorizontalDragDistance > 0.2f * (float)Screen.height;
-		bool flag2 = Mathf.Abs((fingerPos - this._dragStartScreenPos).y) > Mathf.Abs((fingerPos - this._dragStartScreenPos).x);
-		bool flag3 = Mathf.Abs((fingerPos - this._dragStartScreenPos).y) > 0.02f * (float)Screen.height;
-		this._draggedOut = (this.EnableDragging && this.OnCardDragEnd != null && !flag && flag2 && flag3);
+		bool farSideways = this._totalHorizontalDragDistance > 0.2f * Screen.height;
+		bool mostlyVertical = Mathf.Abs((fingerPos - this._dragStartScreenPos).y) > Mathf.Abs((fingerPos - this._dragStartScreenPos).x);
+		bool farEnoughVertically = Mathf.Abs((fingerPos - this._dragStartScreenPos).y) > 0.02f * Screen.height;
+		this._draggedOut = (this.EnableDragging && this.OnCardDragEnd != null && !farSideways && mostlyVertical && farEnoughVertically);
 		if (this._draggedOut && this._dragStartIndex >= 0)
 		{
 			// Clearing _isDragging makes later moves ignored. While _draggedOut stays set, Update
@@ -767,10 +767,10 @@ public class CardScrollerViewNew : MonoBehaviour
 			if (this.OnCardSwipeOut != null)
 			{
 				Vector3 vector = ScreenUtil.ScreenToLocalPos(base.transform, startPos, tk2dUIManager.Instance.GetUICameraForControl(base.gameObject));
-				int num = this.CardIndexAt(vector.x);
-				if (num >= 0)
+				int index = this.CardIndexAt(vector.x);
+				if (index >= 0)
 				{
-					this.OnCardSwipeOut(this, num, direction);
+					this.OnCardSwipeOut(this, index, direction);
 				}
 			}
 		}
@@ -788,22 +788,22 @@ public class CardScrollerViewNew : MonoBehaviour
 			// _scrollSpeed keeps the release speed. The current speed falls linearly with time
 			// since the last drag and reaches zero after 1/Deceleration seconds, about 1.11 s at
 			// 0.9. The clamps stop it from reversing direction.
-			float num = -this._scrollSpeed * this.Deceleration;
-			float num2 = Time.time - this._lastDragTime;
-			float num3;
+			float deceleration = -this._scrollSpeed * this.Deceleration;
+			float elapsed = Time.time - this._lastDragTime;
+			float speed;
 			if (this._scrollSpeed < 0f)
 			{
-				num3 = Mathf.Clamp(this._scrollSpeed + num * num2, this._scrollSpeed, 0f);
+				speed = Mathf.Clamp(this._scrollSpeed + deceleration * elapsed, this._scrollSpeed, 0f);
 			}
 			else
 			{
-				num3 = Mathf.Clamp(this._scrollSpeed + num * num2, 0f, this._scrollSpeed);
+				speed = Mathf.Clamp(this._scrollSpeed + deceleration * elapsed, 0f, this._scrollSpeed);
 			}
-			if (num3 == 0f)
+			if (speed == 0f)
 			{
 				this._scrollSpeed = 0f;
 			}
-			this._scrollX = Mathf.Clamp(this._scrollX + num3 * Time.deltaTime, 0f, this._maxScrollX);
+			this._scrollX = Mathf.Clamp(this._scrollX + speed * Time.deltaTime, 0f, this._maxScrollX);
 		}
 		// While a card is dragged out, only a pending reload redraws the strip.
 		if ((!this._draggedOut && this._lastScrollX != this._scrollX) || this._needsReload)
@@ -822,15 +822,15 @@ public class CardScrollerViewNew : MonoBehaviour
 	{
 		// The position is clamped inside the container, so a card returning to an off-screen index
 		// lands on the visible edge. It is returned in world space.
-		float positionOnCardIndex = this._cardWidth / 2f + Mathf.Clamp((float)index * this._cardWidth - this._scrollX, 0f, this._containerWidth - this._cardWidth) - this._containerWidth / 2f;
+		float positionOnCardIndex = this._cardWidth / 2f + Mathf.Clamp(index * this._cardWidth - this._scrollX, 0f, this._containerWidth - this._cardWidth) - this._containerWidth / 2f;
 		return base.transform.TransformPoint(new Vector3(positionOnCardIndex, 0f, 0f));
 	}
 
 	public void Add(ServiceCardData data)
 	{
 		// Entries are identified by CardUID together with UnitIndex. A duplicate is ignored.
-		int num = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == data.CardUID && x.UnitIndex == data.UnitIndex);
-		if (num > -1)
+		int index = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == data.CardUID && x.UnitIndex == data.UnitIndex);
+		if (index > -1)
 		{
 			return;
 		}
@@ -852,23 +852,23 @@ public class CardScrollerViewNew : MonoBehaviour
 
 	public void Remove(ServiceCardData cardData)
 	{
-		int num = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == cardData.CardUID && x.UnitIndex == cardData.UnitIndex);
-		if (num < 0)
+		int index = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == cardData.CardUID && x.UnitIndex == cardData.UnitIndex);
+		if (index < 0)
 		{
 			return;
 		}
-		this._cardData.Remove(this._cardData[num]);
+		this._cardData.Remove(this._cardData[index]);
 		this.ApplyFilter();
 	}
 
 	public void UpdateCardData(ServiceCardData data)
 	{
-		int num = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == data.CardUID && x.UnitIndex == data.UnitIndex);
-		if (num < 0)
+		int index = this._cardData.FindIndex((ServiceCardData x) => x.CardUID == data.CardUID && x.UnitIndex == data.UnitIndex);
+		if (index < 0)
 		{
 			return;
 		}
-		this._cardData[num] = data;
+		this._cardData[index] = data;
 		this.ApplyFilter();
 	}
 
