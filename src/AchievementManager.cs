@@ -200,20 +200,20 @@ public class AchievementManager : GameManager
 	}
 	public int UnseenAchievementCount()
 	{
-		int num = 0;
+		int count = 0;
 		foreach (ServiceAchievementData achievement in achievements)
 		{
-			num += (IsUnseenAchievement(achievement.AchievementID) ? 1 : 0);
+			count += (IsUnseenAchievement(achievement.AchievementID) ? 1 : 0);
 		}
-		return num;
+		return count;
 	}
 	public int GetAchievementTimeLeft(int AchievementID)
 	{
 		long endTime = (GetAchievement(AchievementID) != null) ? GetAchievement(AchievementID).EndTime : 0L;
 		// Time left is EndTime minus the game clock: EndTime 1000 at time 940 gives 60. A past end
 		// time or an unknown ID is clamped to 0.
-		int num = (int)(endTime - DorvaDex.AbstractManagers.GameTime.seconds);
-		return (num <= 0) ? 0 : num;
+		int secondsLeft = (int)(endTime - DorvaDex.AbstractManagers.GameTime.seconds);
+		return (secondsLeft <= 0) ? 0 : secondsLeft;
 	}
 	public bool IsNewAchievement(int AchievementID)
 	{
@@ -285,12 +285,12 @@ public class AchievementManager : GameManager
 	}
 	public int UnseenProgressCount()
 	{
-		int num = 0;
+		int count = 0;
 		foreach (ServiceAchievementData achievement in achievements)
 		{
-			num += (IsUnseenProgress(achievement.AchievementID) ? 1 : 0);
+			count += (IsUnseenProgress(achievement.AchievementID) ? 1 : 0);
 		}
-		return num;
+		return count;
 	}
 	public bool HasDisplayedDialog(int achievement_id, string trigger)
 	{
@@ -527,11 +527,11 @@ public class AchievementManager : GameManager
 		if (playerPvPData != null)
 		{
 			int level = playerPvPData.Level;
-			float num = (float)playerPvPData.Points / (float)playerPvPData.NextLevelPoints;
+			float progress = (float)playerPvPData.Points / playerPvPData.NextLevelPoints;
 			// The score is the rank level plus the fraction of the way to the next level, times
 			// 1000: level 4 with 50/200 points gives 4250. A NextLevelPoints of 0 makes the float
 			// division infinite or NaN.
-			recordScore("CgkI3vfRmfwMEAIQBg", Mathf.CeilToInt(1000f * ((float)level + num)));
+			recordScore("CgkI3vfRmfwMEAIQBg", Mathf.CeilToInt(1000f * (level + progress)));
 		}
 	}
 	private void recordScore(string id, int score)

@@ -40,16 +40,16 @@ public class AppManager : GameManager
 		// Registered here so that every later service request carries these fields.
 		SynapseServer.RegisterCommonAPIFields(APIFields);
 		_status = TManagerStatus.Started;
-		int num = 1920;
+		int maxHeight = 1920;
 		// vSync must be off, or targetFrameRate is ignored.
 		QualitySettings.vSyncCount = 0;
 		Application.targetFrameRate = 45;
 		// Keeps the aspect ratio with height capped at 1920: a 2160x3840 screen becomes 1080x1920.
 		// Smaller screens are left as they are.
-		int num2 = num * Screen.currentResolution.width / Screen.currentResolution.height;
-		if (Screen.currentResolution.height > num)
+		int width = maxHeight * Screen.currentResolution.width / Screen.currentResolution.height;
+		if (Screen.currentResolution.height > maxHeight)
 		{
-			Screen.SetResolution(num2, num, true);
+			Screen.SetResolution(width, maxHeight, true);
 		}
 	}
 
