@@ -527,8 +527,7 @@ public class CardScrollerViewNew : MonoBehaviour
 			{
 				if (!cardViewFull.gameObject.activeSelf && this._filteredCardData[i] != null)
 				{
-					ServiceCardData serviceCardData = this._filteredCardData[i];
-					cardViewFull.GetComponent<CardViewFull>().initialize(serviceCardData, CardView.CardStatus.offScreen, 0);
+					cardViewFull.initialize(this._filteredCardData[i], CardView.CardStatus.offScreen, 0);
 					cardViewFull.status = CardView.CardStatus.inHand;
 					// OnTap finds the view by this exact name, so the two must change together.
 					cardViewFull.gameObject.name = base.name + " Card " + i;
@@ -633,8 +632,7 @@ public class CardScrollerViewNew : MonoBehaviour
 
 	protected void OnClick()
 	{
-		Vector2 position = base.GetComponent<tk2dUIItem>().Touch.position;
-		this.OnTap(position);
+		this.OnTap(base.GetComponent<tk2dUIItem>().Touch.position);
 	}
 
 	protected void OnPress()
