@@ -79,10 +79,10 @@ public class LeaderTokenReward : MonoBehaviour
         }
 
         ServiceCommanderUnlockData unlockLeader =  Managers.Card.GetCommanderUnlockData(leaderData.CardID);
-        ServiceDeckCommanderData hasCommender = Managers.Deck.GetCommander(leaderData.CardID);
+        ServiceDeckCommanderData commander = Managers.Deck.GetCommander(leaderData.CardID);
 
         // A leader absent from the deck counts as locked the same as an unlocked-flag false.
-        if (hasCommender == null || !hasCommender.IsUnlocked)
+        if (commander == null || !commander.IsUnlocked)
         {
             if (Lock != null)
                 Lock.SetActive(true);
