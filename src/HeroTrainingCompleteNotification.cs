@@ -1,4 +1,5 @@
 using UnityEngine;
+using LanviMex.Utils;
 using System.Collections.Generic;
 using static DorvaDex.AbstractManagers;
 
@@ -36,7 +37,7 @@ public class HeroTrainingCompleteNotification : MonoBehaviour
     /// </summary>
     public void Refresh()
     {
-        SetVisible(false);
+        transform.SetChildrenActive(false);
         List<ServiceUserTaskData> trainings = Managers.HeroTraining.GetCurrentTrainingTasks();
 
         if(trainings.Count > 0)
@@ -46,16 +47,8 @@ public class HeroTrainingCompleteNotification : MonoBehaviour
 
             if(_trainingPending && _trainingTimeRemaining <= 0)
             {
-                SetVisible(true);
+                transform.SetChildrenActive(true);
             }
-        }
-    }
-
-    private void SetVisible(bool visible)
-    {
-        foreach(Transform child in transform)
-        {
-            child.gameObject.SetActive(visible);
         }
     }
 }

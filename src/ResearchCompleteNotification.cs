@@ -1,4 +1,5 @@
 using UnityEngine;
+using LanviMex.Utils;
 
 /// <summary>
 /// Badge shown only while a research result in slot 1 or 2 is ready to collect; while research is
@@ -33,7 +34,7 @@ public class ResearchCompleteNotification : MonoBehaviour
     {
         // Hidden first so it stays off unless a slot is found with no time left. Only the children
         // are hidden, so Update keeps counting down.
-        SetVisible(false);
+        transform.SetChildrenActive(false);
 
         if (Managers.Combo.GetResearchedCombo(1) != null)
         {
@@ -41,7 +42,7 @@ public class ResearchCompleteNotification : MonoBehaviour
             researchTimeRemaining = Managers.Combo.GetResearchTimeLeft(1);
             if (researchPending && researchTimeRemaining == 0)
             {
-                SetVisible(true);
+                transform.SetChildrenActive(true);
                 return;
             }
         }
@@ -56,17 +57,9 @@ public class ResearchCompleteNotification : MonoBehaviour
                 : Managers.Combo.GetResearchTimeLeft(2);
             if (researchPending && researchTimeRemaining == 0)
             {
-                SetVisible(true);
+                transform.SetChildrenActive(true);
                 return;
             }
-        }
-    }
-
-    private void SetVisible(bool visible)
-    {
-        foreach(Transform child in transform)
-        {
-            child.gameObject.SetActive(visible);
         }
     }
 }

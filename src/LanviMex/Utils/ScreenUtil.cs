@@ -202,6 +202,17 @@ namespace LanviMex.Utils
 		}
 
 
+		/// <summary>
+		/// Shows or hides the children only, so the object's own scripts keep running.
+		/// </summary>
+		public static void SetChildrenActive(this Transform obj, bool active)
+		{
+			foreach(Transform child in obj)
+			{
+				child.gameObject.SetActive(active);
+			}
+		}
+
 		public static void SetSortingLayer(this GameObject obj, string layerName, bool withChildren = false)
 		{
 			if(obj.GetComponent<Renderer>() != null)
