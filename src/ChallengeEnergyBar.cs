@@ -119,6 +119,7 @@ public class ChallengeEnergyBar : tk2dUIProgressBar
 		long timeRemaining = currentEnergy >= model.MaxEnergy ? 0 : model.EnergyRechargeTime - (GameTime.seconds - model.EnergyUpdateTime) % model.EnergyRechargeTime;
 		if (timeRemaining > 0)
 		{
+			TimeFrame.SetActive(true);
 			int secTime = Mathf.FloorToInt(timeRemaining);
 			if (secTime > 3600) // Format as h:mm:ss if time is more than 1 hour:
 			{

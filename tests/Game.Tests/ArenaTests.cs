@@ -1,4 +1,6 @@
+using System.Text.Json.Nodes;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class ArenaTests
@@ -86,9 +88,16 @@ public class ArenaTests
 	[Fact]
 	public void ChallengeStartRefillAndRewardShop()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s => s["active_events"][2]["challenge_data"]["energy_prefab"] = new JsonObject { ["asset"] = "HardCurrencyIconLarge" }))
 		{
+			ChallengeEnergyBar bar = new GameObject("EnergyBar", typeof(ChallengeEnergyBar)).GetComponent<ChallengeEnergyBar>();
+			bar.IconAsset = new GameObject("Icon", typeof(AssetPrefab)).GetComponent<AssetPrefab>();
+			bar.TimeText = new GameObject("Time", typeof(TMPro.TextMeshPro)).GetComponent<TMPro.TextMeshPro>();
+			bar.TimeFrame = new GameObject("TimeFrame");
+			bar.initialize(Managers.Challenge.GetChallenge(1).ChallengeData);
+			Assert.True(game.RunUntil(() => bar.gameObject.activeSelf && !bar.TimeFrame.activeSelf));
 			Assert.True(game.Call<StartChallengeResponse>(cb => Managers.Challenge.StartChallenge(1, cb)).Response.Result);
+			Assert.True(game.RunUntil(() => bar.TimeFrame.activeSelf));
 			Assert.Equal((ServiceCombatData.BATTLE_CHALLENGE, 1), (Managers.Combat.CombatData.BattleType, Managers.Combat.CombatData.MissionID));
 			Assert.Equal(2, Managers.Challenge.GetChallenge(1).ChallengeData.Energy);
 
