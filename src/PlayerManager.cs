@@ -503,6 +503,7 @@ public class PlayerManager : GameManager
 		_tutorialSetting	= data.Flags.Tutorial;
 		_autoComboSetting	= data.Flags.AutoComboOn;
 		_autoDeckSetting	= data.Flags.AutoDeckOn;
+		_vfxSetting			= data.Flags.HighQualityVfxOn;
 		
 		InstallDate			= data.InstallDate;
 		

@@ -22,6 +22,7 @@ public class ServiceUserFlagData : ServiceData
     public bool AutoPilotOn { get; set; }
     public bool AutoComboOn { get; set; }
     public bool AutoDeckOn { get; set; }
+    public bool HighQualityVfxOn { get; set; }
     
     public int Speed { get; set; }
 
@@ -42,5 +43,6 @@ public class ServiceUserFlagData : ServiceData
         Speed = json.ToJSONInt("speed");
         AutoComboOn = json.ToJSONBool("autocombo", false);
         AutoDeckOn = json.ToJSONBool("autodeck", false);
+        HighQualityVfxOn = json.ToJSONBool("high_quality_vfx", true);
     }
 }

@@ -135,10 +135,11 @@ public class HeroesTests
 			Managers.Player.SoundSetting = false;
 			Managers.Player.CombatSpeedSetting = 2;
 			Managers.Player.AutoPilotSetting = true;
+			Managers.Player.VfxSetting = false;
 			Managers.Player.EnergyNotifSetting = false;
 			Managers.Player.GuildWarMatchNotifSetting = false;
 			Assert.True(game.RunUntil(() => (string)Read(game, s => s["user_data"]["name"]) == "Commander Kay"
-				&& string.Join(",", new[] { "music", "sound", "speed", "autopilot" }.Select(f => Read(game, s => s["user_data"]["flags"][f]))) == "0,0,2,1", 100));
+				&& string.Join(",", new[] { "music", "sound", "speed", "autopilot", "high_quality_vfx" }.Select(f => Read(game, s => s["user_data"]["flags"][f]))) == "0,0,2,1,0", 100));
 			Assert.Equal(0, PlayerPrefs.GetInt("energy_notifications", 1));
 
 			lock (game.Server.State) game.Server.State["user_data"]["money"] = 777;
@@ -157,7 +158,7 @@ public class HeroesTests
 
 			Startup.RestartGame();
 			Assert.True(game.RunUntil(AtHome));
-			Assert.False(Managers.Player.GuildWarMatchNotifSetting);
+			Assert.False(Managers.Player.GuildWarMatchNotifSetting || Managers.Player.VfxSetting);
 		}
 	}
 
