@@ -32,9 +32,6 @@ public class ServiceDeckCommanderData : ServiceDeckCardData
 	public int SquadID { get; set; }
 	public int UserID { get; set; }
 
-	/// <summary>
-	/// TrainingLevel, SquadID and UserID are not copied, so a copy leaves them at zero.
-	/// </summary>
 	protected void CopyData(ServiceDeckCommanderData data)
 	{
 		base.CopyData(data);
@@ -43,6 +40,9 @@ public class ServiceDeckCommanderData : ServiceDeckCardData
 		BaseXP = data.BaseXP;
 		NextXP = data.NextXP;
 		IsUnlocked = data.IsUnlocked;
+		TrainingLevel = data.TrainingLevel;
+		SquadID = data.SquadID;
+		UserID = data.UserID;
   }
 
 	public override void Map(JSONObject json)

@@ -23,11 +23,13 @@ public class CardsTests
 	{
 		using (TestGame game = new TestGame(s => {
 			s["user_heroes"][1]["unlocked"] = 1;
+			s["user_heroes"][1]["training_level"] = 1;
 			s["user_decks"].AsArray().Add(new JsonObject { ["deck_id"] = 2, ["name"] = "Deck 2", ["commander"] = s["user_heroes"][0].DeepClone(), ["units"] = new JsonArray() });
 		}))
 		{
 			Managers.Deck.AddCardToDeck(1, 4);
 			Managers.Deck.SetDeckCommander(1, 2002);
+			Assert.Equal(1, Managers.Deck.GetDeckByID(1).commander.TrainingLevel);
 			Ok<SetDeckResponse>(game, cb => Managers.Deck.SaveDeck(1, cb));
 			Ok<SetDeckResponse>(game, cb => Managers.Deck.SaveDeckCommander(1, cb));
 			Ok<SetDeckResponse>(game, cb => Managers.Deck.SetDeckName(1, "Raiders", cb));
