@@ -140,8 +140,8 @@ public class MeshAsset
         {
             GameObject.Destroy(mesh.gameObject);
             mesh = null;
-            // The name is reset only when a mesh exists.
-            meshName = null;
         }
+        // The name is reset even while its load is pending, so a late result is ignored.
+        meshName = null;
     }
 }
