@@ -226,8 +226,8 @@ public class CraftCardPopup : Popup
 			rarity.gameObject.SetActive(true);
 		}
 
-		// Fades the card to clear again, so the rarity effect and animation carry the final look.
-		Go.addTween(new GoTween(Card, 0.3f, new GoTweenConfig().colorProp("color", Color.clear)));
+		// The fragment fades out, leaving the crafted card.
+		Go.addTween(new GoTween(FragmentIcon, 0.3f, new GoTweenConfig().colorProp("color", Color.clear)));
 
 		yield return new WaitForSeconds(0.15f);
 
