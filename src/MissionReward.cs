@@ -70,8 +70,7 @@ public class MissionReward : MonoBehaviour
 			ItemView.gameObject.SetActive(false);
 			CardContainer.gameObject.SetActive(true);
 
-			// Card views are created once and reused, so the count text is set only on the first
-			// call.
+			// Card views are created once and reused; the count text is set for each reward.
 			if(CardSprites == null)
             {
                 CardSprites = new CardViewFull[CardProxys.Length];
@@ -80,9 +79,8 @@ public class MissionReward : MonoBehaviour
                     CardSprites[i] = CardProxys[i].LoadPrefab().GetComponent<CardViewFull>();
                 }
                 CardSprite = CardSprites[0];
-
-                CardCountText.text = data.Quantity.ToString(); 
 			}
+			CardCountText.text = data.Quantity.ToString(); 
 			
             for(int i = 0; i < CardSprites.Length; i++)
             {
