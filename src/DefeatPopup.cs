@@ -56,6 +56,7 @@ public class DefeatPopup : Popup
 				// value: 1200 points after losing 25 gives a start of 1225.
 				_startValue = Managers.Arena.PlayerPvPData.Points - rewardData.ArenaRating;
 				_endValue = Managers.Arena.PlayerPvPData.Points;
+				_progress = PlatinumRatingReward.GetComponentInChildren<tk2dUIProgressBar>();
 			}
 			else if (rewardData.EventPoints != null && rewardData.EventPoints.Number < 0 && !Managers.Events.IsBrawlEvent(rewardData.EventPoints.ID)) 
 			{
@@ -74,6 +75,7 @@ public class DefeatPopup : Popup
 
 					_startValue = ed.Points - rewardData.EventPoints.Number;
 					_endValue = ed.Points;
+					_progress = EventPoints.GetComponentInChildren<tk2dUIProgressBar>();
 				}
 
 				EventPoints.Find("Asset").GetComponent<AssetPrefab>().LoadAsset(ed.PointsRewardAsset, "Prefabs/", "Prefabs/LoadWheel");
@@ -89,6 +91,7 @@ public class DefeatPopup : Popup
 				
 				_startValue = ed.Points - rewardData.GuildWarPoints;
 				_endValue = ed.Points;
+				_progress = EventPoints.GetComponentInChildren<tk2dUIProgressBar>();
 			}	
 		}
 		

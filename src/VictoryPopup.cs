@@ -57,6 +57,7 @@ public class VictoryPopup : Popup
 				// gives a start of 1170.
 				_startValue = Managers.Arena.PlayerPvPData.Points - rewardData.ArenaRating;
 				_endValue = Managers.Arena.PlayerPvPData.Points;
+				_progress = PlatinumRatingReward.GetComponentInChildren<tk2dUIProgressBar>();
 				_isPlatinumBattle = true;
 			}
 			else if (rewardData.EventPoints != null && rewardData.EventPoints.Number > 0 && !Managers.Events.IsBrawlEvent(rewardData.EventPoints.ID))
@@ -72,6 +73,7 @@ public class VictoryPopup : Popup
 					EventPoints.Find("Text").GetComponent<TMPro.TextMeshPro>().text = "+" + rewardData.EventPoints.Number.ToString();
 					_startValue = eventData.Points - rewardData.EventPoints.Number;
 					_endValue = eventData.Points;
+					_progress = EventPoints.GetComponentInChildren<tk2dUIProgressBar>();
 				}
 				EventPoints.Find("Asset").GetComponent<AssetPrefab>().LoadAsset(eventData.PointsRewardAsset);
 
@@ -84,6 +86,7 @@ public class VictoryPopup : Popup
 				EventPoints.Find("Asset").GetComponent<AssetPrefab>().LoadAsset(guildData.PointsRewardAsset);
 				_startValue = guildData.Points - rewardData.GuildWarPoints;
 				_endValue = guildData.Points;
+				_progress = EventPoints.GetComponentInChildren<tk2dUIProgressBar>();
 			}
 		}
 
@@ -144,8 +147,7 @@ public class VictoryPopup : Popup
 	}
 
 	/// <summary>
-	/// _progress is reset to null in Init and never set here, so the progress branch only runs if
-	/// something else assigns it.
+	/// The progress branch runs when the shown reward holds a progress bar.
 	/// </summary>
 	public IEnumerator ShowRoutine()
 	{
