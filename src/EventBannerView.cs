@@ -57,9 +57,9 @@ public class EventBannerView : MonoBehaviour {
             return;
         }
 
-        // Skips frames where the remaining time is unchanged; once it goes negative, the countdown
-        // stops updating here.
-        if (timeRemaining == model.EndTime - GameTime.seconds || timeRemaining < 0) {
+        // Skips frames where the remaining time is unchanged; once an event with an end time has
+        // ended, the countdown stops updating here.
+        if (timeRemaining == model.EndTime - GameTime.seconds || (timeRemaining < 0 && model.EndTime > 0)) {
             return;
         }
 

@@ -82,6 +82,14 @@ public class ArenaTests
 				Assert.Equal(gold + 440, (int)game.Server.State["user_data"]["money"]);
 				Assert.True((bool)game.Server.State["active_events"][2]["previous_event"]["has_claimed"]);
 			}
+
+			EventBannerView banner = new GameObject("Banner", typeof(EventBannerView)).GetComponent<EventBannerView>();
+			banner.StorePrefab = new GameObject("Store", typeof(AssetPrefab)).GetComponent<AssetPrefab>();
+			banner.CardPrefabs = new AssetPrefab[0];
+			banner.WebImageBackground = new GameObject("Picture", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+			banner.ShowFullSizedDetails = true;
+			banner.initialize(new ServiceEventData(new DorvaDex.Data.JSONObject("{\"id\": 9, \"web_picture_large\": \"" + game.Server.Url + "banner.png\"}")));
+			Assert.True(game.RunUntil(() => banner.WebImageBackground.gameObject.activeSelf), "an event with no end time never shows its picture");
 		}
 	}
 
