@@ -104,6 +104,9 @@ public class CardpoolPopup : Popup {
 		}
 
 		Cardpool.SetItems( cards, progress, totals );
+		if ( model.NewCombos != null ) {
+			NewCombos.SetItems( model.NewCombos.ConvertAll<ServiceCardData>( combo => combo ) );
+		}
 
 		if ( totalTotal > 0 ) {
 			TotalProgressText.text = LocalizationUtil.LocalizeUI("Collected:") + " " + totalProgress + "/" + totalTotal;

@@ -114,9 +114,10 @@ public class AppTests
 				icon.LoadAsset("ChallengeItemIcon", 2);
 				Assert.True(game.RunUntil(() => called));
 				called = false;
+				icon.SetCallback(go => called = go.GetComponent<CardViewFull>() != null);
 				icon.LoadAsset(new ServiceAssetPrefabData { assetName = "Card" });
 				Assert.True(called);
-				Assert.Equal(0, icon.transform.childCount);
+				Assert.Equal(1, icon.transform.childCount);
 
 				Managers.Assets.keepBundleIDs = new[] { 2 };
 				Navigate(game, TScreen.Map);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -60,13 +61,15 @@ public class StoreTests
 	[Fact]
 	public void ABoxAtItsDiscountAndABundle()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = new TestGame(s => s["store_items"][1]["new_combos"] = new JsonArray(new JsonObject { ["card_id"] = 10005, ["cards"] = new JsonObject { ["card1"] = 10001, ["card2"] = 10003 } })))
 		{
 			game.Call<PurchasableItemResponse>(cb => Managers.Store.BuyItem(Managers.Store.GetStoreItemByID(2).BoxDiscount, "Box Discount", cb));
 			RewardPopup box = Rewards(game);
 			Assert.True(box.CloseContainer.activeSelf);
 			Assert.Equal(new[] { Managers.Deck.Inventory.Last().CardID }, Cards(box));
 			Assert.Equal(1, Managers.Store.GetStoreItemByID(2).BoxProgress.Values.Sum());
+			Managers.Popup.Load<CardpoolPopup>(null).Init(Managers.Store.GetStoreItemByID(2)).Show();
+			Assert.Equal(10005, game.Shown<CardpoolPopup>(p => !p.NewCombos.Loading.activeSelf).NewCombos.GetComponentInChildren<CardpoolItem>().CardSprite.cardID);
 			Assert.Equal(400, Managers.Player.SoftCurrency);
 			Assert.Contains(Managers.Deck.Inventory.Last().CardID, new[] { 10001, 10003 });
 
