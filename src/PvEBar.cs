@@ -44,6 +44,7 @@ public class PvEBar : tk2dUIProgressBar {
 			
 			if (rechargeTime > 0)
 			{
+				TimeFrame.SetActive(true);
 				// Above one hour shows h:mm:ss, e.g. 3725 gives 1:02:05; otherwise m:ss. Exactly
 				// 3600 shows 60:00.
 				if (rechargeTime > 3600) {
@@ -54,7 +55,6 @@ public class PvEBar : tk2dUIProgressBar {
                 }
 			} else {
                 TimeText.text = string.Empty;
-                // The frame is only hidden here, never shown again by this class.
                 TimeFrame.SetActive(false);
             }
 			

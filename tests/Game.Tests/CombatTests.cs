@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using UnityEngine;
 using Xunit;
 
 public class CombatTests
@@ -17,9 +18,14 @@ public class CombatTests
 		{
 			Assert.False(Managers.Mission.TutorialMissionsActive);
 			int gold = Managers.Player.SoftCurrency, xp = Managers.Player.XP, energy = Managers.Player.Energy, cards = Managers.Deck.Inventory.Count;
+			PvEBar bar = new GameObject("PvEBar", typeof(PvEBar)).GetComponent<PvEBar>();
+			bar.TimeText = new GameObject("Time", typeof(TMPro.TextMeshPro)).GetComponent<TMPro.TextMeshPro>();
+			bar.TimeFrame = new GameObject("TimeFrame");
+			Assert.True(game.RunUntil(() => !bar.TimeFrame.activeSelf));
 			Assert.True(game.Call<StartMissionResponse>(cb => Managers.Mission.StartMission(101, cb)).Response.Result);
 			Assert.Equal(101, Managers.Combat.CombatData.MissionID);
 			Assert.Equal(energy - 1, Managers.Player.Energy);
+			Assert.True(game.RunUntil(() => bar.TimeFrame.activeSelf), "the energy timer stays hidden after energy is spent");
 
 			while (!Managers.Combat.CombatData.HasOutcome)
 			{
